@@ -1,0 +1,212 @@
+using DevExpress.Blazor;
+using manager.client.Templates;
+using Microsoft.AspNetCore.Components;
+using shared;
+using templates;
+
+namespace manager.client.Pages
+{
+	[Route("/coursechain")]
+	public partial class CourseChainPage : IDisposable
+    {
+		[Inject]
+		private LocalStorage storage { get; set; }
+
+		[Inject]
+		private IManagerRepository repository { get; set; }
+
+		private Result result;
+		private CourseChainInfo Info { get; set; }
+        private CurrencyIds Selected { get; set; }
+		private List<Currency> Currencies { get; set; }
+
+		private bool creating { get; set; }
+		private CourseChain newLine { get; set; }
+		private IEnumerable<OuterCourse> outerCourses { get; set; }
+		/// <summary>
+		/// Null while no line is being created; setting it then is ignored.
+		/// </summary>
+		private int? newOuterCourseId
+		{
+			get { return newLine?.OuterCourseID; }
+			set { if (newLine != null) { newLine.OuterCourseID = value; } }
+		}
+
+		public void Dispose()
+		{
+		}
+
+		protected override async Task OnInitializedAsync()
+        {
+			creating = false;
+			try
+			{
+				Currencies = await repository.GetCurrencies();
+				StateHasChanged();
+			}
+			catch(Exception e)
+			{
+				Console.WriteLine($"Currencies refresh error " + e.Message);
+			}
+        }
+
+        protected override async Task OnAfterRenderAsync(bool first)
+        {
+        }
+        private async Task updatePrice()
+        {
+            try
+            {
+				// Cleared first so the result view does not show a stale outcome while the request
+				// runs.
+				result = null;
+				var x = await repository.UpdatePrice(Info.CurPrice.Currency.ID);
+				if (x.Code == 0)
+				{
+					Info = x.Value;
+				}
+				result = x;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"updatePrice error " + e.Message);
+				result = new Result(e);
+            }
+            await InvokeAsync(StateHasChanged);
+        }
+        private async Task refreshChains()
+        {
+            try
+            {
+                var x = await repository.RefreshChains(Selected);
+				if (x.Code == 0)
+				{
+					Info = x.Value;
+                    StateHasChanged();
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"refreshChains error " + e.Message);
+            }
+        }
+        private async Task refreshCourses(CurrencyIds id)
+        {
+			try
+			{
+                var x = await repository.RefreshCourses(id);
+                if (x.Code == 0)
+                {
+					// Keeps the first course per (ToID, Domain.Type, Domain.Group), so the combo
+					// box offers one entry per target currency and domain kind; empty results
+					// yield no entries.
+					outerCourses = x.Value.GroupBy(l => new { l.ToID, l.Domain.Type, l.Domain.Group })
+						.Select(c => c.FirstOrDefault());
+                }
+				else if (x.Code == -2)
+				{
+					outerCourses = new List<OuterCourse>();
+				}
+
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"refreshCourses error " + e.Message);
+            }
+		}
+		private async Task OnCurrencyClick(Currency currency)
+        {
+            Selected = currency.ID;
+			await refreshChains();
+		}
+		private async Task deleteChain(CourseChain chain)
+		{
+			try
+			{
+                var x = await repository.DeleteChain(chain);
+                if (x.Code == 0)
+                {
+					await refreshChains();
+                }
+
+            }
+			catch (Exception e)
+			{
+				Console.WriteLine($"deleteChain error " + e.Message);
+			}
+		}
+		/// <summary>
+		/// A null chain starts a new variant for the selected currency; a given chain appends a
+		/// step after it in the same variant, offering courses from that step's target currency.
+		/// </summary>
+		private async Task createChain(CourseChain chain)
+        {
+			if (chain == null)
+			{
+				await refreshCourses(Selected);
+                var newVariant = 0;
+                // Variants are numbered from the current maximum, e.g. lines with variants 0 and 2
+                // give 3; with no lines the new variant is 0.
+                if (Info.Lines?.Count > 0)
+                {
+                    newVariant = Info.Lines.Max(l => l.Variant) + 1;
+                }
+                newLine = new CourseChain
+				{
+					CurrencyID = Info.CurPrice.Currency.ID,
+                    Factor = 1,
+                    Variant = newVariant
+                };
+			}
+			else
+			{
+				await refreshCourses(chain.OuterCourse.ToID);
+				newLine = new CourseChain
+				{
+					CurrencyID = Info.CurPrice.Currency.ID,
+					Variant = chain.Variant,
+					Order = chain.Order + 1,
+					Factor = 1
+				};
+			}
+			creating = true;
+		}
+		private async Task saveChain()
+		{
+			try
+			{
+				var x = await repository.CreateChain(newLine);
+				if (x.Code == 0)
+				{
+					Info = x.Value;
+					// The editor row stays open on a non-zero code so the input is not lost.
+					creating = false;
+					StateHasChanged();
+				}
+			}
+			catch (Exception e)
+			{
+                Console.WriteLine($"saveChain error " + e.Message);
+            }
+        }
+		private async Task toggleActive(CourseChain line)
+		{
+			try
+			{
+				// The flag is flipped on the shared line object before the request, so if the edit
+				// fails or throws the row keeps the flipped value.
+				line.Active = !line.Active;
+				var x = await repository.EditChain(line);
+                if (x.Code == 0)
+                {
+                    Info = x.Value;
+                    StateHasChanged();
+                }
+            }
+			catch (Exception e)
+			{
+                Console.WriteLine($"edit Chain error " + e.Message);
+            }
+		}
+	}
+}

@@ -1,0 +1,47 @@
+using Microsoft.AspNetCore.Components;
+using shared;
+using shared.PFST;
+using templates;
+
+namespace manager.client.Pages
+{
+    [Route("/daysalary/{date}")]
+    public partial class DaySalariesPage : ComponentBase, IDisposable
+    {
+        /// <summary>
+        /// Never assigned in this class, so the page title shows the default DateTime rather than
+        /// the requested date.
+        /// </summary>
+        DateTime now;
+        List<AccrualDividend>? Salary;
+
+        [Parameter] public string? date { get; set; }
+
+        [Inject] IManagerRepository repository { get; set; } = default!;
+        [Inject] LocalStorage storage { get; set; } = default!;
+
+        protected override async Task OnInitializedAsync()
+        {
+            if (!string.IsNullOrWhiteSpace(date))
+            {
+                try
+                {
+                    var res = await repository.DaySalaries(date);
+                    // A nonzero code leaves Salary null, so the table keeps showing the loading
+                    // row instead of an empty list.
+                    if (res.Code == 0) { Salary = res.Value; }
+                    else
+                    {
+                        System.Console.WriteLine($"Salary load error {res.Code} {res.Description}");
+                    }
+                    StateHasChanged();
+                }
+                catch (Exception ex) { System.Console.WriteLine($"Salary load error {ex.Message}{ex.StackTrace}"); }
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
