@@ -1,0 +1,6 @@
+namespace shared
+{
+    public enum InfoPageTypes
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace shared.PFST
+{
+    public class PFSTSettings
+    {
+    }
+}

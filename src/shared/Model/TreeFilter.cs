@@ -1,0 +1,6 @@
+namespace QueryDesignerCore
+{
+    public class TreeFilter
+    {
+    }
+}
