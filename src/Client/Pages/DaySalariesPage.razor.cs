@@ -5,7 +5,6 @@ using templates;
 
 namespace manager.client.Pages
 {
-    [Route("/daysalary/{date}")]
     public partial class DaySalariesPage : ComponentBase, IDisposable
     {
         /// <summary>

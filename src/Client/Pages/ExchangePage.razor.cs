@@ -3,7 +3,6 @@ using shared;
 
 namespace manager.client.Pages
 {
-    [Route("/exchange/{id}")]
     public partial class ExchangePage : ComponentBase, IDisposable
     {
         [Parameter]

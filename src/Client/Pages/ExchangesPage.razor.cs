@@ -4,7 +4,6 @@ using shared.PFST;
 
 namespace manager.client.Pages
 {
-    [Route("/exchanges")]
     public partial class ExchangesPage : ComponentBase, IDisposable
     {
         Templates.PageRefresh? refresher;

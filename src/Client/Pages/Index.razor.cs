@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 
 namespace manager.client.Pages
 {
-    [Route("/")]
     public partial class Index : ComponentBase, IDisposable
     {
         Templates.PageRefresh? refresher;
