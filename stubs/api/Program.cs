@@ -14,14 +14,22 @@ namespace api
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Services.AddCors();
+            builder.Services.AddSingleton(Store.Load(Path.Combine(AppContext.BaseDirectory, "data")));
             configure?.Invoke(builder);
             var app = builder.Build();
             app.UseCors(policy => policy.SetIsOriginAllowed(origin => true).AllowCredentials().AllowAnyHeader().AllowAnyMethod());
 
-            var store = Store.Load(Path.Combine(AppContext.BaseDirectory, "data"));
+            var store = app.Services.GetRequiredService<Store>();
             var account = new Account(app.Configuration.GetSection("Manager"));
             app.MapAccount(account);
             app.MapSpace(store, account);
+            app.MapExchanges(store, account);
+            app.MapTransfers(store, account);
+            app.MapCurrencies(store, account);
+            app.MapAccounts(store, account);
+            app.MapClients(store, account);
+            app.MapFinance(store, account);
+            app.MapOperations(store, account);
             return app;
         }
     }

@@ -15,7 +15,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace manager.client.Shared;
 
-public partial class ExchangesChart
+public partial class ExchangesChart : ComponentBase
 {
     [Inject] IJSRuntime jsRuntime { get; set; }
     [Inject] IManagerRepository repository { get; set; }
