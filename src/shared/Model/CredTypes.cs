@@ -2,5 +2,6 @@ namespace shared
 {
     public enum CredTypes
     {
+        Лозунг = 0
     }
 }
