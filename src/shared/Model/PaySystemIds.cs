@@ -1,6 +1,14 @@
 namespace shared
 {
+    /// <summary>
+    /// Payment system identifiers. Zero is left for "no payment system" (a filter's "all"
+    /// choice); other systems are numbered by the service's data.
+    /// </summary>
     public enum PaySystemIds
     {
+        /// <summary>The client's balance inside the service.</summary>
+        Balance = 1,
+        /// <summary>The service's own internal currencies.</summary>
+        Internal = 2
     }
 }
