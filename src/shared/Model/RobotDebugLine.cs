@@ -1,4 +1,4 @@
-namespace shared
+namespace templates
 {
     /// <summary>
     /// One line of a background process's log.
