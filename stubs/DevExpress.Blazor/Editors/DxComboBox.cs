@@ -129,20 +129,22 @@ namespace DevExpress.Blazor
             {
                 return FieldValues.ToText(FieldValues.Get(item, TextFieldName));
             }
-            if (columns.Count > 0)
+            var values = columns.Count > 0
+                ? columns.Select(c => FieldValues.Get(item, c.FieldName)).ToArray()
+                : new object[] { item };
+            if (!string.IsNullOrEmpty(TextFieldFormat))
             {
-                var values = columns.Select(c => FieldValues.Get(item, c.FieldName)).ToArray();
-                if (!string.IsNullOrEmpty(TextFieldFormat))
+                try
                 {
                     return string.Format(CultureInfo.CurrentCulture, TextFieldFormat, values);
                 }
-                return string.Join(" ", values.Select(FieldValues.ToText));
+                catch (FormatException)
+                {
+                    // The format names more columns than are known yet (the columns register
+                    // after the first draw): fall through to the plain text.
+                }
             }
-            if (!string.IsNullOrEmpty(TextFieldFormat))
-            {
-                return string.Format(CultureInfo.CurrentCulture, TextFieldFormat, item);
-            }
-            return FieldValues.ToText(item);
+            return string.Join(" ", values.Select(FieldValues.ToText));
         }
 
         private TValue valueOf(TData item)
