@@ -37,6 +37,8 @@ namespace shared
         public int ClientID { get; set; }
         public Client Client { get; set; }
         public ClientAddress ClientAddress { get; set; }
+        /// <summary>Contacts the client left with the exchange.</summary>
+        public List<ClientContact> Contacts { get; set; }
         /// <summary>The operator handling the exchange, if any.</summary>
         public Client Manager { get; set; }
 
