@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using shared;
 using System;
 using System.Collections.Generic;
-using static shared.PFST;
+using shared.PFST;
 
 namespace manager.client.Shared
 {

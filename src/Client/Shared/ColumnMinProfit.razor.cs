@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using shared;
 using System;
 using System.Threading.Tasks;
-using static shared.PFST;
+using shared.PFST;
 
 namespace manager.client.Shared
 {

@@ -4,7 +4,8 @@ using Microsoft.AspNetCore.Components.Web;
 using shared;
 using System;
 using System.Globalization;
-using static shared.PFST;
+using shared.PFST;
+using Domain.Model;
 
 namespace manager.client.Shared
 {
