@@ -85,7 +85,7 @@ namespace api
                 if (id == 0)
                 {
                     var prop = typeof(T).GetProperty("ID");
-                    var next = list.Count == 0 ? 1 : list.Max(IdOf) + 1;
+                    var next = list.Count == 0 ? 1 : list.Max(r => IdOf(r)) + 1;
                     prop.SetValue(record, Convert.ChangeType(next, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType));
                     list.Add(record);
                 }

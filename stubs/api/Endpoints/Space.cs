@@ -22,7 +22,14 @@ namespace api
                 return Results.Text("true");
             });
             app.MapGet("api/space/getsettings", () => Answer.Ok(store.One<ManagerSettings>()));
-            app.MapPost("api/space/setsetting", async (HttpRequest request) => Answer.Ok(await Answer.Body<Settings>(request)));
+            app.MapPost("api/space/setsetting", async (HttpRequest request) =>
+            {
+                var setting = await Answer.Body<Settings>(request);
+                var settings = store.One<ManagerSettings>();
+                lock (settings)
+                    (settings.Settings ??= new Dictionary<string, Settings>())[setting.ID] = setting;
+                return Answer.Ok(setting);
+            });
             app.MapGet("api/support/sitesettings", () => Answer.Bare(store.One<SiteSettings>()));
             app.MapPost("api/support/sitesettings", async (HttpRequest request) =>
             {
@@ -30,13 +37,35 @@ namespace api
                 store.SetOne(settings);
                 return Answer.Ok(settings);
             });
-            app.MapGet("api/support/statistic", () => Answer.Bare(store.One<ExchangeStatsView>()));
+            app.MapGet("api/support/statistic", () => Answer.Bare(Statistic(store.List<Exchange>())));
             app.MapGet("api/notifications", () => Answer.Bare(store.List<Notification>()));
             app.MapGet("api/notifications/forclient/{stamp}", (string stamp) =>
             {
                 var since = DateTime.ParseExact(stamp, "ddMMyyyyHHmmss", null);
                 return Answer.Bare(store.List<Notification>().Where(n => n.Created > since).ToList());
             });
+        }
+
+        /// <summary>
+        /// Turnover, profit and count of the exchanges started in each of the 24 hours up to the
+        /// newest one.
+        /// </summary>
+        static ExchangeStatsView Statistic(List<Exchange> exchanges)
+        {
+            var last = exchanges.Count == 0 ? DateTime.UtcNow : exchanges.Max(e => e.StartStamp);
+            var first = new DateTime(last.Year, last.Month, last.Day, last.Hour, 0, 0, DateTimeKind.Utc).AddHours(-23);
+            var stats = new ExchangeStatsView { stamps = new List<DateTime>(), costs = new List<int>(), profits = new List<int>(), counts = new List<int>() };
+            for (var hour = first; hour <= last; hour = hour.AddHours(1))
+            {
+                var inHour = exchanges.Where(e => e.StartStamp >= hour && e.StartStamp < hour.AddHours(1)).ToList();
+                stats.stamps.Add(hour);
+                stats.costs.Add((int)inHour.Sum(e => e.Profit?.ExchangeSource ?? 0));
+                stats.profits.Add((int)inHour.Sum(e => e.Profit?.ProfitSum ?? 0));
+                stats.counts.Add(inHour.Count);
+            }
+            stats.maxCost = stats.costs.Max();
+            stats.maxCount = stats.counts.Max();
+            return stats;
         }
     }
 }
