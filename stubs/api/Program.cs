@@ -23,6 +23,7 @@ namespace api
             var account = new Account(app.Configuration.GetSection("Manager"));
             app.MapAccount(account);
             app.MapSpace(store, account);
+            app.MapCommon(store);
             app.MapExchanges(store, account);
             app.MapTransfers(store, account);
             app.MapCurrencies(store, account);

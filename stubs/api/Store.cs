@@ -13,7 +13,8 @@ namespace api
 
         /// <summary>
         /// Each file holds an object whose keys are type names (as in src/shared) and whose values are
-        /// the records of that type, or a single record.
+        /// the records of that type, or a single record. Records of one type from several files are
+        /// joined.
         /// </summary>
         public static Store Load(string folder)
         {
@@ -22,7 +23,13 @@ namespace api
             {
                 var doc = JsonNode.Parse(File.ReadAllText(file)).AsObject();
                 foreach (var pair in doc)
-                    store.raw[pair.Key] = pair.Value?.DeepClone();
+                {
+                    if (store.raw.TryGetValue(pair.Key, out var known) && known is JsonArray records && pair.Value is JsonArray more)
+                        foreach (var record in more)
+                            records.Add(record?.DeepClone());
+                    else
+                        store.raw[pair.Key] = pair.Value?.DeepClone();
+                }
             }
             return store;
         }
