@@ -17,6 +17,7 @@ public class AuthPhotoPage : ComponentBase, IDisposable
     [Inject] private IJSRuntime jsRuntime { get; set; }
     [Inject] private LocalStorage storage { get; set; }
     [Inject] private IManagerRepository repository { get; set; }
+    [Inject] private HttpApiClient api { get; set; }
     [Parameter] public string id { get; set; }
     
     private AccountPhotosView accounts { get; set; }
@@ -87,12 +88,12 @@ public class AuthPhotoPage : ComponentBase, IDisposable
                 foreach (string image in line.Images)
                 {
                     builder.OpenElement(7, "a");
-                    builder.AddAttribute(8, "href", "/api/support/image/" + image);
+                    builder.AddAttribute(8, "href", api.BaseUrl + "api/support/image/" + image);
                     builder.AddAttribute(9, "target", "_blank");
                     builder.OpenElement(10, "img");
                     builder.AddAttribute(11, "class", "m-3");
                     builder.AddAttribute(12, "style", "max-width:90%;");
-                    builder.AddAttribute(13, "src", "/api/support/image/" + image);
+                    builder.AddAttribute(13, "src", api.BaseUrl + "api/support/image/" + image);
                     builder.CloseElement();
                     builder.CloseElement();
                 }
