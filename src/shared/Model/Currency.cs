@@ -79,7 +79,7 @@ namespace shared
         /// <summary>
         /// Extra account fields a new account of this currency starts with.
         /// </summary>
-        public List<AccountExtInfo> AccountExtInfoTemplate { get; set; }
+        public List<AccountExtInfo> AccountExtInfoTemplate { get; set; } = new List<AccountExtInfo>();
     }
 
     /// <summary>
