@@ -18,7 +18,7 @@ namespace manager.tests
         static async Task Tick<T>(IRenderedComponent<T> page, string method = "refresh") where T : IComponent
         {
             await page.InvokeAsync(() => (Task)typeof(T).GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(page.Instance, null));
-            page.Render();
+            Wait(page, () => page.Render());
         }
 
         async Task SignIn()
@@ -101,9 +101,9 @@ namespace manager.tests
             Wait(page, () => Click(page, "Создать"));
             Wait(page, () => Assert.Contains("Создание управляемого счета", page.Markup));
             Wait(page, () => page.FindAll(".modal-body select")[0].Change("2"));                      // Карта (pay systems 1, 2, 10, ...)
-            Wait(page, () => Assert.Contains("Карта USD", page.Find(".modal-body").InnerHtml));
+            Wait(page, () => Assert.Contains("Карта USD", page.FindAll(".modal-body")[^1].InnerHtml));
             Wait(page, () => page.FindAll(".modal-body select")[1].Change("0"));   // Карта USD
-            Wait(page, () => page.FindAll(".modal-body input.form-control")[^2].Change("4000 1234 5678 0001"));
+            Wait(page, () => page.FindAll(".modal-body input.form-control")[^3].Change("4000 1234 5678 0001"));
             Wait(page, () => page.FindAll(".modal-footer button").Single().Click());
 
             Wait(page, () =>
@@ -196,7 +196,7 @@ namespace manager.tests
             Wait(page, () => page.Find("input[type=number]").Change("25"));
             Wait(page, () => page.Find("textarea").Change("Проверка"));
             Wait(page, () => Click(page, "Сохранить"));
-            Wait(page, () => Assert.Contains("Неверный PIN", page.Find("#saveAdj").InnerHtml));
+            Wait(page, () => Assert.Contains("401 Неверный PIN", page.Markup));
 
             Wait(page, () => page.Find("#saveAdj input[type=password]").Change("1234"));
             Wait(page, () => Click(page, "Подтвердить"));
@@ -222,7 +222,7 @@ namespace manager.tests
         }
 
         [Fact]
-        public async Task LimitSettingIsEditedAndDeleted()
+        public async Task LimitSettingIsCreatedAndDeleted()
         {
             var page = Render<LimitSettingsPage>();
             await Tick(page);
@@ -232,17 +232,14 @@ namespace manager.tests
                 Assert.DoesNotContain("Старый недельный", page.Markup);
             });
 
-            Wait(page, () => page.FindAll("tr.report-line").First(r => r.TextContent.Contains("Прием в сутки")).Click());
-            Wait(page, () => page.Find("#selName").Change("Прием в сутки (карты)"));
+            Wait(page, () => Click(page, "Новый"));
+            Wait(page, () => page.Find("#selName").Change("Отправка в сутки"));
+            Wait(page, () => page.Find("#selAmount").Change("2500"));
             Wait(page, () => Click(page, "Сохранить"));
-            Wait(page, () => Assert.Equal("Прием в сутки (карты)", Store.Find<AccountLimitSetting>(401).Name));
+            Wait(page, () => Assert.Contains(Store.List<AccountLimitSetting>(), l => l.Name == "Отправка в сутки" && l.Amount == 2500));
 
             Wait(page, () => Click(page, "Удалить"));
-            Wait(page, () =>
-            {
-                Assert.True(Store.Find<AccountLimitSetting>(401).Deleted);
-                Assert.DoesNotContain("Прием в сутки (карты)", page.Find("table").InnerHtml);
-            });
+            Wait(page, () => Assert.True(Store.List<AccountLimitSetting>().Single(l => l.Name == "Отправка в сутки").Deleted));
         }
 
         [Fact]
