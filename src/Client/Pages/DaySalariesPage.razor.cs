@@ -8,8 +8,7 @@ namespace manager.client.Pages
     public partial class DaySalariesPage : ComponentBase, IDisposable
     {
         /// <summary>
-        /// Never assigned in this class, so the page title shows the default DateTime rather than
-        /// the requested date.
+        /// The requested day, read from the route for the page title.
         /// </summary>
         DateTime now;
         List<AccrualDividend>? Salary;
@@ -23,6 +22,7 @@ namespace manager.client.Pages
         {
             if (!string.IsNullOrWhiteSpace(date))
             {
+                DateTime.TryParse(date, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out now);
                 try
                 {
                     var res = await repository.DaySalaries(date);

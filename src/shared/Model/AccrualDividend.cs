@@ -46,11 +46,16 @@ namespace shared
     }
 
     /// <summary>
-    /// Kind of payout. A dividend is valued by its InSum, other kinds by their Sum.
+    /// Kind of payout. A dividend is valued by its InSum, other kinds by their Sum. Salaries have
+    /// their own day page, referral payouts their own detail list; dividends and other expenses
+    /// make up the other expenses.
     /// </summary>
     public enum AccrualTypes
     {
-        Dividend
+        Dividend,
+        Salary,
+        Referral,
+        Expense
     }
 
     public static class XAccrualTypes
@@ -64,6 +69,12 @@ namespace shared
             {
                 case AccrualTypes.Dividend:
                     return "Дивиденды";
+                case AccrualTypes.Salary:
+                    return "Зарплата";
+                case AccrualTypes.Referral:
+                    return "Реферальные выплаты";
+                case AccrualTypes.Expense:
+                    return "Прочие расходы";
                 default:
                     return type.ToString();
             }

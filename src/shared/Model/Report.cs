@@ -23,11 +23,13 @@ namespace shared
     }
 
     /// <summary>
-    /// Which report. Investment reports have their own page.
+    /// Which report. Investment reports have their own page; the others share the generic one.
     /// </summary>
     public enum ReportType
     {
-        invest
+        invest,
+        salaries,
+        costs
     }
 
     public class ReportColumn
