@@ -56,7 +56,12 @@ namespace api
 
             // Cost balances and profit calculations
             app.MapPost("api/costs/balances", async (HttpRequest request) =>
-                Answer.Ok((await Answer.Body<PFSTSettings>(request)).Apply(store.List<CostBalance>())));
+            {
+                var settings = await Answer.Body<PFSTSettings>(request);
+                var list = store.List<CostBalance>();
+                lock (list)
+                    return Answer.Ok(settings.Apply(list.ToList()));
+            });
             app.MapGet("api/costs/create", (int owner, int profit) =>
                 calculate(store, owner, profit, ObjectLinkTypes.ProfitСalculation, "Проведен", l => true));
             app.MapGet("api/costs/inventory", (int owner, int profit, CostCalculationTypes type) =>
