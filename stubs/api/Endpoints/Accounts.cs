@@ -171,6 +171,8 @@ namespace api
                 adj.CurrencyID = managed.Currency?.ID ?? adj.CurrencyID;
                 adj.PaySystemID = managed.Account.PaySystemID;
                 adj.OwnerID = managed.Account.ClientID;
+                // Made by the signed-in manager when the form did not know them yet.
+                adj.ManagerID ??= store.One<ManagerSettings>().Manager?.ID;
                 store.Save(strip(adj));
                 lock (managed)
                 {
