@@ -20,7 +20,6 @@ namespace manager.client.Pages
     using Microsoft.AspNetCore.Components.WebAssembly.Http;
     using Microsoft.Extensions.Configuration;
     using Microsoft.JSInterop;
-    using PfsTool;
     using shared;
     using templates;
     

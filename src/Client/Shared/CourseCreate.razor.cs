@@ -30,7 +30,7 @@ namespace manager.client.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            list = await repository.GetCurrencyList(cache:false);
+            list = await repository.GetCurrencyList(alltypes:false);
         }
         async Task create()
         {

@@ -1,5 +1,4 @@
 using System.Globalization;
-using manager.client.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -75,6 +75,11 @@ namespace shared
         public DateTime LastDirectToggle { get; set; }
         public bool DirectAutoToggle { get; set; }
         public DirectAutoToggleTypes DirectAutoToggleType { get; set; }
+        /// <summary>
+        /// Reason code of the last direction toggle; the currency list colours positive, zero and
+        /// negative codes apart.
+        /// </summary>
+        public int ReasonDirectToggle { get; set; }
 
         /// <summary>
         /// Extra account fields a new account of this currency starts with.
