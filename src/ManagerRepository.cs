@@ -971,7 +971,8 @@ public class ManagerRepository: IManagerRepository
             {
                 astr += "&end=" + end.ToString("o");
             }
-            return await http.GetAsyncApi<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>($"api/courses/bestreservehistory/?ticks={ticks}" + astr);
+            // The pairs are value tuples (fields Item1, Item2), which the JSON reader skips unless told to read fields.
+            return await http.GetAsyncApi<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>($"api/courses/bestreservehistory/?ticks={ticks}" + astr, new JsonSerializerOptions(http.Options) { IncludeFields = true });
         }
 
         /// <summary>

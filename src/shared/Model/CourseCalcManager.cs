@@ -18,6 +18,12 @@ namespace shared
         /// Profit at the leader's rate (a fraction).
         /// </summary>
         public decimal LiderProfit { get; set; }
+        /// <summary>
+        /// Profit (a fraction) of the new factor at the current price and at the cost price of the
+        /// destination; the list orders by them ("% Р", "% Ф").
+        /// </summary>
+        public decimal CalcProfit { get; set; }
+        public decimal NewProfit { get; set; }
         public bool BlackedPresent { get; set; }
         /// <summary>
         /// The course's current direction.
