@@ -48,3 +48,76 @@ window.JsFunctions = {
         return true;
     }
 };
+
+// Course history chart (CoursePage): plain canvas drawing, one line of the course's values over
+// its time labels, captioned label_zero, and, when given, a dashed reference line at the zero-profit
+// course (zero_values: [{x: label, y: value}]).
+window.JsFunctions.charts = {};
+window.JsFunctions.ShowCourseHistoryChart = function (canvasId, labels, values, label_zero, zero_values) {
+    var canvas = document.getElementById(canvasId);
+    if (!canvas || !canvas.getContext) return false;
+    var width = canvas.clientWidth || canvas.width;
+    canvas.width = width;
+    var height = canvas.height;
+    var ctx = canvas.getContext("2d");
+    ctx.clearRect(0, 0, width, height);
+    labels = labels || [];
+    values = values || [];
+    var zero = zero_values || [];
+    var all = values.concat(zero.map(function (p) { return p.y; }));
+    if (all.length === 0) return true;
+    var min = Math.min.apply(null, all), max = Math.max.apply(null, all);
+    if (max === min) { max += 1; min -= 1; }
+    var pad = (max - min) * 0.1; max += pad; min -= pad;
+    var left = 70, right = 10, top = 16, bottom = 22;
+    var plotW = width - left - right, plotH = height - top - bottom;
+    var count = Math.max(labels.length, values.length);
+    var xOf = function (i) { return left + (count <= 1 ? plotW / 2 : plotW * i / (count - 1)); };
+    var yOf = function (v) { return top + plotH * (max - v) / (max - min); };
+    ctx.font = "10px sans-serif";
+    ctx.strokeStyle = "#888";
+    ctx.fillStyle = "#555";
+    ctx.lineWidth = 1;
+    ctx.beginPath();
+    ctx.moveTo(left, top); ctx.lineTo(left, top + plotH); ctx.lineTo(left + plotW, top + plotH);
+    ctx.stroke();
+    ctx.textAlign = "right";
+    ctx.textBaseline = "middle";
+    for (var t = 0; t <= 4; t++) {
+        var v = min + (max - min) * t / 4;
+        ctx.fillText(Number(v.toPrecision(6)).toString(), left - 4, yOf(v));
+    }
+    ctx.textAlign = "center";
+    ctx.textBaseline = "top";
+    var every = Math.max(1, Math.ceil(count / Math.max(1, Math.floor(plotW / 70))));
+    for (var i = 0; i < labels.length; i += every)
+        ctx.fillText(labels[i], xOf(i), top + plotH + 4);
+    ctx.strokeStyle = "rgba(54, 162, 235, 1)";
+    ctx.lineWidth = 2;
+    ctx.beginPath();
+    values.forEach(function (v, i) { if (i === 0) ctx.moveTo(xOf(i), yOf(v)); else ctx.lineTo(xOf(i), yOf(v)); });
+    ctx.stroke();
+    if (zero.length > 0) {
+        ctx.strokeStyle = "rgba(255, 99, 132, 1)";
+        ctx.setLineDash([6, 4]);
+        ctx.beginPath();
+        zero.forEach(function (p, i) {
+            var at = labels.indexOf(p.x);
+            var x = at >= 0 ? xOf(at) : (i === 0 ? left : left + plotW);
+            if (i === 0) ctx.moveTo(x, yOf(p.y)); else ctx.lineTo(x, yOf(p.y));
+        });
+        ctx.stroke();
+        ctx.setLineDash([]);
+    }
+    ctx.textAlign = "left";
+    ctx.fillStyle = "rgba(54, 162, 235, 1)";
+    if (label_zero) ctx.fillText(label_zero, left + 6, 2);
+    window.JsFunctions.charts[canvasId] = true;
+    return true;
+};
+window.JsFunctions.disposeChart = function (canvasId) {
+    var canvas = document.getElementById(canvasId);
+    if (canvas && canvas.getContext) canvas.getContext("2d").clearRect(0, 0, canvas.width, canvas.height);
+    delete window.JsFunctions.charts[canvasId];
+    return true;
+};
