@@ -37,6 +37,9 @@ namespace api
         public static void MapCurrencies(this WebApplication app, Store store, Account account)
         {
             var rates = new CourseRates(store);
+            // The currency pages read each currency's pay system from the currency itself.
+            foreach (var c in store.List<Currency>())
+                c.PaySystem ??= store.Find<PaySysInfo>((long)c.PaySystemID);
 
             app.MapGet("api/currency/actual", () =>
                 Answer.Bare(store.List<CurInfo>().Select(i => rates.Info(i.Currency.ID)).Where(i => i != null).ToList()));
@@ -352,9 +355,10 @@ namespace api
             return c;
         }
 
-        /// <summary>Where a reserve stands against the currency's levels.</summary>
+        /// <summary>Where a reserve stands against the currency's levels; one without levels (the base unit) counts as enough.</summary>
         public static ReserveState State(decimal reserve, Currency c)
         {
+            if (c.OverBalance == 0 && c.MaxBalance == 0 && c.MinBalance == 0) return ReserveState.StateEnough;
             if (reserve < c.MinBalance) return ReserveState.StateCriticalLow;
             if (reserve < c.TargetBalance) return ReserveState.StateLow;
             if (reserve < c.MaxBalance) return ReserveState.StateEnough;
