@@ -56,7 +56,7 @@ window.JsFunctions.charts = {};
 window.JsFunctions.ShowCourseHistoryChart = function (canvasId, labels, values, label_zero, zero_values) {
     var canvas = document.getElementById(canvasId);
     if (!canvas || !canvas.getContext) return false;
-    var width = canvas.clientWidth || canvas.width;
+    var width = (canvas.parentElement && canvas.parentElement.clientWidth) || canvas.clientWidth || canvas.width;
     canvas.width = width;
     var height = canvas.height;
     var ctx = canvas.getContext("2d");

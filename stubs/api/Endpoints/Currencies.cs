@@ -369,18 +369,18 @@ namespace api
         /// <summary>The currency's reserves and prices; with flows, its exchange flows too.</summary>
         public CurInfo Info(CurrencyIds id, bool flows = false)
         {
-            var info = store.List<CurInfo>().FirstOrDefault(i => i.Currency?.ID == id);
+            var stored = store.List<CurInfo>().FirstOrDefault(i => i.Currency?.ID == id);
             var c = currency(id);
-            if (info == null || c == null)
+            if (stored == null || c == null)
                 return null;
+            // A copy: requests with and without flows run side by side.
+            var info = Json.Read<CurInfo>(Json.Write(stored));
             info.Currency = c;
             if (info.PriceCurrency != null)
                 info.PriceCurrency = currency(info.PriceCurrency.ID);
             info.ReserveState = State(info.ReserveAll, c);
             info.ReserveStateReceive = State(info.ReserveReceive, c);
             info.ReserveStateSend = State(info.ReserveSend, c);
-            info.InFlow = info.OutFlow = null;
-            info.InFlowSum = info.OutFlowSum = null;
             if (flows)
             {
                 info.InFlow = Flows(store.List<CurrencyFlow>().Where(f => f.OutCurrencyID == id), info);
