@@ -249,7 +249,8 @@ namespace api
             {
                 var slots = Slots(start, end, ticks);
                 var history = new Dictionary<CurrencyIds, object>();
-                foreach (var info in store.List<CurInfo>().Select(i => rates.Info(i.Currency.ID)).Where(i => i != null && !i.Currency.BaseCurrencyID.HasValue))
+                var unit = store.One<ManagerSettings>().BaseCurrency?.ID;
+                foreach (var info in store.List<CurInfo>().Select(i => rates.Info(i.Currency.ID)).Where(i => i != null && i.Currency.ID != unit && !i.Currency.BaseCurrencyID.HasValue))
                 {
                     var buys = store.List<CurrencyBuy>().Where(b => b.CurrencyID == info.Currency.ID).ToList();
                     // The value tuple (Currency, lines) the client reads, written by its field names.
