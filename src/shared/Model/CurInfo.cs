@@ -50,12 +50,14 @@ namespace shared
         public int OutAccounts { get; set; }
 
         /// <summary>
-        /// Currencies exchanged into this one, and the totals over them.
+        /// Exchanges paid in with this currency (their InCurrency), a line per currency given out
+        /// for it, and the totals over them.
         /// </summary>
         public List<CurrencyFlow> InFlow { get; set; }
         public CurrencyFlow InFlowSum { get; set; }
         /// <summary>
-        /// Currencies this one was exchanged into, and the totals over them.
+        /// Exchanges paid out in this currency (their OutCurrency), a line per currency paid in,
+        /// and the totals over them.
         /// </summary>
         public List<CurrencyFlow> OutFlow { get; set; }
         public CurrencyFlow OutFlowSum { get; set; }

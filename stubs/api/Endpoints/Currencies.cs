@@ -384,9 +384,10 @@ namespace api
             info.ReserveStateSend = State(info.ReserveSend, c);
             if (flows)
             {
-                info.InFlow = Flows(store.List<CurrencyFlow>().Where(f => f.OutCurrencyID == id), info);
+                // In: the currency came in (a flow's In side); out: it went out (its Out side).
+                info.InFlow = Flows(store.List<CurrencyFlow>().Where(f => f.InCurrencyID == id), info);
                 info.InFlowSum = Total(info.InFlow);
-                info.OutFlow = Flows(store.List<CurrencyFlow>().Where(f => f.InCurrencyID == id), info);
+                info.OutFlow = Flows(store.List<CurrencyFlow>().Where(f => f.OutCurrencyID == id), info);
                 info.OutFlowSum = Total(info.OutFlow);
             }
             return info;
