@@ -11,7 +11,7 @@ namespace manager.client.Pages
     /// Diagnostic page that logs lifecycle calls and calls back into the browser history.
     /// </summary>
     [Route("/test")]
-    public class TestPage : ComponentBase
+    public partial class TestPage : ComponentBase
     {
         [Inject]
         private IJSRuntime? jsRuntime { get; set; }

@@ -46,5 +46,22 @@ window.JsFunctions = {
         if (!("Notification" in window) || Notification.permission !== "granted") return false;
         new Notification(title, { body: options.body, tag: options.tag });
         return true;
+    },
+    // The page text editor: the element itself made editable (HTML in, HTML out).
+    ckEditor: function (selector) {
+        var el = document.querySelector(selector);
+        if (!el) return;
+        el.contentEditable = "true";
+        el.classList.add("form-control");
+        el.style.minHeight = "300px";
+        el.style.height = "auto";
+        el.style.overflowY = "auto";
+        JsFunctions.editor = el;
+    },
+    ckEditorGetContent: function () {
+        return JsFunctions.editor ? JsFunctions.editor.innerHTML : "";
+    },
+    ckEditorSetContent: function (content) {
+        if (JsFunctions.editor) JsFunctions.editor.innerHTML = content || "";
     }
 };
