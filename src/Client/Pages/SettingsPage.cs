@@ -168,9 +168,8 @@ public class SettingsPage : ComponentBase
     private CurrencyIds displayCurrency
     {
         get => storage?.Settings?.DisplayBaseCurrency?.ID??0;
-        // The setter blocks on the async save with Wait(); the bound select calls it on every
-        // change.
-        set => setDisplayCurrency(value).Wait();
+        // The bound select calls it on every change; the save runs on and re-renders when done.
+        set => _ = setDisplayCurrency(value);
     }
 
     private String? version
