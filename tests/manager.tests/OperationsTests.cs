@@ -43,7 +43,7 @@ namespace manager.tests
             Assert.Contains("+7 900 000-00-01", page.Markup);
 
             // Only values CurrencyIds names can be bound (see the report): "Не выбрана" is 0.
-            page.Find("select").Change("0");
+            await page.InvokeAsync(() => page.Find("select").Change("0"));
 
             page.WaitForAssertion(() => Assert.Equal(0, Store.One<ManagerSettings>().Settings["DisplayBaseCurrency"].IntValue), Timeout);
         }
@@ -105,16 +105,16 @@ namespace manager.tests
             page.WaitForAssertion(() => Assert.Contains("Правила", page.Markup), Timeout);
             Assert.Contains("Вопросы", page.Markup);
 
-            page.FindAll("tbody tr").First(r => r.TextContent.Contains("rules")).Click();
+            Click(page, () => page.FindAll("tbody tr").First(r => r.TextContent.Contains("rules")));
             page.WaitForAssertion(() => Assert.Contains("Правила обмена", page.Markup), Timeout);
             Assert.Contains(JSInterop.Invocations, i => i.Identifier == "JsFunctions.ckEditorSetContent" && (string)i.Arguments[0] == "<p>Обмен выполняется после поступления средств.</p>");
 
-            page.FindAll("textarea").Single().Change("Правила обмена валют");
-            page.FindAll("button").First(b => b.TextContent == "Сохранить").Click();
+            page.InvokeAsync(() => page.FindAll("textarea").Single().Change("Правила обмена валют")).GetAwaiter().GetResult();
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Сохранить"));
             page.WaitForAssertion(() => Assert.Equal("<p>Новые правила</p>", Store.List<InfoPage>().Single(p => p.ID == "rules").Text), Timeout);
             Assert.Equal("Правила обмена валют", Store.List<InfoPage>().Single(p => p.ID == "rules").Name);
 
-            page.FindAll("button").First(b => b.TextContent == "Удалить").Click();
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Удалить"));
             page.WaitForAssertion(() => Assert.DoesNotContain(Store.List<InfoPage>(), p => p.ID == "rules"), Timeout);
         }
 
@@ -123,8 +123,8 @@ namespace manager.tests
         {
             var page = Render<InfoPagesPage>();
             page.WaitForAssertion(() => Assert.Contains("Правила", page.Markup), Timeout);
-            page.FindAll("button").First(b => b.TextContent == "Новая").Click();
-            page.FindAll("button").First(b => b.TextContent == "Сохранить").Click();
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Новая"));
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Сохранить"));
 
             page.WaitForAssertion(() => Assert.Contains("Не указан ID страницы", page.Markup), Timeout);
             Assert.Equal(3, Store.List<InfoPage>().Count);
@@ -135,21 +135,21 @@ namespace manager.tests
         {
             var page = Render<WorkShiftPage>();
             page.WaitForAssertion(() => Assert.Contains("Ольга (оператор)", page.Find("#ShedulesTable").TextContent), Timeout);
-            Assert.Contains("Дежурные по выходным", page.Markup);
+            page.WaitForAssertion(() => Assert.Contains("Дежурные по выходным", page.Markup), Timeout);
 
-            page.FindAll("li.list-group-item").First(li => li.TextContent.Contains("Операторы поддержки")).Click();
-            page.WaitForAssertion(() => Assert.Contains("Дневная", page.Markup), Timeout);
+            Click(page, () => page.FindAll("li.list-group-item").First(li => li.TextContent.Contains("Операторы поддержки")));
+            page.WaitForAssertion(() => Assert.Contains("Состав смен", page.Markup), Timeout);
             // The fill runs from today to tomorrow: one cycle of the day and the night shift.
-            page.FindAll("button").First(b => b.TextContent == "Выполнить заполнение графика").Click();
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Выполнить заполнение графика"));
             var today = templates.Time.Now.Date;
             page.WaitForAssertion(() => Assert.Equal(2, Store.List<WorkShiftShedule>().Count(s => s.WorkShiftGroupID == 701 && s.Begin >= today && s.Begin < today.AddDays(1))), Timeout);
             Assert.Contains(Store.List<WorkShiftShedule>(), s => s.Begin == today && s.Client?.Name == "Manager" && s.WorkShift.Name == "Дневная");
 
             // A new shift starts where the latest one ends (12:00 + 12:00) and is as long as the first.
-            page.FindAll("button").First(b => b.TextContent == "Добавить смену").Click();
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Добавить смену"));
             Assert.Contains(page.FindAll("input[aria-label=Сдвиг]"), i => i.GetAttribute("value") == "24:00");
-            page.FindAll("input[aria-label=Наименование]").Last().Change("Вечерняя");
-            page.FindAll("button").First(b => b.TextContent == "Сохранить").Click();
+            page.InvokeAsync(() => page.FindAll("input[aria-label=Наименование]").Last().Change("Вечерняя")).GetAwaiter().GetResult();
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Сохранить"));
             page.WaitForAssertion(() => Assert.Equal("Вечерняя", Store.Find<WorkShiftGroup>(701).Shifts.Last().Name), Timeout);
             Assert.Equal(TimeSpan.FromHours(24), Store.Find<WorkShiftGroup>(701).Shifts.Last().Shift);
         }
@@ -159,17 +159,17 @@ namespace manager.tests
         {
             var page = Render<WorkShiftPage>();
             page.WaitForAssertion(() => Assert.Contains("Дежурные по выходным", page.Markup), Timeout);
+            page.WaitForAssertion(() => Assert.Contains("Сутки", page.Find("#ShedulesTable").TextContent), Timeout);
 
-            page.FindAll("button").First(b => b.TextContent == "Создать").Click();
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Создать"));
             page.WaitForAssertion(() => Assert.Contains(Store.List<WorkShiftGroup>(), g => g.Name == "Новая группа"), Timeout);
 
-            var line = page.FindAll("#ShedulesTable tbody tr").First(r => r.TextContent.Contains("Сутки"));
-            line.QuerySelector("button").Click();
+            Click(page, () => page.FindAll("#ShedulesTable tbody tr").First(r => r.TextContent.Contains("Сутки")).QuerySelector("button"));
             page.WaitForAssertion(() => Assert.DoesNotContain(Store.List<WorkShiftShedule>(), s => s.WorkShiftGroupID == 702), Timeout);
 
-            page.FindAll("li.list-group-item").First(li => li.TextContent.Contains("Дежурные по выходным")).Click();
-            page.WaitForAssertion(() => Assert.Contains("Сутки", page.Markup), Timeout);
-            page.FindAll("button").First(b => b.TextContent == "Удалить").Click();
+            Click(page, () => page.FindAll("li.list-group-item").First(li => li.TextContent.Contains("Дежурные по выходным")));
+            page.WaitForAssertion(() => Assert.Contains("Состав смен", page.Markup), Timeout);
+            Click(page, () => page.FindAll("button").First(b => b.TextContent == "Удалить"));
             page.WaitForAssertion(() => Assert.Null(Store.Find<WorkShiftGroup>(702)), Timeout);
         }
 
