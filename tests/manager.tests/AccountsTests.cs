@@ -319,6 +319,7 @@ namespace manager.tests
         public async Task ActualPriceComesFromTheCurrencyInfo()
         {
             Assert.Equal(1, (await Repository.GetActualCurrencyPrice((CurrencyIds)1)).Value.Sum);
+            Store.List<CurInfo>().RemoveAll(c => c.Currency?.ID == (CurrencyIds)2);
             Assert.Equal(404, (await Repository.GetActualCurrencyPrice((CurrencyIds)2)).Code);
 
             Store.List<CurInfo>().Add(new CurInfo { Currency = Store.Find<Currency>(2), Price = 0.75m });
