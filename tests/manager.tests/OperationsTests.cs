@@ -42,10 +42,10 @@ namespace manager.tests
             Assert.Contains("SupportPhone", page.Markup);
             Assert.Contains("+7 900 000-00-01", page.Markup);
 
-            // Only values CurrencyIds names can be bound (see the report): "Не выбрана" is 0.
-            await page.InvokeAsync(() => page.Find("select").Change("0"));
+            await page.InvokeAsync(() => page.Find("select").Change("EUR"));
 
-            page.WaitForAssertion(() => Assert.Equal(0, Store.One<ManagerSettings>().Settings["DisplayBaseCurrency"].IntValue), Timeout);
+            page.WaitForAssertion(() => Assert.Equal(3, Store.One<ManagerSettings>().Settings["DisplayBaseCurrency"].IntValue), Timeout);
+            Assert.Equal(CurrencyIds.EUR, Store.One<ManagerSettings>().DisplayBaseCurrency.ID);
         }
 
         [Fact]

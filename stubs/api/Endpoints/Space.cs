@@ -27,7 +27,16 @@ namespace api
                 var setting = await Answer.Body<Settings>(request);
                 var settings = store.One<ManagerSettings>();
                 lock (settings)
+                {
                     (settings.Settings ??= new Dictionary<string, Settings>())[setting.ID] = setting;
+                    if (setting.ID == "DisplayBaseCurrency")
+                    {
+                        var id = (CurrencyIds)(setting.IntValue ?? 0);
+                        settings.DisplayBaseCurrency = store.List<Currency>().FirstOrDefault(c => c.ID == id) ?? settings.BaseCurrency;
+                        settings.DisplayBaseCurrencyPrice = id == settings.BaseCurrency?.ID ? 1
+                            : store.List<CurInfo>().FirstOrDefault(c => c.Currency?.ID == id)?.Price ?? 1;
+                    }
+                }
                 return Answer.Ok(setting);
             });
             app.MapGet("api/support/sitesettings", () => Answer.Bare(store.One<SiteSettings>()));
