@@ -7,7 +7,6 @@ namespace manager.client.Shared
     using Microsoft.AspNetCore.Components.Rendering;
     using Microsoft.AspNetCore.Components.Web;
     using shared;
-    using shared.View;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
