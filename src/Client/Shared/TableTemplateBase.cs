@@ -230,8 +230,11 @@ namespace manager.client.Shared
             {
                 Settings.PageSize = PageSize;
                 Settings.Paged = Paged;
-                Settings.TreeFilter = TreeFilter;
             }
+            // The page's fixed filter always comes from the parameter: a saved table may have been
+            // stored by another page showing the same list (e.g. all transfers and those of a task).
+            if (Settings != null)
+                Settings.TreeFilter = TreeFilter;
 
             if (!string.IsNullOrWhiteSpace(PageSizes))
             {
