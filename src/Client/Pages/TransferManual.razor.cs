@@ -63,21 +63,20 @@ namespace manager.client.Pages
                 content.OpenElement(205, "p");
                 content.AddAttribute(206, "class", "dlg-main");
                 content.AddMarkupContent(207, "Для задачи: ");
-                // This content reads task and transfer when the dialog renders, so both must be
-                // set by OnInitialized.
-                content.AddContent(208, task.ID);
+                // Without a task handed over (the page opened directly) the dialog renders empty.
+                content.AddContent(208, task?.ID);
                 content.CloseElement();
                 content.AddMarkupContent(209, "\n        ");
                 content.OpenElement(210, "p");
                 content.AddAttribute(211, "class", "dlg-desc");
                 content.AddMarkupContent(212, "Операция: ");
-                content.AddContent(213, transfer.OperationID);
+                content.AddContent(213, transfer?.OperationID);
                 content.CloseElement();
                 content.AddMarkupContent(214, "\n        ");
                 content.OpenElement(215, "p");
                 content.AddAttribute(216, "class", "dlg-desc");
                 content.AddMarkupContent(217, "Сумма: ");
-                content.AddContent(218, transfer.SumDest);
+                content.AddContent(218, transfer?.SumDest);
                 content.CloseElement();
             }));
             builder.AddComponentReferenceCapture(219, value => transferUpdatePIN = (DialogPIN)value);
@@ -97,7 +96,7 @@ namespace manager.client.Pages
                 content.OpenElement(227, "p");
                 content.AddAttribute(228, "class", "dlg-main");
                 content.AddMarkupContent(229, "Для задачи: ");
-                content.AddContent(230, task.ID);
+                content.AddContent(230, task?.ID);
                 content.CloseElement();
             }));
             builder.AddComponentReferenceCapture(231, value => cancelPIN = (DialogPIN)value);
