@@ -3,21 +3,19 @@ using System.Text;
 
 namespace templates
 {
-    /// <summary>
-    /// Text of an exception for the log: its message and the messages of its inner exceptions,
-    /// then the stack trace of the outermost one.
-    /// </summary>
+    /// <summary>Helpers for exceptions shown or logged by the pages.</summary>
     public static class XException
     {
+        /// <summary>
+        /// The message of the exception and of each inner one, then the stack trace of the
+        /// outermost, for the console log.
+        /// </summary>
         public static string MessageTrace(Exception exception)
         {
-            if (exception == null)
-                return string.Empty;
-            var text = new StringBuilder(exception.Message);
-            for (var inner = exception.InnerException; inner != null; inner = inner.InnerException)
-                text.Append(" -> ").Append(inner.Message);
-            if (!string.IsNullOrEmpty(exception.StackTrace))
-                text.AppendLine().Append(exception.StackTrace);
+            var text = new StringBuilder();
+            for (var e = exception; e != null; e = e.InnerException)
+                text.AppendLine(e.GetType().Name + ": " + e.Message);
+            text.Append(exception?.StackTrace);
             return text.ToString();
         }
     }
