@@ -205,7 +205,7 @@ namespace manager.tests
         public async Task TaskPageShowsTheTaskAndChangesItsStateWithThePin()
         {
             var page = await TaskPageFor(202);
-            Assert.Contains("2202 2000 0000 0207", page.Markup);
+            Assert.Contains("2202 2000 0000 0208", page.Markup);
             Assert.Contains("2202 2000 0000 0206", page.Markup);
             Assert.Contains("Сумма блокирована", page.Markup);
             Assert.Contains("Выплата клиенту", page.Markup);
@@ -253,13 +253,12 @@ namespace manager.tests
         {
             var page = await TaskPageFor(202);
             Act(() => page.Find("span.oi-pencil[title='Сменить счет']").Click());
-            Wait(page, () => Assert.Contains("Карта RUB оператора", page.Markup));
-            Assert.Contains("Карта RUB основная", page.Markup);
+            Wait(page, () => Assert.Contains("5555 4444 3333 0402", page.Markup));
 
-            Act(() => page.FindAll("div.border.rounded").First(d => d.TextContent.Contains("Карта RUB оператора")).Click());
+            Act(() => page.FindAll("div.border.rounded").First(d => d.TextContent.Contains("5555 4444 3333 0402")).Click());
             Act(() => page.FindAll("button").First(b => b.TextContent == "Изменить").Click());
             EnterPin(page, "ChangeSourceManPIN", Pin);
-            Wait(page, () => Assert.Equal(208, StoredTask(202).SourceID));
+            Wait(page, () => Assert.Equal(402, StoredTask(202).SourceID));
         }
 
         [Fact]

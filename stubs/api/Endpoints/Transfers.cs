@@ -310,7 +310,7 @@ namespace api
         static PaySysManagedAccount FullManaged(Store store, PaySysManagedAccount stored)
         {
             var managed = Copy(stored);
-            managed.Account = AccountOf(store, managed.Account?.ID) ?? managed.Account;
+            managed.Account = AccountOf(store, managed.Account?.ID ?? managed.ID) ?? managed.Account;
             managed.PaySystem = managed.Account?.PaySystem ?? managed.PaySystem;
             managed.Currency = managed.Account?.Currency ?? managed.Currency;
             managed.Creds = store.Find<PaySysCreds>(managed.CredsID) ?? managed.Creds;
