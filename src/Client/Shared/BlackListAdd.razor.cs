@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Components;
 using DevExpress.Blazor;
 using manager.client.Templates;
 using Microsoft.AspNetCore.Components;

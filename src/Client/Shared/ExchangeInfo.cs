@@ -151,9 +151,9 @@ namespace manager.client.Shared
         {
             try
             {
-                // The PIN goes along as the state-change attribute. A failed lock result is handed
+                // The PIN goes along with the state change. A failed lock result is handed
                 // back to the dialog unchanged, so the dialog can show its code and message.
-                var resultLock = await repository.TaskChangeState(sendingTask.ID, TransferTaskStates.lockedForSender, attr: pin);
+                var resultLock = await repository.TaskChangeState(sendingTask.ID, TransferTaskStates.lockedForSender, pin: pin);
                 if (resultLock.Success)
                 {
                     // ExchangeID.Value throws if the task has no exchange ID. Any such exception

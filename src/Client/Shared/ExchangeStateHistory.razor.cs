@@ -4,7 +4,7 @@ using System.Net.Http.Json;
 
 namespace manager.client.Shared;
 
-public partial class ExchangeStateHistory
+public partial class ExchangeStateHistory : ComponentBase
 {
     [Parameter] public Exchange Exchange { get; set; }
 

@@ -4,7 +4,7 @@ using System.Net.Http.Json;
 
 namespace manager.client.Shared;
 
-public partial class FeeView
+public partial class FeeView : ComponentBase
 {
     [Parameter] public decimal? Amount { get; set; }
     [Parameter] public Currency Currency { get; set; }

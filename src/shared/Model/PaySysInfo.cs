@@ -3,10 +3,8 @@ namespace shared
     /// <summary>
     /// A payment system.
     /// </summary>
-    public class PaySysInfo
+    public class PaySysInfo : ReferenceNamedObject<PaySystemIds>
     {
-        public PaySystemIds ID { get; set; }
-        public string Name { get; set; }
         public string SmallName { get; set; }
         public string LongName { get; set; }
         public string AdminName { get; set; }
