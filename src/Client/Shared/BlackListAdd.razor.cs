@@ -206,9 +206,9 @@ namespace manager.client.Shared
         public async Task Open(string action = "add")
         {
             visible = true;
-            // Before the popup body has rendered, the tabs reference is not captured yet. In that
-            // case only visible is set: no tab is selected and this method does not call
-            // StateHasChanged.
+            // Drawing the popup first captures the tabs reference, so the first Open can select a
+            // tab too (the caller's redraw does not redraw this component).
+            await InvokeAsync(() => StateHasChanged());
             if (tabs is null)
                 return;
 
