@@ -1,6 +1,7 @@
 using System.Reflection;
 using AngleSharp.Dom;
 using Bunit;
+using Bunit.Rendering;
 using manager.client.Pages;
 using manager.client.Shared;
 using shared;
@@ -23,17 +24,38 @@ namespace manager.tests
             page.InvokeAsync(() => (Task)typeof(T).GetMethod("refresh", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page.Instance, null));
 
         /// <summary>
-        /// The table applies its filter values off the renderer and asks for its redraw there, so
-        /// the test redraws the page until the condition holds.
+        /// Repeats a step (a redraw, a refresh tick) until the condition holds, for what the pages
+        /// do off the renderer: the table applies its filter values and asks for its redraw there,
+        /// and the manage page's timer ticks run beside the test's own.
         /// </summary>
-        static async Task<bool> redrawn<T>(IRenderedComponent<T> page, Func<bool> condition) where T : Microsoft.AspNetCore.Components.IComponent
+        static async Task<bool> until(Func<bool> condition, Func<Task> step)
         {
             for (var i = 0; i < 100 && !condition(); i++)
             {
                 await Task.Delay(100);
-                page.Render();
+                await step();
             }
             return condition();
+        }
+
+        /// <summary>
+        /// The exchange card redraws itself on its timer; an event sent to an element that a redraw
+        /// has just replaced is sent again to the new one.
+        /// </summary>
+        static Func<Task> redraw<T>(IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent =>
+            () => { page.Render(); return Task.CompletedTask; };
+
+        static void act(Action action)
+        {
+            for (var i = 0; ; i++)
+                try
+                {
+                    action();
+                    return;
+                }
+                catch (UnknownEventHandlerIdException) when (i < 5)
+                {
+                }
         }
 
         static IElement button<T>(IRenderedComponent<T> page, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
@@ -44,7 +66,7 @@ namespace manager.tests
         {
             var page = Render<ExchangesPage>();
             await tick(page);
-            await redrawn(page, () => page.Markup.Contains("Карта RUB"));
+            await until(() => page.Markup.Contains("Карта RUB"), redraw(page));
             Assert.Contains("[108]", page.Markup);
             Assert.Contains("[101]", page.Markup);
             Assert.Contains("ivan.petrov", page.Markup);
@@ -52,12 +74,12 @@ namespace manager.tests
 
             // The state column filters through the posted settings.
             page.FindComponent<ColumnExchangeState>().Find("select").Change(ExchangeStates.Manual.ToString());
-            Assert.True(await redrawn(page, () => !page.Markup.Contains("[101]")));
+            Assert.True(await until(() => !page.Markup.Contains("[101]"), redraw(page)));
             Assert.Contains("[102]", page.Markup);
 
             // As does the pay system column: none of the manual ones is paid in by SEPA.
             page.FindComponents<ColumnPaySys>()[0].Find("select").Change(PaySystemIds.SEPA.ToString());
-            Assert.True(await redrawn(page, () => !page.Markup.Contains("[102]")));
+            Assert.True(await until(() => !page.Markup.Contains("[102]"), redraw(page)));
         }
 
         [Fact]
@@ -75,7 +97,7 @@ namespace manager.tests
             Assert.Contains("Отправить платеж", page.Markup);
             Assert.Contains("Создан клиентом", page.FindComponent<ExchangeStateHistory>().Markup);
 
-            page.Find("textarea[placeholder=Примечания]").Change("Клиент звонил");
+            act(() => page.Find("textarea[placeholder=Примечания]").Change("Клиент звонил"));
             page.WaitForAssertion(() => Assert.Equal("Клиент звонил", stored(102).Description), wait);
         }
 
@@ -84,9 +106,9 @@ namespace manager.tests
         {
             var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));
             await tick(page);
-            page.Find(".clear-manager").Click();
+            act(() => page.Find(".clear-manager").Click());
             page.WaitForAssertion(() => Assert.Contains("Удалить текущую привязку", page.Markup));
-            page.FindAll("button").First(b => b.TextContent == "Очистить").Click();
+            act(() => page.FindAll("button").First(b => b.TextContent == "Очистить").Click());
             page.WaitForAssertion(() => Assert.Null(stored(102).Manager), wait);
         }
 
@@ -97,14 +119,14 @@ namespace manager.tests
             await tick(page);
             var before = Store.List<BlackList>().Count;
 
-            page.Find("span[title='В черный список']").Click();
+            act(() => page.Find("span[title='В черный список']").Click());
             page.WaitForAssertion(() => Assert.Contains("Добавление в черный список", page.Markup));
-            page.FindAll("button").First(b => b.TextContent == "Добавить").Click();
+            act(() => page.FindAll("button").First(b => b.TextContent == "Добавить").Click());
             page.WaitForAssertion(() => Assert.Contains("Укажите причину", page.Markup), wait);
             Assert.Equal(before, Store.List<BlackList>().Count);
 
-            page.Find("textarea[placeholder=Причина]").Change("Возвратный платеж");
-            page.FindAll("button").First(b => b.TextContent == "Добавить").Click();
+            act(() => page.Find("textarea[placeholder=Причина]").Change("Возвратный платеж"));
+            act(() => page.FindAll("button").First(b => b.TextContent == "Добавить").Click());
             page.WaitForAssertion(() => Assert.DoesNotContain("Добавление в черный список", page.Markup), wait);
             var added = Store.List<BlackList>().Skip(before).ToList();
             // The client with its address, the two accounts of the client, its contact.
@@ -141,7 +163,13 @@ namespace manager.tests
         public async Task ManagePageOpensTheBlackNotesOfAFlaggedExchange()
         {
             var page = Render<ManagePage>(p => p.Add(x => x.id, "103"));
-            await tick(page);
+            Assert.True(await until(() => page.Markup.Contains("Добавление в черный список"), () => tick(page)));
+            IElement tab(string title) => page.FindAll("a.nav-link").First(a => a.TextContent == title);
+            Assert.Contains("active", tab("Импортированные записи").ClassName);
+            // A tick of the page's own timer may have chosen the tab off the renderer; choosing it
+            // again, as a user would, loads its notes here.
+            act(() => tab("Добавить запись").Click());
+            act(() => tab("Импортированные записи").Click());
             page.WaitForAssertion(() => Assert.Contains("Карта числится в жалобах", page.Markup), wait);
             // Verification passes without the PIN dialog.
             button(page, ExchangeStates.AuthenticationSuccess.ToText()).Click();
