@@ -35,6 +35,8 @@ window.JsFunctions = {
     },
     stringify: function (obj, selector) {
         var el = document.querySelector(selector);
+        // The link page passes the object as the JSON text the API answered: read it first.
+        if (typeof obj === "string") { try { obj = JSON.parse(obj); } catch (e) { } }
         if (el) el.textContent = JSON.stringify(obj, null, 2);
         return true;
     },
