@@ -10,7 +10,7 @@ namespace templates
         /// The message of the exception and of each inner one, then the stack trace of the
         /// outermost, for the console log.
         /// </summary>
-        public static string MessageTrace(Exception exception)
+        public static string MessageTrace(this Exception exception)
         {
             var text = new StringBuilder();
             for (var e = exception; e != null; e = e.InnerException)
