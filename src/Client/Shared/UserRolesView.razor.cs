@@ -15,7 +15,6 @@ using System.Text.Json;
 
 using shared;
 using templates;
-using pfst.managers;
 
 using DevExpress.Blazor;
 
@@ -32,8 +31,8 @@ public class UserRolesView : ComponentBase
 
   object users;
 
-  User? edit;
-  Role? editRole;
+  User? edit = new();
+  Role? editRole = new();
 
   public UserRolesView()
   {
@@ -124,7 +123,12 @@ public class UserRolesView : ComponentBase
                     __builder5.AddComponentParameter(58, "TextExpression", (Expression<Func<string>>)(() => edit.Email));
                     __builder5.CloseComponent();
             __builder5.AddMarkupContent(59, "\n                                    ");
-            __Blazor.manager.client.Shared.UserRolesView.TypeInference.CreateDxCheckBox_0(__builder5, 60, 61, "p-1 pl-2", 62, edit.EmailConfirmed, 63, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, __value => edit.EmailConfirmed = __value), 64, () => edit.EmailConfirmed);
+            __builder5.OpenComponent<DevExpress.Blazor.DxCheckBox<bool>>(60);
+            __builder5.AddComponentParameter(61, "CssClass", "p-1 pl-2");
+            __builder5.AddComponentParameter(62, "Checked", edit.EmailConfirmed);
+            __builder5.AddComponentParameter(63, "CheckedChanged", EventCallback.Factory.Create<bool>(this, __value => edit.EmailConfirmed = __value));
+            __builder5.AddComponentParameter(64, "CheckedExpression", (Expression<Func<bool>>)(() => edit.EmailConfirmed));
+            __builder5.CloseComponent();
             __builder5.CloseElement();
           }
           ));
@@ -144,7 +148,12 @@ public class UserRolesView : ComponentBase
                     __builder5.AddComponentParameter(76, "TextExpression", (Expression<Func<string>>)(() => edit.PhoneNumber));
                     __builder5.CloseComponent();
             __builder5.AddMarkupContent(77, "\n                                    ");
-            __Blazor.manager.client.Shared.UserRolesView.TypeInference.CreateDxCheckBox_1(__builder5, 78, 79, "p-1 pl-2", 80, edit.PhoneNumberConfirmed, 81, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, __value => edit.PhoneNumberConfirmed = __value), 82, () => edit.PhoneNumberConfirmed);
+            __builder5.OpenComponent<DevExpress.Blazor.DxCheckBox<bool>>(78);
+            __builder5.AddComponentParameter(79, "CssClass", "p-1 pl-2");
+            __builder5.AddComponentParameter(80, "Checked", edit.PhoneNumberConfirmed);
+            __builder5.AddComponentParameter(81, "CheckedChanged", EventCallback.Factory.Create<bool>(this, __value => edit.PhoneNumberConfirmed = __value));
+            __builder5.AddComponentParameter(82, "CheckedExpression", (Expression<Func<bool>>)(() => edit.PhoneNumberConfirmed));
+            __builder5.CloseComponent();
             __builder5.CloseElement();
           }
           ));
@@ -159,9 +168,21 @@ public class UserRolesView : ComponentBase
             __builder5.AddAttribute(89, "class", "row no-gutters");
             // The date editor is bound through lockoutEnd, not straight to edit.LockoutEnd, so it
             // can convert between DateTime and DateTimeOffset.
-            __Blazor.manager.client.Shared.UserRolesView.TypeInference.CreateDxDateEdit_2(__builder5, 90, 91, "col", 92, "HH:mm:ss yyyy-MM-dd", 93, "HH:mm:ss yyyy-MM-dd", 94, lockoutEnd, 95, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Nullable<DateTime>>(this, __value => lockoutEnd = __value), 96, () => lockoutEnd);
+            __builder5.OpenComponent<DevExpress.Blazor.DxDateEdit<Nullable<DateTime>>>(90);
+            __builder5.AddComponentParameter(91, "CssClass", "col");
+            __builder5.AddComponentParameter(92, "DisplayFormat", "HH:mm:ss yyyy-MM-dd");
+            __builder5.AddComponentParameter(93, "EditFormat", "HH:mm:ss yyyy-MM-dd");
+            __builder5.AddComponentParameter(94, "Date", lockoutEnd);
+            __builder5.AddComponentParameter(95, "DateChanged", EventCallback.Factory.Create<Nullable<DateTime>>(this, __value => lockoutEnd = __value));
+            __builder5.AddComponentParameter(96, "DateExpression", (Expression<Func<Nullable<DateTime>>>)(() => lockoutEnd));
+            __builder5.CloseComponent();
                     __builder5.AddMarkupContent(97, "\n                                    ");
-                    __Blazor.manager.client.Shared.UserRolesView.TypeInference.CreateDxCheckBox_3(__builder5, 98, 99, "p-1 pl-2", 100, edit.LockoutEnabled, 101, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, __value => edit.LockoutEnabled = __value), 102, () => edit.LockoutEnabled);
+                    __builder5.OpenComponent<DevExpress.Blazor.DxCheckBox<bool>>(98);
+                    __builder5.AddComponentParameter(99, "CssClass", "p-1 pl-2");
+                    __builder5.AddComponentParameter(100, "Checked", edit.LockoutEnabled);
+                    __builder5.AddComponentParameter(101, "CheckedChanged", EventCallback.Factory.Create<bool>(this, __value => edit.LockoutEnabled = __value));
+                    __builder5.AddComponentParameter(102, "CheckedExpression", (Expression<Func<bool>>)(() => edit.LockoutEnabled));
+                    __builder5.CloseComponent();
                     __builder5.CloseElement();
           }
           ));
@@ -172,7 +193,11 @@ public class UserRolesView : ComponentBase
           __builder4.AddComponentParameter(106, "ColSpanMd", 6);
           __builder4.AddAttribute(107, "ChildContent", (RenderFragment<object>)((context) => (__builder5) =>
           {
-            __Blazor.manager.client.Shared.UserRolesView.TypeInference.CreateDxCheckBox_4(__builder5, 108, 109, edit.TwoFactorEnabled, 110, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, __value => edit.TwoFactorEnabled = __value), 111, () => edit.TwoFactorEnabled);
+            __builder5.OpenComponent<DevExpress.Blazor.DxCheckBox<bool>>(108);
+            __builder5.AddComponentParameter(109, "Checked", edit.TwoFactorEnabled);
+            __builder5.AddComponentParameter(110, "CheckedChanged", EventCallback.Factory.Create<bool>(this, __value => edit.TwoFactorEnabled = __value));
+            __builder5.AddComponentParameter(111, "CheckedExpression", (Expression<Func<bool>>)(() => edit.TwoFactorEnabled));
+            __builder5.CloseComponent();
           }
           ));
           __builder4.CloseComponent();
@@ -182,7 +207,12 @@ public class UserRolesView : ComponentBase
           __builder4.AddComponentParameter(115, "ColSpanMd", 6);
           __builder4.AddAttribute(116, "ChildContent", (RenderFragment<object>)((context) => (__builder5) =>
           {
-            __Blazor.manager.client.Shared.UserRolesView.TypeInference.CreateDxSpinEdit_5(__builder5, 117, 118, true, 119, edit.AccessFailedCount, 120, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, __value => edit.AccessFailedCount = __value), 121, () => edit.AccessFailedCount);
+            __builder5.OpenComponent<DevExpress.Blazor.DxSpinEdit<int>>(117);
+            __builder5.AddComponentParameter(118, "ReadOnly", true);
+            __builder5.AddComponentParameter(119, "Value", edit.AccessFailedCount);
+            __builder5.AddComponentParameter(120, "ValueChanged", EventCallback.Factory.Create<int>(this, __value => edit.AccessFailedCount = __value));
+            __builder5.AddComponentParameter(121, "ValueExpression", (Expression<Func<int>>)(() => edit.AccessFailedCount));
+            __builder5.CloseComponent();
           }
           ));
           __builder4.CloseComponent();
@@ -194,7 +224,16 @@ public class UserRolesView : ComponentBase
           {
             // Options show each role's Name and use its Id as the value. The result is a
             // collection even in single mode, which is why saveUser turns it into a list.
-            __Blazor.manager.client.Shared.UserRolesView.TypeInference.CreateDxListBox_6<Role, string>(__builder5, 127, 128, roles, 129, "Name", 130, DevExpress.Blazor.ListBoxSelectionMode.Single, 131, "Id", 132, true, 133, selectRoleIds, 134, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<IEnumerable<string>>(this, __value => selectRoleIds = __value), 135, () => selectRoleIds);
+            __builder5.OpenComponent<DevExpress.Blazor.DxListBox<Role, string>>(127);
+            __builder5.AddComponentParameter(128, "Data", roles);
+            __builder5.AddComponentParameter(129, "TextFieldName", "Name");
+            __builder5.AddComponentParameter(130, "SelectionMode", DevExpress.Blazor.ListBoxSelectionMode.Single);
+            __builder5.AddComponentParameter(131, "ValueFieldName", "Id");
+            __builder5.AddComponentParameter(132, "ShowCheckboxes", true);
+            __builder5.AddComponentParameter(133, "Values", selectRoleIds);
+            __builder5.AddComponentParameter(134, "ValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, __value => selectRoleIds = __value));
+            __builder5.AddComponentParameter(135, "ValuesExpression", (Expression<Func<IEnumerable<string>>>)(() => selectRoleIds));
+            __builder5.CloseComponent();
           }
           ));
           __builder4.CloseComponent();
@@ -351,6 +390,7 @@ public class UserRolesView : ComponentBase
         }
         ));
         __builder3.CloseComponent();
+        __builder3.CloseElement();
         __builder3.CloseElement();
       }
       ));

@@ -1,10 +1,12 @@
+using System.Text.Json.Serialization;
+
 namespace shared
 {
     /// <summary>
     /// A black list entry: the client, account, exchange, IP or contact it bars, and who made it.
     /// Only the ID fields are stored; the linked objects come back filled for display.
     /// </summary>
-    public class BlackList
+    public class BlackList : ILinkedObject
     {
         public int ID { get; set; }
         public DateTime Stamp { get; set; }
@@ -28,5 +30,14 @@ namespace shared
         /// How many times the entry has matched.
         /// </summary>
         public int Count { get; set; }
+        public List<TagObject> Tags { get; set; }
+
+        [JsonIgnore]
+        public string StringID => ID.ToString();
+        /// <summary>
+        /// No link type names a black list entry.
+        /// </summary>
+        [JsonIgnore]
+        public ObjectLinkTypes TypeId => ObjectLinkTypes.None;
     }
 }
