@@ -39,6 +39,8 @@ public class ClientsPage : ComponentBase, IDisposable {
 
 
     protected async override Task OnInitializedAsync() {
+        // Opened directly, the page comes up before the sign-in state and roles are read.
+        await storage.ReadUser();
         // Paging, sorting and filter-row queries run on the server through this DevExtreme-style
         // endpoint. The grid never holds the full client list.
         lines = new GridDevExtremeDataSource<QueryClient>(api.Http, new Uri(api.BaseUrl + "api/Clients/Query"));

@@ -8,7 +8,7 @@ namespace shared
     public class ManagerSettings
     {
         public Client Manager { get; set; }
-        public List<string> Roles { get; set; }
+        public List<string> Roles { get; set; } = new List<string>();
         public Currency BaseCurrency { get; set; }
         public Currency DisplayBaseCurrency { get; set; }
         public decimal? DisplayBaseCurrencyPrice { get; set; }
@@ -16,6 +16,6 @@ namespace shared
         public int OwnDomain { get; set; }
         /// <summary>Role whose members receive dividends.</summary>
         public string RecipientRole { get; set; }
-        public Dictionary<string, Settings> Settings { get; set; }
+        public Dictionary<string, Settings> Settings { get; set; } = new Dictionary<string, Settings>();
     }
 }
