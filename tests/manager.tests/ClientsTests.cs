@@ -85,6 +85,10 @@ namespace manager.tests
             Assert.Contains("Блог Сидорова", page.Markup);
             Assert.Contains("Сергей Сидоров", page.Markup);
 
+            await Act(() => page.FindAll("a.nav-link").First(a => a.TextContent == "Счета").ClickAsync(new MouseEventArgs()));
+            page.WaitForAssertion(() => Assert.Contains("4276 **** **** 1234", page.Markup), wait);
+            Assert.DoesNotContain("5100 **** **** 9876", page.Markup);
+
             await Act(() => page.FindAll("a.nav-link").First(a => a.TextContent == "Движения баланса").ClickAsync(new MouseEventArgs()));
             page.WaitForAssertion(() => Assert.Contains("Списание по обмену", page.Markup), wait);
             Assert.DoesNotContain("Обмен отменен клиентом", page.Markup);
