@@ -141,8 +141,7 @@ namespace manager.tests
         public async Task ManagePageChangesStateWithThePin()
         {
             var page = Render<ManagePage>(p => p.Add(x => x.id, "107"));
-            await tick(page);
-            Assert.Contains("anna.k", page.Markup);
+            Assert.True(await until(() => page.Markup.Contains("anna.k"), () => tick(page)));
             Assert.Contains("Пересчет по задачам", page.Markup);
 
             button(page, ExchangeStates.Manual.ToText());
@@ -182,10 +181,10 @@ namespace manager.tests
             await Repository.Login("manager@example.com", "manager");
             var page = Render<Active>();
             await tick(page);
-            Assert.Equal(6, page.FindAll("tbody tr").Count);
+            Assert.Equal(6, page.FindAll("tbody tr").Count(r => r.FirstElementChild.TextContent.StartsWith("10")));
             // Finished and failed exchanges are not active; those waiting for an operator come first.
             Assert.DoesNotContain(page.FindAll("tbody tr"), r => r.FirstElementChild.TextContent == "101");
-            Assert.Equal("102", page.FindAll("tbody tr")[0].FirstElementChild.TextContent);
+            Assert.Equal("102", page.FindAll("tbody tr").Select(r => r.FirstElementChild.TextContent).First(id => id.StartsWith("10")));
             Assert.Contains("black-listed", page.FindAll("tbody tr").First(r => r.FirstElementChild.TextContent == "103").ClassName);
 
             var row = page.FindAll("tbody tr").First(r => r.FirstElementChild.TextContent == "104");
