@@ -9,6 +9,9 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using shared;
 
+// Pages refresh on their own timers; tests run one at a time so those timers are not starved.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace manager.tests
 {
     /// <summary>
