@@ -43,7 +43,7 @@ namespace manager
                 || scheme.Equals(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase)
                 || scheme.Equals(Uri.UriSchemeMailto, StringComparison.OrdinalIgnoreCase);
         }
-        public static string GetUrl(ObjectLink objectLink)
+        public static string GetUrl(this ObjectLink objectLink)
         {
             switch (objectLink.Type)
             {
