@@ -12,6 +12,8 @@ namespace api
 
         public static T Read<T>(string json) => client.Deserialize<T>(json);
         public static string Write(object value) => client.Serialize(value, client.OptionsClient);
+        /// <summary>With the client's default options, which keep shared references ($id / $ref).</summary>
+        public static string WriteKeepingReferences(object value) => client.Serialize(value);
     }
 
     public static class Answer
@@ -23,6 +25,13 @@ namespace api
 
         /// <summary>The record, or an error Result when it is absent.</summary>
         public static IResult Found<T>(T value) => value == null ? Fail<T>(404, "Not found") : Ok(value);
+
+        /// <summary>The load answer of a GridDevExtremeDataSource URL: all rows and their count.</summary>
+        public static IResult Grid<T>(IEnumerable<T> rows)
+        {
+            var list = rows.ToList();
+            return Bare(new { data = list, totalCount = list.Count });
+        }
 
         /// <summary>Bare JSON, for GetAsync.</summary>
         public static IResult Bare(object value) => Results.Text(Json.Write(value), "application/json", Encoding.UTF8);

@@ -242,7 +242,7 @@ namespace api
             app.MapGet("api/accounts/creds", () =>
             {
                 var creds = store.List<PaySysCreds>().Where(c => !c.Deleted).ToList();
-                return Answer.Bare(new { data = creds, totalCount = creds.Count });
+                return Answer.Grid(creds);
             });
             app.MapGet("api/accounts/crednames", () =>
                 Answer.Bare(store.List<PaySysCreds>().Where(c => !c.Deleted).Select(c => new PaySysCredsHead { ID = c.ID, Name = c.Name }).ToList()));
@@ -381,11 +381,8 @@ namespace api
 
         static PaySysAccount join(Store store, PaySysAccount account)
         {
-            if (account == null)
+            if (TransfersEndpoints.LinkAccount(store, account) == null)
                 return null;
-            account.PaySystem = store.Find<PaySysInfo>((long)account.PaySystemID);
-            account.Currency = account.CurrencyID == null ? null : store.Find<Currency>((long)account.CurrencyID.Value);
-            account.Client = account.ClientID == null ? null : store.Find<Client>(account.ClientID.Value);
             account.Tags = tags(store, ObjectLinkTypes.Account, account.ID.ToString());
             return account;
         }

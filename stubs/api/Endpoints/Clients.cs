@@ -16,7 +16,7 @@ namespace api
                 Answer.Ok((await Answer.Body<PFSTSettings>(request)).Apply(store.List<BalanceClientView>())));
             app.MapGet("api/clientaccount/referrals/{id:int}", (int id) =>
                 Answer.Bare(store.List<ReferralView>().Where(r => r.Owner?.ID == id).Select(r => Fill(store, r)).ToList()));
-            app.MapGet("api/Clients/Query", () => Grid(store.List<Client>().Select(c => Fill(store, c)).Select(c => new QueryClient
+            app.MapGet("api/Clients/Query", () => Answer.Grid(store.List<Client>().Select(c => Fill(store, c)).Select(c => new QueryClient
             {
                 ID = c.ID,
                 Name = c.Name,
@@ -27,7 +27,7 @@ namespace api
             })));
 
             // Users and roles (string ids, as the identity store keeps them).
-            app.MapGet("api/UserRoles/Users", () => Grid(store.List<User>()));
+            app.MapGet("api/UserRoles/Users", () => Answer.Grid(store.List<User>()));
             app.MapGet("api/UserRoles/Users/{id}", (string id) => Answer.Bare(store.List<User>().FirstOrDefault(u => u.Id == id)));
             app.MapGet("api/UserRoles/Roles", () => Answer.Bare(store.List<Role>()));
             app.MapGet("api/UserRoles/RoleUsers/{role}", (string role) =>
@@ -123,13 +123,6 @@ namespace api
                 var review = Fill(store, store.Find<Review>(id));
                 return review != null && store.Delete<Review>(id) ? Answer.Ok(review) : Answer.Fail<Review>(404, "Not found");
             });
-        }
-
-        /// <summary>A DevExtreme-style load answer of the grid data source: all rows and their count.</summary>
-        static IResult Grid<T>(IEnumerable<T> rows)
-        {
-            var list = rows.ToList();
-            return Answer.Bare(new { data = list, totalCount = list.Count });
         }
 
         /// <summary>Adds the record to a list of records keyed by string ids, or replaces the one with its id.</summary>

@@ -25,8 +25,6 @@ namespace api
     public static class FinanceEndpoints
     {
         static readonly CultureInfo inv = CultureInfo.InvariantCulture;
-        /// <summary>Writes with the client's reading options (references kept), so a report's rows keep their Group.</summary>
-        static readonly HttpApiClient preserve = new HttpApiClient(new HttpClient { BaseAddress = new Uri("http://localhost/") });
 
         public static void MapFinance(this WebApplication app, Store store, Account account)
         {
@@ -36,7 +34,8 @@ namespace api
             {
                 var report = await Answer.Body<Report>(request);
                 var result = generate(store, report);
-                return Results.Text(preserve.Serialize(result), "application/json", System.Text.Encoding.UTF8);
+                // References kept, as the client reads this answer, so a report's rows keep their Group.
+                return Results.Text(Json.WriteKeepingReferences(result), "application/json", System.Text.Encoding.UTF8);
             });
             app.MapGet("api/report/onrefdetails/{period}", (string period) =>
                 refDetails(period, p => visits(store, p).GroupBy(v => v.RefName)

@@ -137,7 +137,7 @@ namespace api
             app.MapGet("api/Logging/Query", () =>
             {
                 var lines = store.List<Logging>().OrderByDescending(l => l.Stamp).ToList();
-                return Answer.Bare(new { data = lines, totalCount = lines.Count });
+                return Answer.Grid(lines);
             });
             app.MapGet("api/logging/compress/{id}", (int id) =>
             {

@@ -294,9 +294,11 @@ namespace api
 
         static T Copy<T>(T record) => record == null ? default : Json.Read<T>(Json.Write(record));
 
-        public static PaySysAccount FullAccount(Store store, PaySysAccount stored)
+        public static PaySysAccount FullAccount(Store store, PaySysAccount stored) => LinkAccount(store, Copy(stored));
+
+        /// <summary>Fills the account's pay system, currency and client from their ids.</summary>
+        public static PaySysAccount LinkAccount(Store store, PaySysAccount account)
         {
-            var account = Copy(stored);
             if (account == null)
                 return null;
             account.PaySystem = store.Find<PaySysInfo>((long)account.PaySystemID);
