@@ -1,9 +1,6 @@
 // Stand-in for DevExpress Blazor (a commercial component library not served here): a one-line text
 // editor, drawn as an input.
-using System.Linq.Expressions;
-using DevExpress.Blazor.Internal;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 
 namespace DevExpress.Blazor
@@ -12,33 +9,11 @@ namespace DevExpress.Blazor
     /// An &lt;input type="text" class="form-control"&gt; showing Text; a change (on leaving the
     /// box or Enter) raises TextChanged with the new text.
     /// </summary>
-    public class DxTextBox : ComponentBase
+    public class DxTextBox : DxTextEditorBase
     {
-        [CascadingParameter]
-        private EditContext EditContext { get; set; }
-
-        /// <summary>The text.</summary>
-        [Parameter]
-        public string Text { get; set; }
-
-        /// <summary>Raised with the typed text.</summary>
-        [Parameter]
-        public EventCallback<string> TextChanged { get; set; }
-
-        /// <summary>The bound field, told to an enclosing form's EditContext on a change.</summary>
-        [Parameter]
-        public Expression<Func<string>> TextExpression { get; set; }
-
         /// <summary>CSS classes added to the input.</summary>
         [Parameter]
         public string CssClass { get; set; }
-
-        private async Task onChange(ChangeEventArgs e)
-        {
-            Text = e.Value as string ?? "";
-            await TextChanged.InvokeAsync(Text);
-            FieldValues.NotifyFieldChanged(EditContext, TextExpression);
-        }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
