@@ -10,12 +10,15 @@ namespace DevExpress.Blazor
     /// A modal window, drawn only while Visible: a &lt;div class="modal d-block"&gt; holding a
     /// dialog with a header (HeaderContentTemplate, else HeaderText and a close button), a body
     /// (BodyContentTemplate) and, with ShowFooter, a footer (FooterContentTemplate). The close
-    /// button hides it and raises VisibleChanged(false).
+    /// button, a click on the backdrop outside the dialog and Escape hide it and raise
+    /// VisibleChanged(false).
     /// </summary>
     public class DxPopup : ComponentBase
     {
         private bool visible;
         private bool lastVisibleParameter;
+        private bool focusPending;
+        private ElementReference backdrop;
         private readonly PopupElementInfo info = new PopupElementInfo();
 
         /// <summary>Shows the popup.</summary>
@@ -64,6 +67,25 @@ namespace DevExpress.Blazor
             {
                 lastVisibleParameter = Visible;
                 visible = Visible;
+                focusPending = visible;
+            }
+        }
+
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            // The backdrop takes the focus when the popup opens, so that Escape reaches it.
+            if (focusPending && visible)
+            {
+                focusPending = false;
+                await backdrop.FocusAsync();
+            }
+        }
+
+        private async Task keyDown(KeyboardEventArgs args)
+        {
+            if (args.Key == "Escape")
+            {
+                await close();
             }
         }
 
@@ -84,6 +106,9 @@ namespace DevExpress.Blazor
             builder.AddAttribute(2, "tabindex", "-1");
             builder.AddAttribute(3, "role", "dialog");
             builder.AddAttribute(4, "style", "background-color: rgba(0, 0, 0, 0.5)");
+            builder.AddAttribute(50, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, close));
+            builder.AddAttribute(51, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, keyDown));
+            builder.AddElementReferenceCapture(52, value => backdrop = value);
 
             builder.OpenElement(5, "div");
             var dialogClass = "modal-dialog modal-dialog-centered";
@@ -98,6 +123,8 @@ namespace DevExpress.Blazor
             builder.AddAttribute(6, "class", dialogClass);
             builder.OpenElement(7, "div");
             builder.AddAttribute(8, "class", "modal-content");
+            // A click inside the dialog does not reach the backdrop.
+            builder.AddEventStopPropagationAttribute(9, "onclick", true);
 
             if (ShowHeader)
             {

@@ -4,6 +4,8 @@ using Bunit;
 using Bunit.Rendering;
 using manager.client.Pages;
 using manager.client.Shared;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using shared;
 
 namespace manager.tests
@@ -99,6 +101,28 @@ namespace manager.tests
 
             act(() => page.Find("textarea[placeholder=Примечания]").Change("Клиент звонил"));
             page.WaitForAssertion(() => Assert.Equal("Клиент звонил", stored(102).Description), wait);
+        }
+
+        [Fact]
+        public async Task ExchangeCardSendsThePaymentToTheManualTransfer()
+        {
+            var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));
+            await tick(page);
+            page.WaitForAssertion(() => Assert.Contains("Отправить платеж", page.Markup), wait);
+            act(() => button(page, "Отправить платеж").Click());
+            var dialog = page.FindComponents<DialogPIN>().First(d => d.Instance.ID == "transferSend");
+            dialog.WaitForAssertion(() => Assert.Contains("Для задачи: 104", dialog.Markup), wait);
+            act(() => dialog.Find("input[type=password]").Change("0000"));
+            act(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+            dialog.WaitForAssertion(() => Assert.Contains("Неверный PIN", dialog.Markup), wait);
+            Assert.Equal(TransferTaskStates.Created, Store.Find<TransferTask>(104).State);
+
+            act(() => dialog.Find("input[type=password]").Change("1234"));
+            act(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+            page.WaitForAssertion(() => Assert.EndsWith("/transfercreate", Services.GetRequiredService<NavigationManager>().Uri), wait);
+            Assert.Equal(TransferTaskStates.lockedForSender, Store.Find<TransferTask>(104).State);
+            Assert.Equal(ExchangeStates.Recheck, stored(102).State);
+            Assert.Equal(104, Storage.ManualTransfer.Task.ID);
         }
 
         [Fact]

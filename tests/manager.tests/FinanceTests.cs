@@ -3,6 +3,7 @@ using Bunit;
 using manager.client.Pages;
 using manager.client.Shared;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using shared;
 
@@ -84,6 +85,28 @@ namespace manager.tests
             page.WaitForAssertion(() => Assert.Contains("07.12 - 13.12.26", page.Markup), wait);
             await click(page, "a", "[7]");
             page.WaitForAssertion(() => Assert.Contains("forum-x", page.Markup), wait);
+        }
+
+        [Fact]
+        public async Task InvestReportDetailsCloseOnEscapeAndAClickOutside()
+        {
+            var invest = await report(ReportType.invest);
+            invest.Parameters[1].StringValue = "2026-12-13";
+            Storage.Report = invest;
+            await Storage.UpdateSettings();
+            var page = Render<ReportInvestPage>();
+            page.WaitForAssertion(() => Assert.Contains("12.12.26", page.Markup), wait);
+
+            await click(page, "a", "[25.00]");
+            page.WaitForAssertion(() => Assert.Contains("SMS-рассылка", page.Markup), wait);
+            await page.InvokeAsync(() => page.Find(".modal.d-block").KeyDown(new KeyboardEventArgs { Key = "Escape" }));
+            Assert.Empty(page.FindAll(".modal.d-block"));
+
+            // Closed, it opens again, and a click on the backdrop closes it.
+            await click(page, "a", "[25.00]");
+            page.WaitForAssertion(() => Assert.Contains("SMS-рассылка", page.Markup), wait);
+            await page.InvokeAsync(() => page.Find(".modal.d-block").Click());
+            Assert.Empty(page.FindAll(".modal.d-block"));
         }
 
         [Fact]

@@ -306,7 +306,10 @@ namespace api
                     photo.CardCheck.CountryISO = card.CountryISO;
                     photo.CardCheck.BankName = card.BankName;
                 }
-                return Answer.Ok(photos[0].CardCheck);
+                // The saved card's fields; Code 0 tells the save went through (the stored Code
+                // is the card's check result).
+                var saved = photos[0].CardCheck;
+                return Answer.Ok(new CardCheckInfo { ID = saved.ID, CountryISO = saved.CountryISO, BankName = saved.BankName });
             });
             app.MapPost("api/support/uploadphoto/{id:int}", async (HttpRequest request, int id, int exchange) =>
             {

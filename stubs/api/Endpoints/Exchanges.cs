@@ -122,8 +122,8 @@ namespace api
                 return Answer.Ok(new CourseCalc
                 {
                     Course = course,
-                    Source = new CourseCalcSide { Info = store.List<CurInfo>().FirstOrDefault(i => i.Currency?.ID == source) },
-                    Dest = new CourseCalcSide { Info = store.List<CurInfo>().FirstOrDefault(i => i.Currency?.ID == dest) }
+                    Source = new CourseCalcSide { Info = new CourseRates(store).Info(source) },
+                    Dest = new CourseCalcSide { Info = new CourseRates(store).Info(dest) }
                 });
             });
             app.MapGet("api/blacklist/exchangeblacknotes/{id:int}", (int id) =>

@@ -14,10 +14,11 @@ namespace api
         static readonly Dictionary<TransferTaskStates, TransferTaskStates[]> nextStates = new Dictionary<TransferTaskStates, TransferTaskStates[]>
         {
             [TransferTaskStates.Draft] = new[] { TransferTaskStates.Created, TransferTaskStates.CanceledBefore },
-            [TransferTaskStates.Created] = new[] { TransferTaskStates.Enqueued, TransferTaskStates.Pending, TransferTaskStates.CanceledBefore },
-            [TransferTaskStates.Created_ts] = new[] { TransferTaskStates.Enqueued, TransferTaskStates.Pending, TransferTaskStates.CanceledBefore },
-            [TransferTaskStates.Enqueued] = new[] { TransferTaskStates.InProcess, TransferTaskStates.Pending, TransferTaskStates.CanceledBefore },
-            [TransferTaskStates.Pending] = new[] { TransferTaskStates.Enqueued, TransferTaskStates.CanceledBefore },
+            [TransferTaskStates.Created] = new[] { TransferTaskStates.Enqueued, TransferTaskStates.Pending, TransferTaskStates.lockedForSender, TransferTaskStates.CanceledBefore },
+            [TransferTaskStates.Created_ts] = new[] { TransferTaskStates.Enqueued, TransferTaskStates.Pending, TransferTaskStates.lockedForSender, TransferTaskStates.CanceledBefore },
+            [TransferTaskStates.Enqueued] = new[] { TransferTaskStates.InProcess, TransferTaskStates.Pending, TransferTaskStates.lockedForSender, TransferTaskStates.CanceledBefore },
+            [TransferTaskStates.Pending] = new[] { TransferTaskStates.Enqueued, TransferTaskStates.lockedForSender, TransferTaskStates.CanceledBefore },
+            [TransferTaskStates.lockedForSender] = new[] { TransferTaskStates.InProcess, TransferTaskStates.Completed, TransferTaskStates.Pending },
             [TransferTaskStates.InProcess] = new[] { TransferTaskStates.Completed, TransferTaskStates.Pending, TransferTaskStates.CanceledAfterFail },
             [TransferTaskStates.InProcessInput] = new[] { TransferTaskStates.Completed, TransferTaskStates.Pending, TransferTaskStates.CanceledAfterFail },
             [TransferTaskStates.Completed] = new[] { TransferTaskStates.FinishedPositive, TransferTaskStates.FinishedIndifferent },
