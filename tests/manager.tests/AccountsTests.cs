@@ -116,6 +116,28 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task ManagedAccountsAreFilteredByPaySystem()
+        {
+            var page = Render<ManagedAccountsPage>();
+            var list = page.FindComponent<ManagedAccountList>();
+            await list.InvokeAsync(() => list.Instance.Refresh());
+            Wait(page, () => Assert.Contains("Карта USD основная", page.Markup));
+            string ids() => string.Join(" ", page.FindAll("tbody tr").Select(r => r.FirstElementChild.TextContent.Trim()));
+            void choose(string system)
+            {
+                var select = page.Find("th select");
+                select.Change(select.QuerySelectorAll("option").First(o => o.TextContent == system).GetAttribute("value"));
+            }
+
+            Wait(page, () => choose("Bitcoin"));
+            Wait(page, () => { page.Render(); Assert.Equal("403", ids()); });
+            Wait(page, () => choose("Карта"));
+            Wait(page, () => { page.Render(); Assert.Equal("401 402", ids()); });
+            Wait(page, () => choose("Все"));
+            Wait(page, () => { page.Render(); Assert.Equal(4, page.FindAll("tbody tr").Count); });
+        }
+
+        [Fact]
         public async Task ManagedAccountPageSavesAndSendsCredsOnPin()
         {
             var page = Render<ManagedAccountPage>(p => p.Add(x => x.id, "401"));

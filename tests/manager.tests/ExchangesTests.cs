@@ -82,6 +82,11 @@ namespace manager.tests
             // As does the pay system column: none of the manual ones is paid in by SEPA.
             page.FindComponents<ColumnPaySys>()[0].Find("select").Change(PaySystemIds.SEPA.ToString());
             Assert.True(await until(() => !page.Markup.Contains("[102]"), redraw(page)));
+
+            // "Все" clears the state filter: 104, paid in by SEPA but not manual, comes back.
+            var state = page.FindComponent<ColumnExchangeState>();
+            state.Find("select").Change(state.FindAll("option").First(o => o.TextContent == "Все").GetAttribute("value"));
+            Assert.True(await until(() => page.Markup.Contains("[104]"), redraw(page)));
         }
 
         [Fact]

@@ -1,12 +1,13 @@
 namespace shared
 {
     /// <summary>
-    /// States of an exchange, in the order an exchange goes through them. No member is zero: the
-    /// state filter uses zero for "all".
+    /// States of an exchange, in the order an exchange goes through them. Any (zero) is "all
+    /// states" in the state filter and never an exchange's own state.
     /// </summary>
     public enum ExchangeStates
     {
-        Draft = 1,
+        Any = 0,
+        Draft,
         Created,
         CreateCommand,
         CalculationExpectation,

@@ -18,6 +18,7 @@ namespace shared
         public string Mode { get; set; }
 
         public PaySysAccount Account { get; set; }
+        public PaySystemIds PaySystemID { get; set; }
         public PaySysInfo PaySystem { get; set; }
         public Currency Currency { get; set; }
         public int CredsID { get; set; }

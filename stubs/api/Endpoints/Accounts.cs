@@ -396,6 +396,7 @@ namespace api
                 return null;
             managed.Account = join(store, store.Find<PaySysAccount>(managed.ID));
             managed.PaySystem = managed.Account?.PaySystem;
+            managed.PaySystemID = managed.Account?.PaySystemID ?? default;
             managed.Currency = managed.Account?.Currency;
             var creds = store.Find<PaySysCreds>(managed.CredsID);
             managed.Creds = creds == null ? null : head(creds);
