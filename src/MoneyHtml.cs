@@ -35,8 +35,8 @@ namespace manager
                 inner = txt;
             else
                 inner =
-                    (match[0].Groups[2].Success ? "<span class='millions'>" + match[0].Groups[2].Value + "</span> " : "")
-                    + (match[0].Groups[3].Success ? "<span class='thousands'>" + match[0].Groups[3].Value + "</span> " : "")
+                    (match[0].Groups[2].Length > 0 ? "<span class='millions'>" + match[0].Groups[2].Value + "</span> " : "")
+                    + (match[0].Groups[3].Length > 0 ? "<span class='thousands'>" + match[0].Groups[3].Value + "</span> " : "")
                     + (match[0].Groups[4].Success ? "<span class='ones'>" + match[0].Groups[4].Value + "</span>" : "")
                     + (match[0].Groups[5].Success ? "<span class='fractional-ones'>." + match[0].Groups[5].Value + "</span>" : "")
                     + (match[0].Groups[6].Success ? " <span class='fractional-thousands'>" + match[0].Groups[6].Value + "</span>" : "")

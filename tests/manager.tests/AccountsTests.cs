@@ -70,6 +70,14 @@ namespace manager.tests
         }
 
         [Fact]
+        public void PayAccountWithoutCurrencyOffersNoneByName()
+        {
+            var page = Render<AccountPage>(p => p.Add(x => x.id, "413"));
+            Wait(page, () => Assert.Contains("SEPA EUR", page.Markup));
+            Assert.Equal("Не выбрана", page.Find("option[value='0'][selected]").TextContent);
+        }
+
+        [Fact]
         public void RawHistoryShowsTheAccountOperations()
         {
             var page = Render<AccountRawHistoryPage>(p => p.Add(x => x.AccountId, "401"));
@@ -97,6 +105,8 @@ namespace manager.tests
                 Assert.Contains("SEPA EUR (отключен)", page.Markup);
                 Assert.Contains(">VIP<", page.Markup);
             });
+            // Only 402 and 403 allow simultaneous operations.
+            Assert.Equal(2, page.FindAll("input[title='Возможны одновременные операции']").Count(i => i.HasAttribute("checked")));
 
             Wait(page, () => Click(page, "Создать"));
             Wait(page, () => Assert.Contains("Создание управляемого счета", page.Markup));
@@ -123,18 +133,27 @@ namespace manager.tests
             await list.InvokeAsync(() => list.Instance.Refresh());
             Wait(page, () => Assert.Contains("Карта USD основная", page.Markup));
             string ids() => string.Join(" ", page.FindAll("tbody tr").Select(r => r.FirstElementChild.TextContent.Trim()));
-            void choose(string system)
+            // The table hands the column its choices, and draws its rows, off the renderer; the
+            // column and the page are drawn again here, as the browser would.
+            async Task choose(string system)
             {
-                var select = page.Find("th select");
-                select.Change(select.QuerySelectorAll("option").First(o => o.TextContent == system).GetAttribute("value"));
+                Wait(page, () =>
+                {
+                    var column = page.FindComponents<ColumnTemplate>().First(c => c.Markup.Contains("Платежная система"));
+                    column.Render();
+                    var select = column.Find("select");
+                    select.Change(select.QuerySelectorAll("option").First(o => o.TextContent == system).GetAttribute("value"));
+                });
+                await list.InvokeAsync(() => list.Instance.Refresh());
+                page.Render();
             }
 
-            Wait(page, () => choose("Bitcoin"));
-            Wait(page, () => { page.Render(); Assert.Equal("403", ids()); });
-            Wait(page, () => choose("Карта"));
-            Wait(page, () => { page.Render(); Assert.Equal("401 402", ids()); });
-            Wait(page, () => choose("Все"));
-            Wait(page, () => { page.Render(); Assert.Equal(4, page.FindAll("tbody tr").Count); });
+            await choose("Bitcoin");
+            Wait(page, () => Assert.Equal("403", ids()));
+            await choose("Карта");
+            Wait(page, () => Assert.Equal("401 402", ids()));
+            await choose("Все");
+            Wait(page, () => Assert.Equal(4, page.FindAll("tbody tr").Count));
         }
 
         [Fact]
@@ -175,8 +194,11 @@ namespace manager.tests
             Wait(page, () => Assert.Single(page.FindAll(".oi-circle-check")));
 
             Wait(page, () => Click(page, "Добавить"));
+            // A datetime-local input hands its value over with seconds.
+            Wait(page, () => page.FindAll("input[type=datetime-local]")[1].Change("2026-12-20T10:30:00"));
             Wait(page, () => page.FindAll(".oi-circle-check")[1].ParentElement.Click());
             Wait(page, () => Assert.Equal(2, Store.List<AccountLimit>().Count(l => l.AccountID == 401)));
+            Assert.Equal(new DateTime(2026, 12, 20, 10, 30, 0), Store.List<AccountLimit>().Last(l => l.AccountID == 401).Expired.ToLocalTime());
 
             Wait(page, () => page.FindAll(".oi-circle-x")[0].ParentElement.Click());
             Wait(page, () => Assert.Null(Store.Find<AccountLimit>(401)));
@@ -227,6 +249,25 @@ namespace manager.tests
                 var adj = Store.List<BalanceAdjustment>().Single(b => b.Description == "Проверка");
                 Assert.Equal(25, adj.DeltaValue);
                 Assert.Equal(5255.50m, Store.Find<PaySysManagedAccount>(401).OperativeValue);
+            });
+        }
+
+        [Fact]
+        public async Task NewBalanceAdjustmentIsResetToBlank()
+        {
+            await SignIn();
+            var page = Render<BalanceAdjustmentPage>();
+            await Tick(page);
+            // The first of the shown figures is the account's current balance.
+            string balance() => page.FindAll("div.form-control")[0].TextContent.Trim();
+            Wait(page, () => page.FindAll("select")[1].Change("401"));
+            Wait(page, () => page.Find("textarea").Change("Проверка"));
+            Wait(page, () => Assert.Equal("5 230.50 USD", balance()));
+            Wait(page, () => Click(page, "Сброс"));
+            Wait(page, () =>
+            {
+                Assert.Equal("", page.Find("textarea").GetAttribute("value") ?? "");
+                Assert.Equal("", balance());
             });
         }
 

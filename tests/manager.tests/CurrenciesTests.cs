@@ -81,6 +81,18 @@ namespace manager.tests
         }
 
         [Fact]
+        public void CourseCreateNamesTheDirectionThatExists()
+        {
+            var page = Render<CoursesPage>();
+            Refreshed(page, () => Assert.Contains("305", page.Markup));
+            page.FindAll("button").First(b => b.TextContent.Trim() == "Новый").Click();
+            Refreshed(page, () => page.Find("#createCourseFrom").Change(CurrencyIds.USD.ToString()));
+            page.Find("#createCourseTo").Change(CurrencyIds.RUB.ToString());
+            page.FindAll("button").First(b => b.TextContent.Trim() == "Отправить").Click();
+            Refreshed(page, () => Assert.StartsWith("Course USD > RUB:", page.FindComponent<manager.client.Shared.CourseCreate>().Find(".card-body p").TextContent));
+        }
+
+        [Fact]
         public void CoursePageShowsCalculationAndSaves()
         {
             var page = Render<CoursePage>(p => p.Add(x => x.id, "300"));

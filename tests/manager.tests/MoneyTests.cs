@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using shared;
 
 namespace manager.tests
@@ -39,6 +40,17 @@ namespace manager.tests
             Assert.Equal("1234.50 USD", new Money(1234.5m, usd).ToString());
             Assert.Equal("0.00012300 BTC", new Money(0.000123m, btc).ToString());
             Assert.Equal("3.14", new Money(3.14159m, null).ToString());
+        }
+
+        [Fact]
+        public void HtmlGroupsTheDigitsByThree()
+        {
+            static string text(decimal sum) => Regex.Replace(MoneyHtml.Html(new Money(sum, usd)).Value, "<[^>]+>", "");
+            Assert.Equal("-25.00 USD", text(-25m));
+            Assert.Equal("-120.00 USD", text(-120m));
+            Assert.Equal("-1 000.00 USD", text(-1000m));
+            Assert.Equal("-120 000.00 USD", text(-120000m));
+            Assert.Equal("1 234 567.00 USD", text(1234567m));
         }
     }
 }

@@ -80,6 +80,17 @@ namespace manager.tests
             Assert.Contains("Карта USD", page.Markup);
             Assert.NotEmpty(page.FindAll("a[href='/task/201']"));
             Assert.Equal(Store.List<Transfer>().Count, page.FindAll("tr.report-line").Count);
+
+            // The task column (int?) is a range from the number typed in: tasks 203 and on.
+            var task = page.FindComponents<ColumnTemplate>().First(c => c.Markup.Contains("Задача"));
+            Act(() => task.Find("input[type=number]").Change("203"));
+            for (var i = 0; i < 20 && page.Markup.Contains("[C-880101]"); i++)
+            {
+                await Task.Delay(100);
+                await Tick(page.FindComponent<TransferList>(), page);
+            }
+            Assert.DoesNotContain("[C-880101]", page.Markup);
+            Assert.Contains("[f3a1c0de203]", page.Markup);
         }
 
         [Fact]
@@ -109,6 +120,8 @@ namespace manager.tests
             Assert.Equal("bc1qclient00000000000000000000000000205", page.Find("#trSourceRecord").GetAttribute("value"));
 
             Act(() => page.Find("#trOperId").Change("f3a1c0de999"));
+            // A datetime-local input hands its value over with seconds.
+            Act(() => page.Find("#trStamp").Change("2026-12-13T09:30:00"));
             Act(() => page.Find("input.border-success").Change("0.005"));
             Act(() => page.Find("button.btn-primary").Click());
             EnterPin(page, "transferUpdate", Pin);
@@ -118,6 +131,15 @@ namespace manager.tests
             Assert.Equal(203, saved.TaskID);
             Assert.Equal(0.005m, saved.SumDest);
             Assert.Equal(TransferStates.Processed, saved.State);
+            Assert.Equal(new DateTime(2026, 12, 13, 9, 30, 0), saved.Stamp.ToLocalTime());
+        }
+
+        [Fact]
+        public async Task ManualTransferOpensForATaskWithNoSender()
+        {
+            var page = await ManualFor(206);
+            Assert.Equal("", page.Find("#trSourceRecord").GetAttribute("value") ?? "");
+            Assert.Equal("2202 2000 0000 0208", page.Find("#trDestRecord").GetAttribute("value"));
         }
 
         [Fact]

@@ -125,6 +125,15 @@ namespace manager.client.Pages
 
         private async Task loadadj()
         {
+            if (isNew)
+            {
+                // "Сброс" of a new adjustment: the blank one again, without the last account's
+                // balance and price.
+                balance = null;
+                Price = new Money(0, storage.Settings.BaseCurrency);
+                await OnInitializedAsync();
+                return;
+            }
             adj = await repository.GetBalanceAdjustment(int.Parse(id));
             StateHasChanged();
             await getBalance();

@@ -123,14 +123,14 @@ namespace manager.client.Pages
                 builder.AddAttribute(16, "disabled");
                 // The account fields are disabled, so their change binders do not fire from user
                 // input. They are shown only for copying.
-                builder.AddAttribute(17, "value", BindConverter.FormatValue(task.Source.Record));
-                builder.AddAttribute(18, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => task.Source.Record = value, task.Source.Record));
+                builder.AddAttribute(17, "value", BindConverter.FormatValue(task.Source?.Record));
+                builder.AddAttribute(18, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => task.Source.Record = value, task.Source?.Record));
                 builder.SetUpdatesAttributeName("value");
                 builder.CloseElement();
                 builder.AddMarkupContent(19, "\n                        ");
                 builder.AddMarkupContent(20, CopyButton);
                 builder.CloseElement();
-                if (task.Source.ExtInfo?.Count > 0)
+                if (task.Source?.ExtInfo?.Count > 0)
                     renderExtInfo(builder, 21, "trSourceRecordExt", task.Source.ExtInfo);
 
                 builder.AddMarkupContent(36, "<label class=\"control-label\" for=\"trDestRecord\">Счет получатель</label>\n                    ");
@@ -143,14 +143,14 @@ namespace manager.client.Pages
                 builder.AddAttribute(43, "placeholder", "Счет получатель");
                 builder.AddAttribute(44, "aria-label", "Счет получатель");
                 builder.AddAttribute(45, "disabled");
-                builder.AddAttribute(46, "value", BindConverter.FormatValue(task.Dest.Record));
-                builder.AddAttribute(47, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => task.Dest.Record = value, task.Dest.Record));
+                builder.AddAttribute(46, "value", BindConverter.FormatValue(task.Dest?.Record));
+                builder.AddAttribute(47, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => task.Dest.Record = value, task.Dest?.Record));
                 builder.SetUpdatesAttributeName("value");
                 builder.CloseElement();
                 builder.AddMarkupContent(48, "\n                        ");
                 builder.AddMarkupContent(49, CopyButton);
                 builder.CloseElement();
-                if (task.Dest.ExtInfo?.Count > 0)
+                if (task.Dest?.ExtInfo?.Count > 0)
                     renderExtInfo(builder, 50, "trDestRecordExt", task.Dest.ExtInfo);
 
                 builder.AddMarkupContent(65, "<label class=\"control-label\" for=\"trStamp\">Время операции</label>\n                    ");
@@ -162,11 +162,11 @@ namespace manager.client.Pages
                 builder.AddAttribute(71, "class", "form-control");
                 builder.AddAttribute(72, "placeholder", "дд.мм.гггг чч:мм");
                 builder.AddAttribute(73, "aria-label", "Время операции");
-                // The format matches what an HTML datetime-local input reads and writes,
-                // "2024-03-05T14:30"; the invariant culture keeps the separators fixed whatever
-                // the client's locale is. Seconds are not shown or kept.
+                // The input shows "2024-03-05T14:30"; the framework hands a change over with
+                // seconds, "2024-03-05T14:30:00". The invariant culture keeps the separators
+                // fixed whatever the client's locale is.
                 builder.AddAttribute(74, "value", BindConverter.FormatValue(transfer.Stamp, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
-                builder.AddAttribute(75, "onchange", EventCallback.Factory.CreateBinder(this, (DateTime value) => transfer.Stamp = value, transfer.Stamp, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
+                builder.AddAttribute(75, "onchange", EventCallback.Factory.CreateBinder(this, (DateTime value) => transfer.Stamp = value, transfer.Stamp, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
                 builder.SetUpdatesAttributeName("value");
                 builder.CloseElement();
                 builder.AddMarkupContent(76, "\n                        ");

@@ -93,7 +93,7 @@ namespace manager.client.Shared
                     {
                         var curs = res.Value;
                         // Adds an entry with ID 0 so the user can clear the currency.
-                        curs.Add(new Currency() { ID = 0, Name = "Не выбрана" });
+                        curs.Add(new Currency() { ID = 0, AdminName = "Не выбрана" });
                         currencies = res.Value;
                         StateHasChanged();
                     }

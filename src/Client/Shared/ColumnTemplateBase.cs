@@ -184,8 +184,8 @@ public class ColumnTemplateBase : LayoutComponentBase, IColumnTemplate
         if (XType.IsNumeric(type))
         {
             // Converted back to the property's own numeric type, e.g. 5.0m becomes int 5 for an
-            // int column.
-            data.Filter.Selected[0] = Convert.ChangeType(numberValue, type);
+            // int or int? column.
+            data.Filter.Selected[0] = Convert.ChangeType(numberValue, Nullable.GetUnderlyingType(type) ?? type);
         }
         else if (XType.IsString(type))
         {

@@ -56,7 +56,7 @@ namespace manager.client.Shared
                         repository.Go($"course/{o.Value?.ID}");
                 }
                 else
-                    result = new Result(o, $"Course {o.Value?.FromID} > {o.Value?.ToID}");
+                    result = new Result(o, $"Course {from} > {to}");
 
             }
             catch (Exception ex)

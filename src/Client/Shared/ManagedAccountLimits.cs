@@ -183,10 +183,10 @@ namespace manager.client.Shared
                     builder.AddAttribute(36, "class", "form-control");
                     builder.AddAttribute(37, "placeholder", "Время обновления");
                     builder.AddAttribute(38, "aria-label", "Время обновления");
-                    // This pattern matches the format a datetime-local input reads and writes,
-                    // with minutes and no seconds.
+                    // A datetime-local input shows the value to the minute; the framework hands
+                    // the changed value over with seconds.
                     builder.AddAttribute(39, "value", BindConverter.FormatValue(limit.Expired, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
-                    builder.AddAttribute(40, "onchange", EventCallback.Factory.CreateBinder(this, (DateTime value) => limit.Expired = value, limit.Expired, "yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture));
+                    builder.AddAttribute(40, "onchange", EventCallback.Factory.CreateBinder(this, (DateTime value) => limit.Expired = value, limit.Expired, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
                     // Tells the renderer the browser changes "value", so the bound value is
                     // compared correctly on the next render.
                     builder.SetUpdatesAttributeName("value");

@@ -173,8 +173,7 @@ public class ManagedAccountList : ComponentBase,IDisposable
             __builder2.OpenElement(111, "input");
             __builder2.AddAttribute(112, "type", "checkbox");
             __builder2.AddAttribute(113, "title", "Возможны одновременные операции");
-            // Unlike the other flags, this value is passed as a string.
-            __builder2.AddAttribute(114, "checked", account.InOutUsingCrossing.ToString());
+            __builder2.AddAttribute(114, "checked", account.InOutUsingCrossing);
             __builder2.AddAttribute(115, "disabled");
             __builder2.CloseElement();
             __builder2.AddMarkupContent(116, "\n            ");
