@@ -114,16 +114,16 @@ namespace manager.tests
             var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));
             await tick(page);
             page.WaitForAssertion(() => Assert.Contains("Отправить платеж", page.Markup), wait);
-            act(() => button(page, "Отправить платеж").Click());
+            await page.InvokeAsync(() => button(page, "Отправить платеж").Click());
             var dialog = page.FindComponents<DialogPIN>().First(d => d.Instance.ID == "transferSend");
             dialog.WaitForAssertion(() => Assert.Contains("Для задачи: 104", dialog.Markup), wait);
-            act(() => dialog.Find("input[type=password]").Change("0000"));
-            act(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+            await dialog.InvokeAsync(() => dialog.Find("input[type=password]").Change("0000"));
+            await dialog.InvokeAsync(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
             dialog.WaitForAssertion(() => Assert.Contains("Неверный PIN", dialog.Markup), wait);
             Assert.Equal(TransferTaskStates.Created, Store.Find<TransferTask>(104).State);
 
-            act(() => dialog.Find("input[type=password]").Change("1234"));
-            act(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+            await dialog.InvokeAsync(() => dialog.Find("input[type=password]").Change("1234"));
+            await dialog.InvokeAsync(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
             page.WaitForAssertion(() => Assert.EndsWith("/transfercreate", Services.GetRequiredService<NavigationManager>().Uri), wait);
             Assert.Equal(TransferTaskStates.lockedForSender, Store.Find<TransferTask>(104).State);
             Assert.Equal(ExchangeStates.Recheck, stored(102).State);
