@@ -46,6 +46,18 @@ namespace manager.tests
 
         async Task<Report> report(ReportType type) => (await Repository.GetReports()).Single(r => r.Type == type);
 
+        /// <summary>The invest report up to 13.12.2026, drawn with its periods.</summary>
+        async Task<IRenderedComponent<ReportInvestPage>> investReport()
+        {
+            var invest = await report(ReportType.invest);
+            invest.Parameters[1].StringValue = "2026-12-13";
+            Storage.Report = invest;
+            await Storage.UpdateSettings();
+            var page = Render<ReportInvestPage>();
+            page.WaitForAssertion(() => Assert.Contains("12.12.26", page.Markup), wait);
+            return page;
+        }
+
         [Fact]
         public async Task ReportsPageHandsTheChosenReportToItsPage()
         {
@@ -63,13 +75,7 @@ namespace manager.tests
         [Fact]
         public async Task InvestReportShowsPeriodsAndOpensTheirDetails()
         {
-            var invest = await report(ReportType.invest);
-            invest.Parameters[1].StringValue = "2026-12-13";
-            Storage.Report = invest;
-            await Storage.UpdateSettings();
-
-            var page = Render<ReportInvestPage>();
-            page.WaitForAssertion(() => Assert.Contains("12.12.26", page.Markup), wait);
+            var page = await investReport();
             Assert.Contains("Рентабельность", page.Markup);
             // 12.12: salaries 150 + 120, other expenses 25 (SMS).
             Assert.Contains("270.00", page.Markup);
@@ -90,12 +96,7 @@ namespace manager.tests
         [Fact]
         public async Task InvestReportDetailsCloseOnEscapeAndAClickOutside()
         {
-            var invest = await report(ReportType.invest);
-            invest.Parameters[1].StringValue = "2026-12-13";
-            Storage.Report = invest;
-            await Storage.UpdateSettings();
-            var page = Render<ReportInvestPage>();
-            page.WaitForAssertion(() => Assert.Contains("12.12.26", page.Markup), wait);
+            var page = await investReport();
 
             await click(page, "a", "[25.00]");
             page.WaitForAssertion(() => Assert.Contains("SMS-рассылка", page.Markup), wait);

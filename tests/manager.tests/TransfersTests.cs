@@ -84,11 +84,7 @@ namespace manager.tests
             // The task column (int?) is a range from the number typed in: tasks 203 and on.
             var task = page.FindComponents<ColumnTemplate>().First(c => c.Markup.Contains("Задача"));
             Act(() => task.Find("input[type=number]").Change("203"));
-            for (var i = 0; i < 20 && page.Markup.Contains("[C-880101]"); i++)
-            {
-                await Task.Delay(100);
-                await Tick(page.FindComponent<TransferList>(), page);
-            }
+            await TickUntil(page, "[f3a1c0de203]", "[C-880101]");
             Assert.DoesNotContain("[C-880101]", page.Markup);
             Assert.Contains("[f3a1c0de203]", page.Markup);
         }
@@ -165,10 +161,10 @@ namespace manager.tests
         }
 
         /// <summary>
-        /// Ticks the list until it shows the task's transfers only: its own first tick may go out
-        /// before the task, and so the filter, is known, and land after ours.
+        /// Ticks the list until it shows one transfer and hides another: its own tick may go out
+        /// before the filter is known (the task's, or one typed in), and land after ours.
         /// </summary>
-        async Task TickUntil(IRenderedComponent<TransferLinkTask> page, string shown, string hidden)
+        async Task TickUntil<T>(IRenderedComponent<T> page, string shown, string hidden) where T : class, IComponent
         {
             for (var i = 0; i < 20 && !(page.Markup.Contains(shown) && !page.Markup.Contains(hidden)); i++)
             {

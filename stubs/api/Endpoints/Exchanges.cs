@@ -119,11 +119,12 @@ namespace api
                 var course = store.List<Course>().FirstOrDefault(c => c.FromID == source && c.ToID == dest);
                 if (course == null)
                     return Answer.Fail<CourseCalc>(404, "Направление не найдено");
+                var rates = new CourseRates(store);
                 return Answer.Ok(new CourseCalc
                 {
                     Course = course,
-                    Source = new CourseCalcSide { Info = new CourseRates(store).Info(source) },
-                    Dest = new CourseCalcSide { Info = new CourseRates(store).Info(dest) }
+                    Source = new CourseCalcSide { Info = rates.Info(source) },
+                    Dest = new CourseCalcSide { Info = rates.Info(dest) }
                 });
             });
             app.MapGet("api/blacklist/exchangeblacknotes/{id:int}", (int id) =>
