@@ -73,6 +73,11 @@ namespace manager.client.Pages
 
         private Report Report { get; set; }
 
+        /// <summary>
+        /// A check box cell is ticked for "true" (any case) or "1"; "false", "0" and empty are not.
+        /// </summary>
+        static bool isChecked(string text) => text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
+
         private async Task updateReport()
         {
             try
@@ -285,8 +290,8 @@ namespace manager.client.Pages
                             builder.AddAttribute(69, "class", tdClass(0));
                             builder.OpenElement(70, "input");
                             builder.AddAttribute(71, "type", "checkbox");
-                            // The checkbox state comes from the cell text as-is.
-                            builder.AddAttribute(72, "checked", cell.Text);
+                            // The checkbox is ticked when the cell text reads true or 1.
+                            builder.AddAttribute(72, "checked", isChecked(cell.Text));
                             builder.AddAttribute(73, "disabled");
                             builder.CloseElement();
                             builder.CloseElement();
@@ -352,7 +357,7 @@ namespace manager.client.Pages
                                 builder.AddAttribute(98, "class", tdClass(s));
                                 builder.OpenElement(99, "input");
                                 builder.AddAttribute(100, "type", "checkbox");
-                                builder.AddAttribute(101, "checked", cell.Text);
+                                builder.AddAttribute(101, "checked", isChecked(cell.Text));
                                 builder.AddAttribute(102, "disabled");
                                 builder.CloseElement();
                                 builder.CloseElement();

@@ -103,7 +103,7 @@ namespace manager.client.Pages
                             builder.AddAttribute(23, "class", tdClass(0));
                             builder.OpenElement(24, "input");
                             builder.AddAttribute(25, "type", "checkbox");
-                            builder.AddAttribute(26, "checked", cell.Text);
+                            builder.AddAttribute(26, "checked", isChecked(cell.Text));
                             builder.AddAttribute(27, "disabled");
                             builder.CloseElement();
                             builder.CloseElement();
@@ -158,7 +158,7 @@ namespace manager.client.Pages
                                 builder.AddAttribute(46, "class", tdClass(s));
                                 builder.OpenElement(47, "input");
                                 builder.AddAttribute(48, "type", "checkbox");
-                                builder.AddAttribute(49, "checked", cell.Text);
+                                builder.AddAttribute(49, "checked", isChecked(cell.Text));
                                 builder.AddAttribute(50, "disabled");
                                 builder.CloseElement();
                                 builder.CloseElement();
@@ -293,9 +293,9 @@ namespace manager.client.Pages
                                 builder.AddAttribute(91, "class", tdClass(i) + " " + cell.CssClass);
                                 builder.OpenElement(92, "input");
                                 builder.AddAttribute(93, "type", "checkbox");
-                                // Each check box is disabled and shown only for display; its
-                                // checked attribute gets the cell text as it stands.
-                                builder.AddAttribute(94, "checked", cell.Text);
+                                // Each check box is disabled and shown only for display; it is
+                                // ticked when the cell text reads true or 1.
+                                builder.AddAttribute(94, "checked", isChecked(cell.Text));
                                 builder.AddAttribute(95, "disabled");
                                 builder.CloseElement();
                                 builder.CloseElement();
@@ -391,6 +391,10 @@ namespace manager.client.Pages
             }
             return Class;
         }
+        /// <summary>
+        /// A check box cell is ticked for "true" (any case) or "1"; "false", "0" and empty are not.
+        /// </summary>
+        static bool isChecked(string text) => text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
         async Task updateReport()
         {
             try
