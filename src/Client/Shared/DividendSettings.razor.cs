@@ -439,7 +439,8 @@ namespace manager.client.Shared
             builder.OpenElement(222, "button");
             builder.AddAttribute(223, "class", "btn btn-primary");
             builder.AddAttribute(224, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, createLine));
-            builder.AddAttribute(225, "disabled", selected == null);
+            // Lines stay null until the full setting has loaded; a line can be added only then.
+            builder.AddAttribute(225, "disabled", selected == null || selected.Lines == null);
             builder.AddMarkupContent(226, "Добавить строку");
             builder.CloseElement();
             builder.CloseElement();
@@ -512,10 +513,10 @@ namespace manager.client.Shared
                     builder.AddAttribute(308, "class", "oi oi-circle-x text-danger");
                     builder.AddAttribute(309, "aria-hidden", "true");
                     builder.AddAttribute(310, "title", "Удалить получателя");
-                    // A click on the delete icon also bubbles up to the row, whose handler runs
-                    // editLine for that line, so edited can end up pointing at a line that has
-                    // just been removed.
+                    // The click on the delete icon stops here, so the row's editLine does not
+                    // open the line that has just been removed.
                     builder.AddAttribute(311, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => deleteLine(line)));
+                    builder.AddEventStopPropagationAttribute(332, "onclick", true);
                     builder.CloseElement();
                     builder.CloseElement();
                     builder.CloseElement();
@@ -704,6 +705,8 @@ namespace manager.client.Shared
             // A new setting starts in the base currency from local settings with an empty,
             // non-null line list, so createLine and the line table can work on it straight away.
             selected = new AccrualDividendSetting() { Currency = storage.Settings.BaseCurrency, CurrencyID = storage.Settings.BaseCurrency.ID, Lines = new List<AccrualDividendSettingLine>() };
+            // A line being edited belongs to the previous setting.
+            edited = null;
             StateHasChanged();
         }
 
@@ -713,7 +716,12 @@ namespace manager.client.Shared
             answer = null;
             answer = await repository.DividendSettingSave(selected);
             if (answer.Code == 0)
+            {
+                // The saved setting replaces selected, so a line being edited belongs to the
+                // discarded one.
                 selected = answer.Value;
+                edited = null;
+            }
             StateHasChanged();
         }
 
@@ -783,6 +791,8 @@ namespace manager.client.Shared
                 var lines = selected.Lines.ToList();
                 lines.Remove(line);
                 selected.Lines = lines;
+                if (edited == line)
+                    edited = null;
                 StateHasChanged();
             }
         }
