@@ -246,10 +246,13 @@ namespace manager.client.Shared
                     builder.CloseElement();
                     builder.OpenElement(18, "td");
                     builder.AddAttribute(19, "class", "text-right");
-                    // Example: 3 exchanges from 60 visits gives "5.00 %". An OnRefCount of zero
-                    // makes the decimal division throw.
-                    builder.AddContent(20, ((decimal)line.Count * 100 / line.OnRefCount).ToString("F2"));
-                    builder.AddContent(21, " %");
+                    // Example: 3 exchanges from 60 visits gives "5.00 %". With no visits the cell
+                    // stays empty.
+                    if (line.OnRefCount != 0)
+                    {
+                        builder.AddContent(20, ((decimal)line.Count * 100 / line.OnRefCount).ToString("F2"));
+                        builder.AddContent(21, " %");
+                    }
                     builder.CloseElement();
                     builder.CloseElement();
                 }
