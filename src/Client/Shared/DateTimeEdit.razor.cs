@@ -6,12 +6,15 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System;
 using System.Globalization;
+using System.Threading.Tasks;
 
 namespace manager.client.Shared
 {
 	public class DateTimeEdit : ComponentBase
 	{
 		[Parameter] public DateTime Value { get; set; }
+
+		[Parameter] public EventCallback<DateTime> ValueChanged { get; set; }
 
 		[Parameter] public string? Label { get; set; }
 
@@ -39,9 +42,8 @@ namespace manager.client.Shared
 			builder.AddAttribute(3, "placeholder", Label);
 			builder.AddAttribute(4, "aria-label", Label);
 			builder.AddAttribute(5, "value", BindConverter.FormatValue(edit, (CultureInfo?)null));
-			// The setter only changes the local Value. No ValueChanged callback is raised, so the
-			// parent does not receive the edit through this code.
-			builder.AddAttribute(6, "onchange", EventCallback.Factory.CreateBinder(this, new Action<string>(text => edit = text), edit, (CultureInfo?)null));
+			// The setter changes the local Value, and ValueChanged hands it to the parent.
+			builder.AddAttribute(6, "onchange", EventCallback.Factory.CreateBinder(this, new Func<string, Task>(text => { edit = text; return ValueChanged.InvokeAsync(Value); }), edit, (CultureInfo?)null));
 			builder.SetUpdatesAttributeName("value");
 			builder.CloseElement();
 		}
