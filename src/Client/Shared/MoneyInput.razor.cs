@@ -14,6 +14,7 @@ public class MoneyInput:ComponentBase
     [Parameter] public string Label { get; set; }
     [Parameter] public string Class { get; set; }
     [Parameter] public decimal Sum { get; set; }
+    [Parameter] public EventCallback<decimal> SumChanged { get; set; }
     
     /// <summary>
     /// Reads and writes the amount rounded to the currency's PayRoundDecimal places. For example,
@@ -50,9 +51,9 @@ public class MoneyInput:ComponentBase
         // Formatting with the invariant culture keeps the '.' decimal separator that a number
         // input expects, whatever the user's culture is.
         __builder.AddAttribute(6, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(Sum, System.Globalization.CultureInfo.InvariantCulture));
-        // The change is parsed with the invariant culture and written straight to Sum, without
-        // going through binded.
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(7, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder<decimal>(Microsoft.AspNetCore.Components.EventCallback.Factory, this, __value => Sum = __value, Sum, System.Globalization.CultureInfo.InvariantCulture));
+        // The change is parsed with the invariant culture, rounded through binded, and handed to
+        // the parent by SumChanged.
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(7, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder<decimal>(Microsoft.AspNetCore.Components.EventCallback.Factory, this, __value => { binded = __value; return SumChanged.InvokeAsync(Sum); }, Sum, System.Globalization.CultureInfo.InvariantCulture));
         __builder.SetUpdatesAttributeName("value");
         __builder.CloseElement();
     }
