@@ -88,9 +88,9 @@ namespace manager.client.Pages
                 foreach (var report in Reports)
                 {
                     var rowClass = rowNumber % 2 == 0 ? "even" : "odd";
-                    // Rows are matched by Type, not by reference. Any report that shares the
-                    // selected report's Type is highlighted too.
-                    if (report.Type == Selected?.Type)
+                    // Only the clicked report itself is highlighted, even when others share its
+                    // Type.
+                    if (report == Selected)
                     {
                         rowClass += " selected";
                     }
