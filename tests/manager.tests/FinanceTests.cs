@@ -46,6 +46,28 @@ namespace manager.tests
 
         async Task<Report> report(ReportType type) => (await Repository.GetReports()).Single(r => r.Type == type);
 
+        /// <summary>
+        /// The program's repository, with the calls the test answers itself (answer gives non-null)
+        /// for what the stand-in never sends; every other call goes to the stand-in.
+        /// </summary>
+        public class Answering : DispatchProxy
+        {
+            internal IManagerRepository Inner;
+            internal Func<MethodInfo, object> Answer;
+
+            protected override object Invoke(MethodInfo method, object[] args) => Answer(method) ?? method.Invoke(Inner, args);
+        }
+
+        /// <summary>Puts the answering repository in place; call before anything is rendered.</summary>
+        void answer(Func<MethodInfo, object> answer) =>
+            Services.AddScoped<IManagerRepository>(s =>
+            {
+                var repository = DispatchProxy.Create<IManagerRepository, Answering>();
+                ((Answering)(object)repository).Inner = ActivatorUtilities.CreateInstance<ManagerRepository>(s);
+                ((Answering)(object)repository).Answer = answer;
+                return repository;
+            });
+
         /// <summary>The invest report up to 13.12.2026, drawn with its periods.</summary>
         async Task<IRenderedComponent<ReportInvestPage>> investReport()
         {
@@ -94,6 +116,22 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task ReferralExchangesWithoutVisitsAreListed()
+        {
+            // Exchanges of a referral whose visits fall in an earlier period.
+            answer(m => m.Name != nameof(IManagerRepository.OnRefSuccessDetails) ? null : Task.FromResult(new templates.Result<List<OnRefDetailLine>>
+            {
+                Value = new List<OnRefDetailLine> { new OnRefDetailLine { RefName = "blog-beta", Count = 1, Sum = 2500m, OnRefCount = 0 } },
+                Description = "12.12.2026"
+            }));
+            await Storage.UpdateSettings();
+            var details = Render<InvestReportDetails>();
+            await details.InvokeAsync(() => details.Instance.Open("/onrefsuccessperiod/2026-12-12", "[1]"));
+            details.WaitForAssertion(() => Assert.Contains("blog-beta", details.Markup), wait);
+            Assert.Contains("100.00 %", details.Markup);
+        }
+
+        [Fact]
         public async Task InvestReportDetailsCloseOnEscapeAndAClickOutside()
         {
             var page = await investReport();
@@ -108,6 +146,34 @@ namespace manager.tests
             page.WaitForAssertion(() => Assert.Contains("SMS-рассылка", page.Markup), wait);
             await page.InvokeAsync(() => page.Find(".modal.d-block").Click());
             Assert.Empty(page.FindAll(".modal.d-block"));
+        }
+
+        [Fact]
+        public void CheckBoxCellsAreTickedOnlyForTrue()
+        {
+            var sideways = false;
+            ReportRow row(string name, string flag) => new ReportRow { Cells = new List<ReportCell> { new ReportCell { Text = name }, new ReportCell { Text = flag } } };
+            answer(m => m.Name != nameof(IManagerRepository.GenerateReport) ? null : Task.FromResult(new templates.Result<Report>
+            {
+                Value = new Report
+                {
+                    Type = ReportType.costs, Name = "Флаги", Transponsed = sideways,
+                    Cols = new List<ReportColumn> { new ReportColumn { Title = "Счет", Type = ReportColumnType.STRING }, new ReportColumn { Title = "Закрыт", Type = ReportColumnType.CHECK_BOX } },
+                    Rows = new List<ReportRow> { row("A", "True"), row("B", "False"), row("C", "0"), row("D", "1") }
+                }
+            }));
+            Storage.Report = new Report { Type = ReportType.costs, Name = "Флаги" };
+            void ticked<T>() where T : IComponent
+            {
+                var page = Render<T>();
+                page.WaitForAssertion(() => Assert.Equal(new[] { true, false, false, true }, page.FindAll("input[type=checkbox]").Select(c => c.HasAttribute("checked"))), wait);
+            }
+
+            ticked<ReportPage>();
+            sideways = true;
+            ticked<ReportPage>();
+            // The invest page always lays rows out sideways.
+            ticked<ReportInvestPage>();
         }
 
         [Fact]
@@ -254,6 +320,80 @@ namespace manager.tests
             await click(cut, "button", "Удалить");
             await click(cut, ".modal-footer button", "");
             cut.WaitForAssertion(() => Assert.Null(Store.Find<AccrualDividendSetting>(saved.ID)), wait);
+        }
+
+        static bool lineEditorShown(IRenderedComponent<DividendSettings> cut) => cut.FindAll("label").Any(l => l.TextContent == "Значение");
+
+        /// <summary>Opens a setting of the list and waits until its full copy has replaced the list's.</summary>
+        static async Task open(IRenderedComponent<DividendSettings> cut, string name)
+        {
+            var selected = typeof(DividendSettings).GetProperty("selected", BindingFlags.Instance | BindingFlags.NonPublic);
+            object item = null;
+            await cut.InvokeAsync(() =>
+            {
+                cut.FindAll("tr[role=row]").First(r => r.TextContent.Contains(name)).Click();
+                item = selected.GetValue(cut.Instance);
+            });
+            cut.WaitForAssertion(() => Assert.NotSame(item, selected.GetValue(cut.Instance)), wait);
+        }
+
+        [Fact]
+        public async Task PayoutLineEditorFollowsDeleteAndSave()
+        {
+            await Storage.UpdateSettings();
+            var cut = Render<DividendSettings>();
+            await tick(cut, "refresh");
+            await open(cut, "Дивиденды инвесторам");
+            Assert.Contains("Инвестор Алексей", cut.Find(".card-body tbody").TextContent);
+
+            // The delete icon removes its line and opens no line in the editor.
+            await cut.InvokeAsync(() => cut.FindAll(".card-body tbody tr").First(r => r.TextContent.Contains("Инвестор Алексей")).QuerySelector("span.oi-circle-x").Click());
+            Assert.DoesNotContain("Инвестор Алексей", cut.Find(".card-body tbody").TextContent);
+            Assert.False(lineEditorShown(cut));
+            // Nor does it leave the removed line in the editor when that line was open.
+            await click(cut, ".card-body tbody tr", "Партнер Мария");
+            Assert.True(lineEditorShown(cut));
+            await cut.InvokeAsync(() => cut.Find(".card-body tbody span.oi-circle-x").Click());
+            Assert.False(lineEditorShown(cut));
+
+            // A save replaces the setting: the line open before it belongs to the old copy.
+            await open(cut, "Зарплата операторов");
+            await click(cut, ".card-body tbody tr", "Ольга (оператор)");
+            await click(cut, "button", "Сохранить");
+            cut.WaitForAssertion(() => Assert.False(lineEditorShown(cut)), wait);
+            await click(cut, ".card-body tbody tr", "Ольга (оператор)");
+            await change(cut, ".card-body input[type=number][placeholder=\"\"]", null, "160");
+            await click(cut, "button", "Сохранить");
+            cut.WaitForAssertion(() => Assert.Equal(160m, Store.Find<AccrualDividendSetting>(602).Lines.Single().Value), wait);
+        }
+
+        [Fact]
+        public async Task PayoutLineIsAddedOnlyOnceTheLinesHaveLoaded()
+        {
+            // The lines of a setting have not come yet.
+            Store.Find<AccrualDividendSetting>(605).Lines = null;
+            await Storage.UpdateSettings();
+            var cut = Render<DividendSettings>();
+            await tick(cut, "refresh");
+            await click(cut, "tr[role=row]", "Премия (черновик)");
+            cut.WaitForAssertion(() => Assert.Contains("ID 605", cut.Markup), wait);
+
+            var add = cut.FindAll("button").Single(b => b.TextContent == "Добавить строку");
+            Assert.True(add.HasAttribute("disabled"));
+        }
+
+        [Fact]
+        public void MoneyInputRoundsToTheCurrencyAndHandsTheSumToItsParent()
+        {
+            var usd = new Currency { ID = (CurrencyIds)2, PayRoundDecimal = 2 };
+            var input = Render<MoneyInput>(p => p.Add(x => x.Currency, usd).Add(x => x.Sum, 0m));
+            input.Find("input").Change("12.345");
+            Assert.Equal(12.34m, input.Instance.Sum);
+
+            decimal handed = 0;
+            var bound = Render<MoneyInput>(p => p.Add(x => x.Currency, usd).Bind(x => x.Sum, 5m, value => handed = value));
+            bound.Find("input").Change("7.5");
+            Assert.Equal(7.5m, handed);
         }
 
         [Fact]

@@ -188,6 +188,15 @@ namespace manager.tests
         }
 
         [Fact]
+        public void TestPageDateEditHandsTheTypedDateToThePage()
+        {
+            var page = Render<TestPage>();
+            page.Find("input[aria-label=Дата]").Change("12.12.2026 10:00");
+            var val = (DateTime)typeof(TestPage).GetProperty("val", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(page.Instance);
+            Assert.Equal(new DateTime(2026, 12, 12, 10, 0, 0), val);
+        }
+
+        [Fact]
         public async Task ActionsOnMissingRecordsAreRefused()
         {
             Assert.Equal(404, (await Repository.RobotStart(9999)).Code);
