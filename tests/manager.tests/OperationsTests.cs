@@ -98,6 +98,17 @@ namespace manager.tests
         }
 
         [Fact]
+        public void LogLineDetailShowsTheMessageAsWritten()
+        {
+            Store.Save(new Logging { ID = 709, Stamp = new DateTime(2026, 12, 13, 9, 50, 0, DateTimeKind.Utc), Level = LogLevel.Warning, Section = "Courses", Message = "Курс <USD> не загружен" });
+            var page = Render<LoggingPage>();
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr"), r => r.TextContent.Contains("не загружен")), Timeout);
+
+            page.FindAll("tbody tr").First(r => r.TextContent.Contains("не загружен")).Click();
+            page.WaitForAssertion(() => Assert.Equal("Курс <USD> не загружен", page.Find("span.text-break").TextContent), Timeout);
+        }
+
+        [Fact]
         public void InfoPageIsEditedSavedAndDeleted()
         {
             JSInterop.Setup<string>("JsFunctions.ckEditorGetContent").SetResult("<p>Новые правила</p>");

@@ -215,7 +215,7 @@ public class LoggingPage : ComponentBase, IDisposable
 			body.AddAttribute(98, "class", "list-group-item d-flex justify-content-between align-items-center");
 			body.OpenElement(99, "span");
 			body.AddAttribute(100, "class", "text-break");
-			body.AddContent(101, (MarkupString)opened.Message);
+			body.AddContent(101, opened.Message);
 			body.CloseElement();
 			body.CloseElement();
 
