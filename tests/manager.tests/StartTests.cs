@@ -1,6 +1,8 @@
 using Bunit;
 using manager.client.Shared;
+using Microsoft.AspNetCore.Components;
 using shared;
+using shared.PFST;
 
 namespace manager.tests
 {
@@ -51,6 +53,66 @@ namespace manager.tests
             Assert.True(await Repository.Logout());
             await Storage.ReadUser(true);
             Assert.False(Storage.User.Logged);
+        }
+
+        /// <summary>A header of ColumnTemplate cells over transfers, each column filtering and ordering.</summary>
+        static RenderFragment head(params string[] names) => b =>
+        {
+            foreach (var name in names)
+            {
+                b.OpenComponent<ColumnTemplate>(0);
+                b.AddAttribute(1, "Name", name);
+                b.AddAttribute(2, "Filtering", true);
+                b.AddAttribute(3, "Ordering", true);
+                b.CloseComponent();
+            }
+        };
+
+        [Fact]
+        public async Task TableWithoutSettingsHandlerTakesFilterAndOrder()
+        {
+            var table = Render<TableTemplate<Transfer>>(p => p.Add(t => t.SimpleHead, head("OperationID")));
+
+            table.Find("input").Change("op-1");
+            Assert.Equal("op-1", table.Instance.Settings.Columns["OperationID"].Filter.Selected[0]);
+            await table.InvokeAsync(() => table.Instance.FilterChanged(null));
+
+            table.Find("th p").Click();
+            Assert.Equal(OrderDirection.ASC, table.Instance.Settings.Columns["OperationID"].Direction);
+        }
+
+        [Fact]
+        public void TableTakesMultiOrderAndParameters()
+        {
+            var parameters = new Dictionary<string, string> { { "view", "short" } };
+            var table = Render<TableTemplate<Transfer>>(p => p
+                .Add(t => t.SimpleHead, head("OperationID", "Stamp"))
+                .Add(t => t.SettingsChanged, () => Task.CompletedTask)
+                .Add(t => t.MultiOrderEnabled, true)
+                .Add(t => t.Parameters, parameters));
+            Assert.Same(parameters, table.Instance.Settings.Parameters);
+
+            // With multi-column ordering the first column keeps its order when the second is ordered.
+            table.FindAll("th p")[0].Click();
+            table.FindAll("th p")[1].Click();
+            Assert.Equal(OrderDirection.ASC, table.Instance.Settings.Columns["OperationID"].Direction);
+            Assert.Equal(OrderDirection.ASC, table.Instance.Settings.Columns["Stamp"].Direction);
+        }
+
+        [Fact]
+        public async Task NextFrameStopsAtTheLastPage()
+        {
+            var table = Render<TableTemplate<Transfer>>(p => p
+                .Add(t => t.SimpleHead, head("OperationID"))
+                .Add(t => t.SettingsChanged, () => Task.CompletedTask)
+                .Add(t => t.Paged, true)
+                .Add(t => t.PageFrameSize, 10));
+            await table.InvokeAsync(() => table.Instance.Table = new PFSTTable<Transfer> { Rows = new(), Pages = 25, Total = 250 });
+
+            // Clicked three times before the reload answers, so the frame's links (1..10) stay.
+            for (var i = 0; i < 3; i++)
+                table.FindAll(".pagination a").Single(a => a.TextContent == "Следующие").Click();
+            Assert.Equal(24, table.Instance.Settings.PageNumber);
         }
     }
 }

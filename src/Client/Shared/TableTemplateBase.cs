@@ -187,7 +187,8 @@ namespace manager.client.Shared
         //Подписка на событие изменения фильтра колонки
         public async Task FilterChanged(IColumnTemplate column)
         {
-            await SettingsChanged?.Invoke();
+            if (SettingsChanged != null)
+                await SettingsChanged();
         }
         //Подписка на событие изменения сортировки колонки
         public async Task OrderChanged(IColumnTemplate column)
@@ -204,9 +205,9 @@ namespace manager.client.Shared
                     StateHasChanged();
                 }
             }
-            // Awaiting a null SettingsChanged throws, so the handler must be set for filtering and
-            // ordering to work.
-            await SettingsChanged?.Invoke();
+            // Without a SettingsChanged handler there is nothing to reload.
+            if (SettingsChanged != null)
+                await SettingsChanged();
         }
         //Обработчик события изменения параметров отображения.
         //Проводит первичную инициализацию до отображения таблицы.
@@ -230,6 +231,8 @@ namespace manager.client.Shared
             {
                 Settings.PageSize = PageSize;
                 Settings.Paged = Paged;
+                Settings.MultiOrder = MultiOrderEnabled;
+                Settings.Parameters = Parameters;
             }
             // The page's fixed filter always comes from the parameter: a saved table may have been
             // stored by another page showing the same list (e.g. all transfers and those of a task).
@@ -269,7 +272,7 @@ namespace manager.client.Shared
         {
             // The page buttons show 1-based numbers, while Settings.PageNumber is 0-based.
             Settings.PageNumber = pageNum - 1;
-            SettingsChanged.Invoke();
+            SettingsChanged?.Invoke();
         }
 
         protected void prevPageFrame()
@@ -277,14 +280,14 @@ namespace manager.client.Shared
             // Goes to the first page of the previous frame, never below 0. With frame 10 and page
             // 23 this gives 10.
             Settings.PageNumber = Math.Max(0, (Settings.PageNumber / PageFrameSize - 1) * PageFrameSize);
-            SettingsChanged.Invoke();
+            SettingsChanged?.Invoke();
         }
         protected void nextPageFrame()
         {
-            // Goes to the first page of the next frame, capped at table.Pages. With frame 10 and
-            // page 23 this gives 30.
-            Settings.PageNumber = Math.Min(table.Pages, (Settings.PageNumber / PageFrameSize + 1) * PageFrameSize);
-            SettingsChanged.Invoke();
+            // Goes to the first page of the next frame, capped at the last page (table.Pages - 1,
+            // 0-based). With frame 10 and page 23 this gives 30.
+            Settings.PageNumber = Math.Min(table.Pages - 1, (Settings.PageNumber / PageFrameSize + 1) * PageFrameSize);
+            SettingsChanged?.Invoke();
         }
 
         //Запись хранилища состояния
