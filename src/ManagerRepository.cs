@@ -883,11 +883,11 @@ public class ManagerRepository: IManagerRepository
             {
                 // The "o" format keeps the Kind and the fraction of a second, e.g.
                 // "2020-01-02T03:04:05.0000000Z" for a UTC value.
-                astr += "&start=" + start.ToString("o");
+                astr += "&start=" + Uri.EscapeDataString(start.ToString("o"));
             }
             if (end > DateTime.MinValue)
             {
-                astr += "&end=" + end.ToString("o");
+                astr += "&end=" + Uri.EscapeDataString(end.ToString("o"));
             }
             return await http.GetAsyncApi<List<CurBalanceFlows>>($"api/currency/history/{id}?ticks={ticks}"+astr);
         }
@@ -901,7 +901,7 @@ public class ManagerRepository: IManagerRepository
             var astr = "";
             if (end > DateTime.MinValue)
             {
-                astr += "?end=" + end.ToString("o");
+                astr += "?end=" + Uri.EscapeDataString(end.ToString("o"));
             }
             return await http.GetAsyncApi<CurrencyPriceHistory>($"api/currency/pricehistory/{id}"+astr);
         }
@@ -965,11 +965,11 @@ public class ManagerRepository: IManagerRepository
             var astr = "";
             if (start > DateTime.MinValue)
             {
-                astr += "&start=" + start.ToString("o");
+                astr += "&start=" + Uri.EscapeDataString(start.ToString("o"));
             }
             if (end > DateTime.MinValue)
             {
-                astr += "&end=" + end.ToString("o");
+                astr += "&end=" + Uri.EscapeDataString(end.ToString("o"));
             }
             // The pairs are value tuples (fields Item1, Item2), which the JSON reader skips unless told to read fields.
             return await http.GetAsyncApi<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>($"api/courses/bestreservehistory/?ticks={ticks}" + astr, new JsonSerializerOptions(http.Options) { IncludeFields = true });

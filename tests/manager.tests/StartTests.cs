@@ -114,5 +114,18 @@ namespace manager.tests
                 table.FindAll(".pagination a").Single(a => a.TextContent == "Следующие").Click();
             Assert.Equal(24, table.Instance.Settings.PageNumber);
         }
+
+        [Fact]
+        public async Task HistoryIsAskedWithLocalTimeBounds()
+        {
+            // A local time's round-trip text carries its offset ("+00:00"), which must reach the API as written.
+            var end = new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Local);
+            var history = await Repository.CurrencyHistory(CurrencyIds.EUR, end.AddHours(-6), end, 6);
+            Assert.True(history.Success, history.Description);
+            var prices = await Repository.CurrencyPriceHistory(CurrencyIds.EUR, end);
+            Assert.True(prices.Success, prices.Description);
+            var reserves = await Repository.BestReserveHistory(end.AddHours(-6), end, 6);
+            Assert.True(reserves.Success, reserves.Description);
+        }
     }
 }
