@@ -36,7 +36,7 @@ namespace manager.client
             var baseuri = new Uri(builder.HostEnvironment.BaseAddress);
             var scheme = baseuri.Scheme;
             var hostparts = baseuri.Host.Split('.');
-            if (hostparts.Length == 2)
+            if (hostparts.Length <= 2)
             {
                 apiurl = $"{scheme}://api.{baseuri.Host}/";
             }
