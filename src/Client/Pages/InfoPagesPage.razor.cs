@@ -48,13 +48,21 @@ public partial class InfoPagesPage
             }
             else
             {
-                // Loads the page detached from the setter; a failed load leaves the previous edit
-                // in place and shows no error.
+                // Loads the page detached from the setter; a load that another selection has
+                // overtaken is dropped, and a failed load clears the edit and shows its error.
+                var head = selected;
                 repository.GetPage(selected.ID)
                     .ContinueWith<Task>(async task =>
                     {
                         var result = await task;
-                        if(result.Fail) return;
+                        if(head != selected) return;
+                        if(result.Fail)
+                        {
+                            this.result = result;
+                            edit = null;
+                            await InvokeAsync(StateHasChanged);
+                            return;
+                        }
                         edit = result.Value;
 
                         await repository.EditorSetContent(edit.Text ?? "");
