@@ -83,8 +83,8 @@ namespace manager.client.Shared
             try
             {
                 var response=await repository.SetSiteSettings(settings!);
-                // Code 0 means accepted; otherwise local settings keep the toggled value though
-                // the server refused it.
+                // Code 0 means accepted; otherwise the server's settings are read back, so the
+                // switch shows the value the server holds.
                 if(response.Code==0)
                 {
                     settings = response.Value;
@@ -93,6 +93,7 @@ namespace manager.client.Shared
                 else
                 {
                     Console.WriteLine(response.Description);
+                    await GetSettings();
                 }
             }
             catch(Exception e)
