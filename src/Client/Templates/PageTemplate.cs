@@ -108,6 +108,8 @@ public partial class PageTemplate : ComponentBase, ITabsNode, IDisposable
         }
         catch (Exception)
         {
+            // Passed on to the refresh loop, which logs it and does not count the refresh as done.
+            throw;
         }
     }
 }
