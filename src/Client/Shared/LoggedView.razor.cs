@@ -99,7 +99,7 @@ namespace manager.client.Shared
 
         /// <summary>
         /// Each iframe load after openLogin rereads the user. Once logged in, the dialog is closed
-        /// and the frame is emptied.
+        /// and the frame goes back to idle.
         /// </summary>
         private async Task onLoadFrame()
         {
@@ -114,7 +114,7 @@ namespace manager.client.Shared
                         if (storage.User.Logged == true)
                         {
                             await jsRuntime.InvokeAsync<bool>("JsFunctions.closeDialog", "#dlgLogin", "#logWrap");
-                            loginFrameSrc = "";
+                            loginFrameSrc = "/Account/Blank";
                             // Marshalled through InvokeAsync because the continuation may run
                             // outside the renderer's context.
                             await InvokeAsync(StateHasChanged);
