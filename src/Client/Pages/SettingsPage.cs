@@ -194,7 +194,7 @@ public class SettingsPage : ComponentBase
         try
         {
             // Assumes the "DisplayBaseCurrency" key already exists in the loaded settings; a
-            // missing key throws and only reaches the console.
+            // missing key throws and is shown in the error panel.
             var set = storage.Settings.Settings["DisplayBaseCurrency"];
             set.IntValue = (int)currency;
             // The result is kept in answer so the error panel in the right column shows a failed
@@ -212,6 +212,8 @@ public class SettingsPage : ComponentBase
         catch (Exception e)
         {
            Console.WriteLine(e.Message);
+           answer = new Result<Settings>(e);
+           StateHasChanged();
         }
     }
 
