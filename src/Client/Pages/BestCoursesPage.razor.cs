@@ -248,9 +248,10 @@ public class BestCoursesPage : ComponentBase, ICoursePage, IDisposable
         try
         {
             BestCourseViewRequest request;
-            // After the first successful load the last Stamp is sent with the ids from the
-            // previous result; until then the ids come from the route.
-            if (Courses?.Stamp > DateTime.MinValue)
+            // After the first successful load of the route's pair the last Stamp is sent with the
+            // ids from the previous result; until then, or once the route names another pair, the
+            // ids come from the route.
+            if (Courses?.Stamp > DateTime.MinValue && Courses.FromId == int.Parse(from) && Courses.ToId == int.Parse(to))
                 request = new BestCourseViewRequest { FromId = Courses.FromId, ToId = Courses.ToId, Stamp = Courses.Stamp }; 
             else
                 request = new BestCourseViewRequest { FromId = int.Parse(from), ToId = int.Parse(to)};
