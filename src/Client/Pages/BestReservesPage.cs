@@ -34,7 +34,8 @@ namespace manager.client.Pages
         string period = "5day";
         TimeSpan periodSpan;
         /// <summary>
-        /// RGB triples, one per dataset in history order. Refresh wraps each as "rgba(r,g,b, 1)",
+        /// RGB triples, one per dataset in history order, repeating from the first when there are
+        /// more datasets than colours. Refresh wraps each as "rgba(r,g,b, 1)",
         /// so every entry must be a bare comma-separated triple. The list holds 21 colours.
         /// </summary>
         List<string> colors = new List<string> { "255, 99, 132", "54, 162, 235", "255,153, 51", "102,204,0", "204,0,51",
@@ -204,12 +205,13 @@ namespace manager.client.Pages
                 {
 
                     // Background and border share one colour. The index only advances after the
-                    // border reads it, so dataset n uses colors[n] for both.
+                    // border reads it, so dataset n uses colors[n] for both; past the end of the
+                    // list the colours repeat from the start.
                     LineDataset<TimeTuple<decimal>> imtLineDataset = new LineDataset<TimeTuple<decimal>>
                     {
                         Label = c.Value.Item1.LongName,
-                        BackgroundColor = "rgba(" + colors[index] + ", 1)",
-                        BorderColor = "rgba(" + colors[index++] + ",1)",
+                        BackgroundColor = "rgba(" + colors[index % colors.Count] + ", 1)",
+                        BorderColor = "rgba(" + colors[index++ % colors.Count] + ",1)",
                         Fill = true,
                         PointRadius = 3,
                         PointBorderWidth = 1,
