@@ -198,9 +198,10 @@ public partial class CurrenciesPage : ComponentBase, IDisposable
                         __builder2.CloseElement();
                         __builder2.CloseElement();
                         // A cost of 1 or more, or exactly 0, is shown directly in the display
-                        // base currency. Smaller positive values take the else branch and show
-                        // the inverse.
-                        if ((cost >= 1 || cost == 0) && storage?.Settings?.DisplayBaseCurrency != null)
+                        // base currency (a zero without one shows bare). Smaller positive values,
+                        // and any cost while no display base currency is set, take the else
+                        // branch and show the inverse.
+                        if ((cost >= 1 && storage?.Settings?.DisplayBaseCurrency != null) || cost == 0)
                         {
                             __builder2.OpenElement(68, "td");
                             // Bold marks a current price above the historical one.
@@ -232,10 +233,10 @@ public partial class CurrenciesPage : ComponentBase, IDisposable
                             else
                             {
                                 // The absolute delta is held in price terms and converted to
-                                // the display base. With no positive base price, the cell
-                                // stays empty.
+                                // the display base by the same divisor as the cost columns. With
+                                // no positive base price, the cell stays empty.
                                 if (storage.Settings.DisplayBaseCurrencyPrice > 0)
-                                    __builder2.AddContent(81, MoneyHtml.Html(new Money(delat / storage.Settings.DisplayBaseCurrencyPrice!.Value, storage.Settings.DisplayBaseCurrency!), MoneyFormatVariants.Pay));
+                                    __builder2.AddContent(81, MoneyHtml.Html(new Money(delat / adj, storage.Settings.DisplayBaseCurrency!), MoneyFormatVariants.Pay));
                             }
 
                             __builder2.CloseElement();
@@ -246,7 +247,7 @@ public partial class CurrenciesPage : ComponentBase, IDisposable
                         }
                         // Same direct-or-inverse rule as the current price, applied to the
                         // historical price.
-                        if ((hcost >= 1 || hcost == 0) && storage?.Settings?.DisplayBaseCurrency != null)
+                        if ((hcost >= 1 && storage?.Settings?.DisplayBaseCurrency != null) || hcost == 0)
                         {
                             __builder2.OpenElement(83, "td");
                             // Stops the click from reaching the row, so opening price history
