@@ -219,7 +219,7 @@ public class CurrencyPriceHistoryPage : ComponentBase, IDisposable
 			builder.CloseElement();
 			builder.CloseElement();
 		}
-		else if (history.Buys?.Count > 0 || info.Currency == null)
+		else if (history.Buys?.Count > 0 && info.Currency != null)
 		{
 			foreach (var line in history.Buys!)
 			{
