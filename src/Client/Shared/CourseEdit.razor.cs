@@ -390,14 +390,14 @@ public class CourseEdit : ComponentBase
 	}
 
 	/// <summary>
-	/// Entering manual mode with no manual values takes the computed values from Calc, so the
-	/// manual inputs start with figures instead of being empty.
+	/// Entering manual mode with no manual values takes a copy of the computed values from Calc,
+	/// so the manual inputs start with figures instead of being empty.
 	/// </summary>
 	private void ManualClick()
 	{
 		if (!Course.ManualManaging && Course.Actual == null)
 		{
-			Course.Actual = Calc.Course.Actual;
+			Course.Actual = repository.Deserialize<CourseValue>(repository.Serialize(Calc.Course.Actual));
 		}
 		Course.ManualManaging = true;
 	}
