@@ -150,8 +150,8 @@ namespace manager.client.Shared
                     builder.AddAttribute(43, "class", "text-right");
                     string averageFrom;
                     // A zero AverageFactor blanks the cell. A missing one falls back to the
-                    // current Factor, and then to 1.
-                    if (item.AverageFactor == 0)
+                    // current Factor (blank when that is zero), and then to 1.
+                    if ((item.AverageFactor ?? item.Factor) == 0)
                         averageFrom = "";
                     else if (Course.BaseSource > 0)
                         averageFrom = Course.BaseSource == 1 ? "1" : Course.BaseSource.ToString();
@@ -369,8 +369,7 @@ namespace manager.client.Shared
                             advance.AverageReserve = 0;
                             advance.Factor = Advance.Actual.Factor;
                             advance.Stamp = Advance.Actual.Stamp;
-                            // Unlike the actual row, this dereferences ToCur without a null check.
-                            advance.Reserve = (float)ToCur.Reserve;
+                            advance.Reserve = (float)(ToCur?.Reserve ?? 0);
 
                             ownCourse.Name = "last";
                             ownCourse.Domain.Name = "Действующий курс";
