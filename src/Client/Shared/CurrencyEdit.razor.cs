@@ -16,11 +16,11 @@ namespace manager.client.Shared
         [Parameter] public CurInfo LastCurrency {
             get => lastCurrency;
             set { 
-                // The edited copy is taken only from the first non-null value. Later parameter
-                // updates from the parent refresh the saved values and the reserve state but never
-                // overwrite unsaved edits.
+                // The edited copy is taken only from the first non-null value, as a copy so edits
+                // never touch the parent's saved object. Later parameter updates from the parent
+                // refresh the saved values and the reserve state but never overwrite unsaved edits.
                 if (Currency == null && value != null)
-                    Currency = value.Currency;
+                    Currency = repository.Deserialize<Currency>(repository.Serialize(value.Currency));
                 lastCurrency = value;
                 
                 // The reserve state follows every new saved snapshot, so the reserve label colours
