@@ -591,9 +591,20 @@ namespace manager.client.Pages
                 var direct = Direct == CourseDirects.undefined ? calc.Direct : Direct;
                 Result<decimal> res = await repository.CourseMinProfitChange(calc.Course.ID, (decimal)fVal, direct);
                 // The server's returned value is stored, not the typed one, so the row holds what
-                // the server accepted.
+                // the server accepted, in the margin of the direction it was sent for.
                 if (res.Code == 0)
-                    calc.Course.MinProfit = res.Value;
+                    switch (direct)
+                    {
+                        case CourseDirects.backward:
+                            calc.Course.MinProfitDirReverse = res.Value;
+                            break;
+                        case CourseDirects.directed:
+                            calc.Course.MinProfitDirMatch = res.Value;
+                            break;
+                        default:
+                            calc.Course.MinProfit = res.Value;
+                            break;
+                    }
                 else
                     throw new Exception(res.Description);
             }
@@ -613,7 +624,18 @@ namespace manager.client.Pages
                 var direct = Direct == CourseDirects.undefined ? calc.Direct : Direct;
                 Result<decimal> res = await repository.CourseCrossProfitChange(calc.Course.ID, (decimal)fVal, direct);
                 if (res.Code == 0)
-                    calc.Course.CrossMinProfit = res.Value;
+                    switch (direct)
+                    {
+                        case CourseDirects.backward:
+                            calc.Course.CrossMinProfitDirReverse = res.Value;
+                            break;
+                        case CourseDirects.directed:
+                            calc.Course.CrossMinProfitDirMatch = res.Value;
+                            break;
+                        default:
+                            calc.Course.CrossMinProfit = res.Value;
+                            break;
+                    }
                 else
                     throw new Exception(res.Description);
             }
