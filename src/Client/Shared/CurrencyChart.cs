@@ -134,6 +134,10 @@ namespace manager.client.Shared
                     // The request asks for up to 75 points covering the window from now back by
                     // the selected period.
                     var res = await repository.CurrencyHistory(Currency, start, now, 75);
+                    // A reply for a period the user has since left is dropped, so an older request
+                    // finishing last cannot replace the selected period's data.
+                    if (now - start != periodSpan)
+                        return;
                     // A non-zero code means the load failed. The error is logged and the previous
                     // data stays on screen.
                     if ((int)res.Code != 0)
