@@ -193,8 +193,8 @@ namespace manager.client.Pages
 		{
 			try
 			{
-				// The flag is flipped on the shared line object before the request, so if the edit
-				// fails or throws the row keeps the flipped value.
+				// The flag is flipped on the shared line object before the request, and flipped
+				// back if the edit fails or throws, so the row keeps the stored value.
 				line.Active = !line.Active;
 				var x = await repository.EditChain(line);
                 if (x.Code == 0)
@@ -202,9 +202,12 @@ namespace manager.client.Pages
                     Info = x.Value;
                     StateHasChanged();
                 }
+                else
+                    line.Active = !line.Active;
             }
 			catch (Exception e)
 			{
+				line.Active = !line.Active;
                 Console.WriteLine($"edit Chain error " + e.Message);
             }
 		}
