@@ -112,6 +112,82 @@ namespace manager.tests
         }
 
         [Fact]
+        public void BestCoursesFollowTheRouteToAnotherPair()
+        {
+            var page = Render<BestCoursesPage>(p => p.Add(x => x.from, "2").Add(x => x.to, "5").Add(x => x.course, "300"));
+            Refreshed(page, () => Assert.Equal("Доллар США (карта)", page.Find("div.row span.mr-3").TextContent));
+
+            // The same page instance gets the reverse pair, as when the user follows a link.
+            page.Render(p => p.Add(x => x.from, "5").Add(x => x.to, "2").Add(x => x.course, "301"));
+            Refreshed(page, () => Assert.Equal("Рубль (карта)", page.Find("div.row span.mr-3").TextContent));
+            // RUB > USD is quoted per one dollar given.
+            Assert.Equal("1", page.Find("#RobotsTable tbody tr").QuerySelectorAll("td")[3].TextContent);
+        }
+
+        [Fact]
+        public void CurrenciesAbsoluteDeltaOfACurrencyPricedInTheDisplayBase()
+        {
+            // Dollars are shown, and the euro is priced in dollars: 1.09 now against 1.07.
+            var settings = Store.One<ManagerSettings>();
+            settings.DisplayBaseCurrency = Store.Find<Currency>(2);
+            settings.DisplayBaseCurrencyPrice = 0.75m;
+            var eur = Store.List<CurInfo>().First(i => i.Currency.ID == (CurrencyIds)3);
+            eur.PriceCurrency = new Currency { ID = (CurrencyIds)2 };
+            eur.Price = 1.09m;
+            eur.HistoryPrice = 1.07m;
+
+            var page = Render<CurrenciesPage>();
+            Refreshed(page, () => Assert.Contains("SEPA EUR", page.Find("tbody").TextContent));
+            var cells = page.FindAll("tbody tr").First(r => r.TextContent.Contains("SEPA EUR")).QuerySelectorAll("td");
+            Assert.Equal("1.09 USD", cells[1].TextContent.Trim());
+            // 800 EUR gained 0.02 USD each: 16 USD, like the cost columns not divided again.
+            Assert.Equal("16.00 USD", cells[2].TextContent.Trim());
+        }
+
+        [Fact]
+        public void CurrenciesWithoutDisplayBaseShowAnUnpricedCurrency()
+        {
+            var settings = Store.One<ManagerSettings>();
+            settings.DisplayBaseCurrency = null;
+            settings.DisplayBaseCurrencyPrice = null;
+            Store.List<CurInfo>().First(i => i.Currency.ID == (CurrencyIds)3).Price = null;
+
+            var page = Render<CurrenciesPage>();
+            Refreshed(page, () => Assert.Contains("SEPA EUR", page.Find("tbody").TextContent));
+            var cells = page.FindAll("tbody tr").First(r => r.TextContent.Contains("SEPA EUR")).QuerySelectorAll("td");
+            Assert.Equal("0.00", cells[1].TextContent.Trim());
+        }
+
+        [Fact]
+        public void CourseManualModeKeepsTheComputedColumn()
+        {
+            var page = Render<CoursePage>(p => p.Add(x => x.id, "300"));
+            Refreshed(page, () => Assert.Contains("Настройка курса # 300", page.Markup));
+            // While the draft matches the course its actual rate is cleared.
+            Refreshed(page, () => Assert.Null(page.Instance.Advance?.Actual));
+
+            page.FindAll("label").First(l => l.TextContent.Contains("Ручной")).Click();
+            page.Find("input[aria-label='Получаем']").Change("2");
+
+            var row = page.Find("input[aria-label='Получаем']").ParentElement;
+            Assert.Equal("2", page.Find("input[aria-label='Получаем']").GetAttribute("value"));
+            Assert.Equal("1.00 USD", row.QuerySelector(".input-group-append").TextContent.Trim());
+        }
+
+        [Fact]
+        public void CurrencyEditKeepsTheSavedColumn()
+        {
+            var page = Render<CurrencyPage>(p => p.Add(x => x.id, "2"));
+            Refreshed(page, () => Assert.Contains("Карта USD", page.Markup));
+
+            page.Find("input[aria-label='Минимальный резерв']").Change("1500");
+
+            var row = page.Find("input[aria-label='Минимальный резерв']").ParentElement;
+            Assert.Equal("1500", page.Find("input[aria-label='Минимальный резерв']").GetAttribute("value"));
+            Assert.Equal("1 000.00 USD", row.QuerySelector(".input-group-append").TextContent.Trim());
+        }
+
+        [Fact]
         public void CourseChainsShowPriceAndAddAStep()
         {
             var page = Render<CourseChainPage>();
@@ -149,6 +225,21 @@ namespace manager.tests
 
             var page = Render<BestReservesPage>();
             Refreshed(page, () => Assert.Contains("Bitcoin", page.Markup));
+        }
+
+        [Fact]
+        public void BestReservesChartMoreCurrenciesThanColours()
+        {
+            // Twenty more currencies: 24 lines against 21 colours.
+            for (int i = 100; i < 120; i++)
+            {
+                Store.List<Currency>().Add(new Currency { ID = (CurrencyIds)i, Name = "C" + i, SmallName = "C" + i, LongName = "Валюта " + i, AdminName = "C" + i, PaySystemID = (PaySystemIds)10, PayRoundDecimal = 2, RoundDecimal = 2 });
+                Store.List<CurInfo>().Add(new CurInfo { Currency = new Currency { ID = (CurrencyIds)i }, ReserveAll = 100, Price = 1, HistoryPrice = 1, PriceCurrency = new Currency { ID = (CurrencyIds)1 } });
+            }
+
+            var page = Render<BestReservesPage>();
+            Refreshed(page, () => Assert.Contains("Валюта 119", page.Markup));
+            Assert.Contains("Bitcoin", page.Markup);
         }
 
         [Fact]
