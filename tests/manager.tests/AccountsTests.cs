@@ -187,6 +187,37 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task ManagedAccountEditLeavesTheParentsAccountUntilSaved()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var cancelled = false;
+            var edit = Render<ManagedAccountEdit>(p => p.Add(x => x.LastAccount, account).Add(x => x.OnCancel, (Action)(() => cancelled = true)));
+
+            // Typed, then back to the list without saving: the parent's record keeps its name.
+            Wait(edit, () => edit.Find("input[placeholder='Введите наименование счета']").Change("Карта USD резерв"));
+            Wait(edit, () => Click(edit, "В список"));
+            Assert.True(cancelled);
+            Assert.Equal("Карта USD основная", account.Name);
+        }
+
+        [Fact]
+        public async Task RefusedManagedAccountSaveKeepsTheParentsLinkedRecords()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var edit = Render<ManagedAccountEdit>(p => p.Add(x => x.LastAccount, account));
+            Wait(edit, () => Assert.NotEmpty(edit.FindAll("input[placeholder='Введите наименование счета']")));
+
+            // The account is gone from the server meanwhile: the save is refused.
+            Store.Delete<PaySysManagedAccount>(401);
+            Wait(edit, () => Click(edit, "Сохранить"));
+            Wait(edit, () => Assert.Contains("Счет не найден", edit.Markup));
+            Assert.Equal("4111 1111 1111 0401", account.Account?.Record);
+            Assert.NotNull(account.Currency);
+            Assert.NotNull(account.PaySystem);
+            Assert.NotNull(account.Provider);
+        }
+
+        [Fact]
         public async Task LimitsAreAddedAndRemovedOnTheAccountPage()
         {
             var page = Render<ManagedAccountPage>(p => p.Add(x => x.id, "401"));

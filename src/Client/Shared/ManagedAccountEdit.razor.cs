@@ -23,11 +23,12 @@ namespace manager.client.Shared
             // Only the first non-null value becomes the edited Account. Later parameter pushes
             // from the parent only refresh lastAccount. This keeps the admin's unsaved input from
             // being replaced on every parent re-render, while the reference columns still show the
-            // latest values.
+            // latest values. The edited Account is a copy, so unsaved input never reaches the
+            // parent's object.
             set
             {
                 if (Account == null)
-                    Account = value;
+                    Account = repository.Deserialize<PaySysManagedAccount>(repository.Serialize(value));
                 lastAccount = value;
             }
         }
