@@ -218,6 +218,30 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task NewLimitIsStoredOnceAndARefusalIsShown()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var limits = Render<ManagedAccountLimits>(p => p.Add(x => x.Account, account));
+            Wait(limits, () => Assert.Single(limits.FindAll(".oi-circle-check")));
+
+            Wait(limits, () => Click(limits, "Добавить"));
+            Wait(limits, () => limits.FindAll(".oi-circle-check")[1].ParentElement.Click());
+            Wait(limits, () => Assert.Equal(2, Store.List<AccountLimit>().Count(l => l.AccountID == 401)));
+
+            // Saved again with another remainder: the same limit changes, no second one is made.
+            Wait(limits, () => limits.FindAll("input[type=number]")[1].Change("123"));
+            Wait(limits, () => limits.FindAll(".oi-circle-check")[1].ParentElement.Click());
+            Wait(limits, () => Assert.Contains(Store.List<AccountLimit>(), l => l.AccountID == 401 && l.Remain == 123));
+            Assert.Equal(2, Store.List<AccountLimit>().Count(l => l.AccountID == 401));
+
+            // Its kind of limit withdrawn meanwhile: the server refuses, and the page says so.
+            var setting = Store.List<AccountLimit>().Single(l => l.AccountID == 401 && l.Remain == 123).SettingID;
+            Store.Find<AccountLimitSetting>(setting).Deleted = true;
+            Wait(limits, () => limits.FindAll(".oi-circle-check")[1].ParentElement.Click());
+            Wait(limits, () => Assert.Contains("Нет такого вида лимита", limits.Markup));
+        }
+
+        [Fact]
         public async Task LimitsAreAddedAndRemovedOnTheAccountPage()
         {
             var page = Render<ManagedAccountPage>(p => p.Add(x => x.id, "401"));

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using shared;
+using templates;
 
 namespace manager.client.Shared
 {
@@ -101,14 +102,20 @@ namespace manager.client.Shared
             }
         }
         /// <summary>
-        /// The limit is sent whether it is new or existing. needUpdate lets the parent's next
-        /// assignment bring back the stored state.
+        /// The limit is sent whether it is new or existing. On success it takes the stored ID and
+        /// needUpdate lets the parent's next assignment bring back the stored state; a refusal is
+        /// shown under the list.
         /// </summary>
         async Task updateLimit(AccountLimit limit)
         {
-            await repository.LimitCreateUpdate(limit);
-            needUpdate = true;
+            answer = await repository.LimitCreateUpdate(limit);
+            if (answer.Code == 0)
+            {
+                limit.ID = answer.Value.ID;
+                needUpdate = true;
+            }
         }
+        Result<AccountLimit>? answer;
         async Task selectType(ChangeEventArgs sett, AccountLimit limit)
         {
             // The option values are setting IDs rendered as text, so the chosen value parses back
@@ -230,6 +237,11 @@ namespace manager.client.Shared
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
+
+            builder.OpenComponent<ErrorResultMessage>(60);
+            builder.AddComponentParameter(61, "Response", (Result?)answer);
+            builder.AddComponentParameter(62, "Css", "mt-2");
+            builder.CloseComponent();
         }
     }
 }
