@@ -242,6 +242,20 @@ namespace manager.tests
         }
 
         [Fact]
+        public void PayAccountSystemSwitchClearsTheOldSystemsCurrency()
+        {
+            var page = Render<AccountPage>(p => p.Add(x => x.id, "410"));
+            Wait(page, () => Assert.Contains("Карта USD", page.Markup));
+
+            Wait(page, () => page.FindAll("select")[0].Change("12"));     // SEPA
+            Wait(page, () => Assert.Contains("SEPA EUR", page.Markup));
+            Wait(page, () => page.FindAll("button").Single(b => b.TextContent == "Сохранить").Click());
+
+            Wait(page, () => Assert.Equal((PaySystemIds)12, Store.Find<PaySysAccount>(410).PaySystemID));
+            Assert.Null(Store.Find<PaySysAccount>(410).CurrencyID);
+        }
+
+        [Fact]
         public async Task LimitsAreAddedAndRemovedOnTheAccountPage()
         {
             var page = Render<ManagedAccountPage>(p => p.Add(x => x.id, "401"));

@@ -33,8 +33,9 @@ namespace manager.client.Shared
         int selectedSys
         {
             get => account != null ? (int)account.PaySystemID : 0;
-            // Changing the payment system reloads the currency list for it.
-            set { if (account != null) { account.PaySystemID = (PaySystemIds)value; loadCurs(); } }
+            // Changing the payment system clears the currency, which belongs to the old system, and
+            // reloads the currency list for the new one.
+            set { if (account != null) { account.PaySystemID = (PaySystemIds)value; account.CurrencyID = null; account.Currency = null; loadCurs(); } }
         }
         //Выбранная валюта
         int selectedCur { get => (int?)account?.CurrencyID ?? 0; set { if (account != null) { if (value == 0) account.CurrencyID = null; else account.CurrencyID = (CurrencyIds)value; } } }
