@@ -110,7 +110,8 @@ namespace manager.client.Shared
         //Функция отработки нажатия кнопки "Отмена"
         async Task cancel()
         {
-            await OnCancel?.Invoke();
+            if (OnCancel != null)
+                await OnCancel();
         }
         //Функция отработки нажатия кнопки "Сохранить"
         async Task save()
@@ -119,7 +120,8 @@ namespace manager.client.Shared
             // Set before the callback so the next parameter pass reloads the account that comes
             // back after saving.
             NeedRefresh = true;
-            await OnChange?.Invoke(acc);
+            if (OnChange != null)
+                await OnChange(acc);
         }
 
         //REST интерфейс для доступа к таблицам БД
