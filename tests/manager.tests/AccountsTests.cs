@@ -1,5 +1,6 @@
 using System.Net.Http.Headers;
 using System.Reflection;
+using AngleSharp.Dom;
 using api;
 using Bunit;
 using manager.client.Pages;
@@ -498,6 +499,33 @@ namespace manager.tests
             Wait(edit, () => edit.Find("textarea[placeholder='Краткая надпись']").Change("OUT"));
             Wait(edit, () => Click(edit, "Сохранить"));
             Wait(edit, () => Assert.Contains(Store.List<Tag>(), t => t.ShortContent == "OUT" && t.Type == ObjectLinkTypes.Account));
+        }
+
+        [Fact]
+        public async Task TagsEditShowsItsLinksWhenOpenedAgain()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var edit = Render<TagsEdit>(p => p.Add(x => x.Linked, account));
+            await edit.InvokeAsync(() => edit.Instance.Open());
+            IElement box(string text) => edit.FindAll("li").First(l => l.TextContent.Contains(text)).QuerySelector("input");
+            Wait(edit, () => Assert.Equal(3, edit.FindAll("li input[type=checkbox]").Count));
+
+            Wait(edit, () => box("Новый счет").Click());
+            Wait(edit, () => Assert.Contains(Store.List<TagObject>(), l => l.TagID == 402 && l.LinkId == "401"));
+            Wait(edit, () => box("Основной счет").Click());
+            Wait(edit, () => Assert.Null(Store.Find<TagObject>(401)));
+
+            await edit.InvokeAsync(() => edit.Instance.Close());
+            await edit.InvokeAsync(() => edit.Instance.Open());
+            Wait(edit, () =>
+            {
+                Assert.True(box("Новый счет").HasAttribute("checked"));
+                Assert.False(box("Основной счет").HasAttribute("checked"));
+            });
+
+            // Unticked again: the link goes, none is added.
+            Wait(edit, () => box("Новый счет").Click());
+            Wait(edit, () => Assert.DoesNotContain(Store.List<TagObject>(), l => l.LinkId == "401"));
         }
     }
 }

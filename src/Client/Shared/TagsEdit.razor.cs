@@ -180,8 +180,11 @@ namespace manager.client.Shared
                     if (res.Code == 0)
                     {
                         // The returned link replaces the local one so it carries the server ID
-                        // that TagUnlink and description updates need.
+                        // that TagUnlink and description updates need. The object's own list
+                        // gets it too, so the next load shows the tag as linked.
                         item.Link = res.Value;
+                        Linked.Tags ??= new List<TagObject>();
+                        Linked.Tags.Add(item.Link);
                     }
                     else
                     {
@@ -199,6 +202,7 @@ namespace manager.client.Shared
                     var res = await repository.TagUnlink(item.Link);
                     if (res.Code == 0)
                     {
+                        Linked.Tags?.Remove(item.Link);
                         item.Link = null;
                     }
                     else
