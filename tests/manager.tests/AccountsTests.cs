@@ -527,5 +527,25 @@ namespace manager.tests
             Wait(edit, () => box("Новый счет").Click());
             Wait(edit, () => Assert.DoesNotContain(Store.List<TagObject>(), l => l.LinkId == "401"));
         }
+
+        [Fact]
+        public async Task TagsEditSavesANewTagOnce()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var edit = Render<TagsEdit>(p => p.Add(x => x.Linked, account));
+            await edit.InvokeAsync(() => edit.Instance.Open());
+            Wait(edit, () => Assert.Equal(3, edit.FindAll("li input[type=checkbox]").Count));
+
+            Wait(edit, () => Click(edit, "Создать"));
+            Wait(edit, () => edit.Find("textarea[placeholder='Краткая надпись']").Change("OUT"));
+            Wait(edit, () => Click(edit, "Сохранить"));
+            Wait(edit, () => Assert.Equal(4, edit.FindAll("li input[type=checkbox]").Count));
+
+            // Its full text added and saved again: the same tag changes.
+            Wait(edit, () => edit.Find("textarea[placeholder='Полная надпись']").Change("Выплаты"));
+            Wait(edit, () => Click(edit, "Сохранить"));
+            Wait(edit, () => Assert.Contains(Store.List<Tag>(), t => t.ShortContent == "OUT" && t.Content == "Выплаты"));
+            Assert.Single(Store.List<Tag>(), t => t.ShortContent == "OUT");
+        }
     }
 }

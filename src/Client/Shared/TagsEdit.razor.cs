@@ -153,7 +153,10 @@ namespace manager.client.Shared
             var res = await repository.TagSave(selected.Tag);
             if (res.Code == 0)
             {
-                // Reload picks up the new ID of a created tag, so its checkbox becomes usable.
+                // The stored tag replaces the edited one, so a second Save updates it instead of
+                // creating another. Reload picks up the new ID of a created tag, so its checkbox
+                // becomes usable.
+                selected.Tag = res.Value;
                 await loadTags();
             }
             else
