@@ -388,6 +388,20 @@ namespace manager.tests
         }
 
         [Fact]
+        public void CredsGridShowsWhyARowWasNotSaved()
+        {
+            var page = Render<CredsPage>();
+            Wait(page, () => Assert.Contains("Bitcoin: кошелек", page.Markup));
+
+            // A new row without a name is refused; the form closes on Save, the next one shows why.
+            Wait(page, () => Click(page, "New"));
+            Wait(page, () => Click(page, "Save"));
+            Wait(page, () => Click(page, "New"));
+            Wait(page, () => Assert.Contains("Не указано наименование", page.Markup));
+            Assert.Equal(3, Store.List<PaySysCreds>().Count);
+        }
+
+        [Fact]
         public async Task AuthPhotoShowsPhotosAndAuthorizesOnPin()
         {
             var page = Render<AuthPhotoPage>(p => p.Add(x => x.id, "101"));

@@ -93,8 +93,6 @@ public class CredsPage : ComponentBase, IDisposable
 
     private void renderEditForm(RenderTreeBuilder builder, PaySysCreds model)
     {
-        result = null;
-
         builder.OpenComponent<DxFormLayout>(43);
         builder.AddAttribute(44, "ChildContent", (RenderFragment)(b =>
         {
