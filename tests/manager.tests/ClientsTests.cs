@@ -2,6 +2,7 @@ using Bunit;
 using Bunit.Rendering;
 using manager.client.Pages;
 using manager.client.Shared;
+using manager.client.Templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
@@ -96,6 +97,18 @@ namespace manager.tests
             await Act(() => page.FindAll("a.nav-link").First(a => a.TextContent == "Партнерки").ClickAsync(new MouseEventArgs()));
             page.WaitForAssertion(() => Assert.Contains("Сайт Петрова", page.Markup), wait);
             Assert.DoesNotContain("Канал Сидорова", page.Markup);
+        }
+
+        [Fact]
+        public async Task BalanceHistoryLoadsWhenItsTabIsAlreadyOpen()
+        {
+            var client = (await Repository.GetClient(500)).Value;
+            // The balance tab is the only one, so it is the active one from the start.
+            var tabs = Render<TabsNode>(p => p.Add(x => x.ID, "clientTabs")
+                .AddChildContent<TabNode>(t => t.Add(x => x.Title, "Движения баланса")
+                    .AddChildContent<ClientBalanceHistory>(h => h.Add(x => x.Client, client))));
+
+            tabs.WaitForAssertion(() => Assert.Contains("Списание по обмену", tabs.Markup), wait);
         }
 
         [Fact]

@@ -61,10 +61,10 @@ namespace manager.client.Shared
                     accountsTable.Table.Rows = null;
                 }
             }
-            // Loads only once per customer and only while the balance tab is the active one; the
-            // flag is set before the await so a second parameter pass during the request does not
-            // start another load.
-            if (!loaded && tabs!.Active.GetTitle() == "Движения баланса" && treeFilter is not null)
+            // Loads only once per customer, only while the balance tab is the active one and once
+            // the table is bound by the first render; the flag is set before the await so a second
+            // parameter pass during the request does not start another load.
+            if (!loaded && accountsTable is not null && tabs!.Active.GetTitle() == "Движения баланса" && treeFilter is not null)
             {
                 loaded = true;
                 await refresh();
