@@ -83,9 +83,13 @@ namespace manager.client.Shared
                 {
                     accountsTable.Table = result.Value;
                 }
+                else
+                    loaded = false;
             }
             catch (Exception e)
             {
+                // A failed load is tried again on the next parameter pass.
+                loaded = false;
                 System.Console.WriteLine("Client balance history refresh error " + e.Message);
             }
         }
