@@ -178,6 +178,17 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task NewReviewGetsFiveStars()
+        {
+            var page = Render<ReviewsPage>();
+            await Act(() => page.FindAll("button").First(b => b.TextContent == "Создать").ClickAsync(new MouseEventArgs()));
+            await Act(() => page.Find("input[placeholder=Имя]").ChangeAsync(new ChangeEventArgs { Value = "Поддержка" }));
+            await Act(() => page.Find("textarea").ChangeAsync(new ChangeEventArgs { Value = "Работаем круглосуточно" }));
+            await Act(() => page.FindAll("button").First(b => b.TextContent == "Сохранить").ClickAsync(new MouseEventArgs()));
+            page.WaitForAssertion(() => Assert.Equal(5, Store.List<Review>().Single(r => r.Nick == "Поддержка").Stars), wait);
+        }
+
+        [Fact]
         public async Task ReviewRouteWithAnIdShowsOnlyThatReview()
         {
             var page = Render<ReviewsPage>(p => p.Add(x => x.id, "502"));

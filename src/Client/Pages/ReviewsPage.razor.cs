@@ -123,7 +123,7 @@ namespace manager.client.Pages
         {
             // A new review has ID 0, which keeps the delete button disabled until it has been
             // saved.
-            selected = new Review() { Stars = 3000 };
+            selected = new Review() { Stars = 5 };
             StateHasChanged();
         }
 
