@@ -176,9 +176,13 @@ namespace manager.client.Pages
 
         private async Task getBalance()
         {
-            // The balance is cleared so the provider balance of a previous account is not shown.
+            // The balance is cleared so the provider balance of a previous account is not shown. A
+            // reply for an account no longer chosen is dropped.
+            var accountId = AccountID;
             balance = null;
-            balance = await repository.GetAccountBalance(AccountID);
+            var b = await repository.GetAccountBalance(accountId);
+            if (accountId == AccountID)
+                balance = b;
             StateHasChanged();
         }
 
