@@ -166,6 +166,7 @@ namespace manager.client.Pages
             {
                 // Дополнительные записи обнуляем
                 record.Account = null;
+                record.SourceAccount = null;
                 // The linked objects are cleared before sending and only the ID fields travel. The
                 // names beside the inputs come back through answer.Value on success. On failure
                 // they stay blank until the page reloads.
