@@ -82,8 +82,10 @@ namespace manager.client.Pages
         private async Task update()
         {
             // On a non-zero code the local edits stay in Selected so they can be retried; nothing
-            // is shown to the user.
+            // is shown to the user. Save stays disabled while the request runs.
+            updating = true;
             var res = await repository.LimitSettingSet(Selected);
+            updating = false;
             if (res.Code == 0)
             {
                 Selected = res.Value;
@@ -326,8 +328,7 @@ namespace manager.client.Pages
             editor.CloseElement();
             editor.OpenElement(133, "button");
             editor.AddAttribute(134, "class", "btn btn-primary");
-            // Nothing in this class sets updating to true, so the button stays enabled while a
-            // save is in progress.
+            // update sets updating while a save is in progress, so the button is disabled then.
             editor.AddAttribute(135, "disabled", updating);
             editor.AddAttribute(136, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(update)));
             editor.AddMarkupContent(137, "Сохранить");
