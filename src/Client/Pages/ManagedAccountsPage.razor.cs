@@ -55,12 +55,9 @@ namespace manager.client.Pages
                 Task.Run(async () =>
                 {
                     var r = await repository.GetCurrencies(edit.Account.PaySystemID);
-                    if (r.Success)
-                    {
-                        // On failure the previous list stays in place, and it may still hold the
-                        // other system's currencies.
-                        curs = r.Value;
-                    }
+                    // On failure the list is emptied, so no currency of the other system stays
+                    // selectable.
+                    curs = r.Success ? r.Value : null;
                     await InvokeAsync(StateHasChanged);
                 });
                 // This redraw shows the cleared currency straight away, before the new list
