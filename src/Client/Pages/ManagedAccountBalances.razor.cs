@@ -30,6 +30,8 @@ public class ManagedAccountBalancesPage : ComponentBase, IDisposable
 
 	PaySysManagedAccount account { get; set; }
 
+	Result result;
+
 	public void Dispose()
 	{
 		refresher?.Dispose();
@@ -181,6 +183,9 @@ public class ManagedAccountBalancesPage : ComponentBase, IDisposable
 
 		content.CloseElement();
 		content.CloseElement();
+		content.OpenComponent<Shared.ResultView>(72);
+		content.AddComponentParameter(73, "Result", result);
+		content.CloseComponent();
 		content.CloseElement();
 		content.CloseElement();
 	}
@@ -194,9 +199,13 @@ public class ManagedAccountBalancesPage : ComponentBase, IDisposable
 			if (r.Code != 0)
 			{
 				Console.WriteLine(r.Description);
+				// Shown under the table until a load succeeds.
+				result = r;
+				StateHasChanged();
 			}
 			else
 			{
+				result = null;
 				account = r.Value.Item1;
 				history = r.Value.Item2;
 
@@ -206,6 +215,8 @@ public class ManagedAccountBalancesPage : ComponentBase, IDisposable
 		catch (Exception ex)
 		{
 			Console.WriteLine(XException.MessageTrace(ex));
+			result = new Result(ex);
+			StateHasChanged();
 		}
 	}
 
