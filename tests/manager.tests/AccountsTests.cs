@@ -1,5 +1,6 @@
 using System.Net.Http.Headers;
 using System.Reflection;
+using AngleSharp.Dom;
 using api;
 using Bunit;
 using manager.client.Pages;
@@ -187,6 +188,75 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task ManagedAccountEditLeavesTheParentsAccountUntilSaved()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var cancelled = false;
+            var edit = Render<ManagedAccountEdit>(p => p.Add(x => x.LastAccount, account).Add(x => x.OnCancel, (Action)(() => cancelled = true)));
+
+            // Typed, then back to the list without saving: the parent's record keeps its name.
+            Wait(edit, () => edit.Find("input[placeholder='Введите наименование счета']").Change("Карта USD резерв"));
+            Wait(edit, () => Click(edit, "В список"));
+            Assert.True(cancelled);
+            Assert.Equal("Карта USD основная", account.Name);
+        }
+
+        [Fact]
+        public async Task RefusedManagedAccountSaveKeepsTheParentsLinkedRecords()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var edit = Render<ManagedAccountEdit>(p => p.Add(x => x.LastAccount, account));
+            Wait(edit, () => Assert.NotEmpty(edit.FindAll("input[placeholder='Введите наименование счета']")));
+
+            // The account is gone from the server meanwhile: the save is refused.
+            Store.Delete<PaySysManagedAccount>(401);
+            Wait(edit, () => Click(edit, "Сохранить"));
+            Wait(edit, () => Assert.Contains("Счет не найден", edit.Markup));
+            Assert.Equal("4111 1111 1111 0401", account.Account?.Record);
+            Assert.NotNull(account.Currency);
+            Assert.NotNull(account.PaySystem);
+            Assert.NotNull(account.Provider);
+        }
+
+        [Fact]
+        public async Task NewLimitIsStoredOnceAndARefusalIsShown()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var limits = Render<ManagedAccountLimits>(p => p.Add(x => x.Account, account));
+            Wait(limits, () => Assert.Single(limits.FindAll(".oi-circle-check")));
+
+            Wait(limits, () => Click(limits, "Добавить"));
+            Wait(limits, () => limits.FindAll(".oi-circle-check")[1].ParentElement.Click());
+            Wait(limits, () => Assert.Equal(2, Store.List<AccountLimit>().Count(l => l.AccountID == 401)));
+
+            // Saved again with another remainder: the same limit changes, no second one is made.
+            Wait(limits, () => limits.FindAll("input[type=number]")[1].Change("123"));
+            Wait(limits, () => limits.FindAll(".oi-circle-check")[1].ParentElement.Click());
+            Wait(limits, () => Assert.Contains(Store.List<AccountLimit>(), l => l.AccountID == 401 && l.Remain == 123));
+            Assert.Equal(2, Store.List<AccountLimit>().Count(l => l.AccountID == 401));
+
+            // Its kind of limit withdrawn meanwhile: the server refuses, and the page says so.
+            var setting = Store.List<AccountLimit>().Single(l => l.AccountID == 401 && l.Remain == 123).SettingID;
+            Store.Find<AccountLimitSetting>(setting).Deleted = true;
+            Wait(limits, () => limits.FindAll(".oi-circle-check")[1].ParentElement.Click());
+            Wait(limits, () => Assert.Contains("Нет такого вида лимита", limits.Markup));
+        }
+
+        [Fact]
+        public void PayAccountSystemSwitchClearsTheOldSystemsCurrency()
+        {
+            var page = Render<AccountPage>(p => p.Add(x => x.id, "410"));
+            Wait(page, () => Assert.Contains("Карта USD", page.Markup));
+
+            Wait(page, () => page.FindAll("select")[0].Change("12"));     // SEPA
+            Wait(page, () => Assert.Contains("SEPA EUR", page.Markup));
+            Wait(page, () => page.FindAll("button").Single(b => b.TextContent == "Сохранить").Click());
+
+            Wait(page, () => Assert.Equal((PaySystemIds)12, Store.Find<PaySysAccount>(410).PaySystemID));
+            Assert.Null(Store.Find<PaySysAccount>(410).CurrencyID);
+        }
+
+        [Fact]
         public async Task LimitsAreAddedAndRemovedOnTheAccountPage()
         {
             var page = Render<ManagedAccountPage>(p => p.Add(x => x.id, "401"));
@@ -318,6 +388,20 @@ namespace manager.tests
         }
 
         [Fact]
+        public void CredsGridShowsWhyARowWasNotSaved()
+        {
+            var page = Render<CredsPage>();
+            Wait(page, () => Assert.Contains("Bitcoin: кошелек", page.Markup));
+
+            // A new row without a name is refused; the form closes on Save, the next one shows why.
+            Wait(page, () => Click(page, "New"));
+            Wait(page, () => Click(page, "Save"));
+            Wait(page, () => Click(page, "New"));
+            Wait(page, () => Assert.Contains("Не указано наименование", page.Markup));
+            Assert.Equal(3, Store.List<PaySysCreds>().Count);
+        }
+
+        [Fact]
         public async Task AuthPhotoShowsPhotosAndAuthorizesOnPin()
         {
             var page = Render<AuthPhotoPage>(p => p.Add(x => x.id, "101"));
@@ -429,6 +513,53 @@ namespace manager.tests
             Wait(edit, () => edit.Find("textarea[placeholder='Краткая надпись']").Change("OUT"));
             Wait(edit, () => Click(edit, "Сохранить"));
             Wait(edit, () => Assert.Contains(Store.List<Tag>(), t => t.ShortContent == "OUT" && t.Type == ObjectLinkTypes.Account));
+        }
+
+        [Fact]
+        public async Task TagsEditShowsItsLinksWhenOpenedAgain()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var edit = Render<TagsEdit>(p => p.Add(x => x.Linked, account));
+            await edit.InvokeAsync(() => edit.Instance.Open());
+            IElement box(string text) => edit.FindAll("li").First(l => l.TextContent.Contains(text)).QuerySelector("input");
+            Wait(edit, () => Assert.Equal(3, edit.FindAll("li input[type=checkbox]").Count));
+
+            Wait(edit, () => box("Новый счет").Click());
+            Wait(edit, () => Assert.Contains(Store.List<TagObject>(), l => l.TagID == 402 && l.LinkId == "401"));
+            Wait(edit, () => box("Основной счет").Click());
+            Wait(edit, () => Assert.Null(Store.Find<TagObject>(401)));
+
+            await edit.InvokeAsync(() => edit.Instance.Close());
+            await edit.InvokeAsync(() => edit.Instance.Open());
+            Wait(edit, () =>
+            {
+                Assert.True(box("Новый счет").HasAttribute("checked"));
+                Assert.False(box("Основной счет").HasAttribute("checked"));
+            });
+
+            // Unticked again: the link goes, none is added.
+            Wait(edit, () => box("Новый счет").Click());
+            Wait(edit, () => Assert.DoesNotContain(Store.List<TagObject>(), l => l.LinkId == "401"));
+        }
+
+        [Fact]
+        public async Task TagsEditSavesANewTagOnce()
+        {
+            var account = await Repository.GetManagedAccount(401);
+            var edit = Render<TagsEdit>(p => p.Add(x => x.Linked, account));
+            await edit.InvokeAsync(() => edit.Instance.Open());
+            Wait(edit, () => Assert.Equal(3, edit.FindAll("li input[type=checkbox]").Count));
+
+            Wait(edit, () => Click(edit, "Создать"));
+            Wait(edit, () => edit.Find("textarea[placeholder='Краткая надпись']").Change("OUT"));
+            Wait(edit, () => Click(edit, "Сохранить"));
+            Wait(edit, () => Assert.Equal(4, edit.FindAll("li input[type=checkbox]").Count));
+
+            // Its full text added and saved again: the same tag changes.
+            Wait(edit, () => edit.Find("textarea[placeholder='Полная надпись']").Change("Выплаты"));
+            Wait(edit, () => Click(edit, "Сохранить"));
+            Wait(edit, () => Assert.Contains(Store.List<Tag>(), t => t.ShortContent == "OUT" && t.Content == "Выплаты"));
+            Assert.Single(Store.List<Tag>(), t => t.ShortContent == "OUT");
         }
     }
 }

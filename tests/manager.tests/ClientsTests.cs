@@ -2,6 +2,7 @@ using Bunit;
 using Bunit.Rendering;
 using manager.client.Pages;
 using manager.client.Shared;
+using manager.client.Templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
@@ -99,6 +100,18 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task BalanceHistoryLoadsWhenItsTabIsAlreadyOpen()
+        {
+            var client = (await Repository.GetClient(500)).Value;
+            // The balance tab is the only one, so it is the active one from the start.
+            var tabs = Render<TabsNode>(p => p.Add(x => x.ID, "clientTabs")
+                .AddChildContent<TabNode>(t => t.Add(x => x.Title, "Движения баланса")
+                    .AddChildContent<ClientBalanceHistory>(h => h.Add(x => x.Client, client))));
+
+            tabs.WaitForAssertion(() => Assert.Contains("Списание по обмену", tabs.Markup), wait);
+        }
+
+        [Fact]
         public async Task BlackListShowsEntriesWithTheirLinks()
         {
             var page = Render<BlackListPage>();
@@ -162,6 +175,17 @@ namespace manager.tests
             await Act(() => page.FindAll("button").First(b => b.TextContent == "Удалить").ClickAsync(new MouseEventArgs()));
             await Act(() => page.FindAll("button").Where(b => b.TextContent == "Удалить").ElementAt(1).ClickAsync(new MouseEventArgs()));
             page.WaitForAssertion(() => Assert.Null(Store.Find<Review>(502)), wait);
+        }
+
+        [Fact]
+        public async Task NewReviewGetsFiveStars()
+        {
+            var page = Render<ReviewsPage>();
+            await Act(() => page.FindAll("button").First(b => b.TextContent == "Создать").ClickAsync(new MouseEventArgs()));
+            await Act(() => page.Find("input[placeholder=Имя]").ChangeAsync(new ChangeEventArgs { Value = "Поддержка" }));
+            await Act(() => page.Find("textarea").ChangeAsync(new ChangeEventArgs { Value = "Работаем круглосуточно" }));
+            await Act(() => page.FindAll("button").First(b => b.TextContent == "Сохранить").ClickAsync(new MouseEventArgs()));
+            page.WaitForAssertion(() => Assert.Equal(5, Store.List<Review>().Single(r => r.Nick == "Поддержка").Stars), wait);
         }
 
         [Fact]

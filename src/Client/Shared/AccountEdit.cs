@@ -33,8 +33,9 @@ namespace manager.client.Shared
         int selectedSys
         {
             get => account != null ? (int)account.PaySystemID : 0;
-            // Changing the payment system reloads the currency list for it.
-            set { if (account != null) { account.PaySystemID = (PaySystemIds)value; loadCurs(); } }
+            // Changing the payment system clears the currency, which belongs to the old system, and
+            // reloads the currency list for the new one.
+            set { if (account != null) { account.PaySystemID = (PaySystemIds)value; account.CurrencyID = null; account.Currency = null; loadCurs(); } }
         }
         //Выбранная валюта
         int selectedCur { get => (int?)account?.CurrencyID ?? 0; set { if (account != null) { if (value == 0) account.CurrencyID = null; else account.CurrencyID = (CurrencyIds)value; } } }
@@ -109,7 +110,8 @@ namespace manager.client.Shared
         //Функция отработки нажатия кнопки "Отмена"
         async Task cancel()
         {
-            await OnCancel?.Invoke();
+            if (OnCancel != null)
+                await OnCancel();
         }
         //Функция отработки нажатия кнопки "Сохранить"
         async Task save()
@@ -118,7 +120,8 @@ namespace manager.client.Shared
             // Set before the callback so the next parameter pass reloads the account that comes
             // back after saving.
             NeedRefresh = true;
-            await OnChange?.Invoke(acc);
+            if (OnChange != null)
+                await OnChange(acc);
         }
 
         //REST интерфейс для доступа к таблицам БД

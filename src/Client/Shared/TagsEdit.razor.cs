@@ -153,7 +153,10 @@ namespace manager.client.Shared
             var res = await repository.TagSave(selected.Tag);
             if (res.Code == 0)
             {
-                // Reload picks up the new ID of a created tag, so its checkbox becomes usable.
+                // The stored tag replaces the edited one, so a second Save updates it instead of
+                // creating another. Reload picks up the new ID of a created tag, so its checkbox
+                // becomes usable.
+                selected.Tag = res.Value;
                 await loadTags();
             }
             else
@@ -180,8 +183,11 @@ namespace manager.client.Shared
                     if (res.Code == 0)
                     {
                         // The returned link replaces the local one so it carries the server ID
-                        // that TagUnlink and description updates need.
+                        // that TagUnlink and description updates need. The object's own list
+                        // gets it too, so the next load shows the tag as linked.
                         item.Link = res.Value;
+                        Linked.Tags ??= new List<TagObject>();
+                        Linked.Tags.Add(item.Link);
                     }
                     else
                     {
@@ -199,6 +205,7 @@ namespace manager.client.Shared
                     var res = await repository.TagUnlink(item.Link);
                     if (res.Code == 0)
                     {
+                        Linked.Tags?.Remove(item.Link);
                         item.Link = null;
                     }
                     else
