@@ -161,6 +161,7 @@ public class Active : ComponentBase, IDisposable
                     builder.AddAttribute(58, "class", "btn btn-outline-secondary btn-sm");
                     builder.AddAttribute(59, "style", "width:100%");
                     builder.AddAttribute(60, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => UriHelper.NavigateTo($"/authphoto/{exchange.ID}")));
+                    builder.AddEventStopPropagationAttribute(67, "onclick", true);
                     builder.AddMarkupContent(61, "Авторизация");
                     builder.CloseElement();
                 }
@@ -170,6 +171,7 @@ public class Active : ComponentBase, IDisposable
                     builder.AddAttribute(63, "class", "btn btn-outline-secondary btn-sm");
                     builder.AddAttribute(64, "style", "width:100%");
                     builder.AddAttribute(65, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => manualManage(exchange)));
+                    builder.AddEventStopPropagationAttribute(68, "onclick", true);
                     builder.AddMarkupContent(66, "Ручное");
                     builder.CloseElement();
                 }
