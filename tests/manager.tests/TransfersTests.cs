@@ -212,6 +212,22 @@ namespace manager.tests
             Assert.Null(StoredTransfer(206).TaskID);
         }
 
+        [Fact]
+        public async Task RefusedChoiceDoesNotLinkTheTransferChosenBefore()
+        {
+            var page = Open<TransferLinkTask>(p => p.Add(x => x.id, "201"));
+            Wait(page, () => Assert.Contains("статус задачи", page.Markup));
+
+            // A free transfer is chosen and its dialog left; then one already bound to task 201.
+            await Choose(page, 202);
+            await Choose(page, 201);
+            Assert.Contains("Эта операция уже привязана к задаче 201", page.Markup);
+
+            EnterPin(page, "LinkTransferPIN", Pin);
+            Wait(page, () => Assert.Contains("Код:", page.Find("#LinkTransferPIN").InnerHtml));
+            Assert.Null(StoredTransfer(202).TaskID);
+        }
+
         async Task<IRenderedComponent<TaskPage>> TaskPageFor(int id)
         {
             var page = Open<TaskPage>(p => p.Add(x => x.id, id.ToString()));

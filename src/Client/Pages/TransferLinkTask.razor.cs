@@ -74,6 +74,7 @@ namespace manager.client.Pages
                     Code = -15,
                     Description = $"Эта операция уже привязана к задаче {transfer.TaskID}"
                 };
+                selected = null;
             }
             else
             {
@@ -81,16 +82,17 @@ namespace manager.client.Pages
                 response = null;
             }
             // The dialog opens even when the transfer is refused, so the error in response is
-            // shown inside it; selected keeps the previous choice in that case.
+            // shown inside it; selected is cleared then, so no earlier choice can be linked.
             await dlgLinkTransferPin.Open();
         }
 
         async Task<Result> linkTransfer(string PIN)
         {
+            // A refused click leaves nothing selected; its refusal stays the answer.
+            if (selected == null)
+                return response;
             try
             {
-                // Runs with whatever selected holds, so the PIN dialog is the only gate between a
-                // refused click and this call.
                 response = await repository.LinkTransfer(selected.ID, task.ID, PIN);
                 if (response.Success)
                     repository.GoBack();
