@@ -160,6 +160,43 @@ namespace manager.tests
             Assert.Equal(count, Store.List<Transfer>().Count);
         }
 
+        /// <summary>The program's repository, whose manual transfer save fails as a lost connection does while Down.</summary>
+        public class SaveFails : DispatchProxy
+        {
+            public IManagerRepository Inner;
+            public bool Down = true;
+
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                Down && method.Name == nameof(IManagerRepository.TransferManualCreateUpdate)
+                    ? Task.FromException<templates.Result<Transfer>>(new HttpRequestException("Нет связи с сервером"))
+                    : method.Invoke(Inner, args);
+        }
+
+        [Fact]
+        public async Task ManualTransferSaveThatThrowsShowsTheErrorAndCanBeSavedAgain()
+        {
+            SaveFails connection = null;
+            Services.AddScoped<ManagerRepository>();
+            Services.AddScoped<IManagerRepository>(sp =>
+            {
+                var repository = DispatchProxy.Create<IManagerRepository, SaveFails>();
+                connection = (SaveFails)(object)repository;
+                connection.Inner = sp.GetRequiredService<ManagerRepository>();
+                return repository;
+            });
+            var page = await ManualFor(203);
+            Act(() => page.Find("#trOperId").Change("f3a1c0de998"));
+            Act(() => page.Find("input.border-success").Change("0.005"));
+            Act(() => page.Find("button.btn-primary").Click());
+            EnterPin(page, "transferUpdate", Pin);
+            Wait(page, () => Assert.Contains("Нет связи с сервером", page.Find("#transferUpdate").InnerHtml));
+
+            // Once the connection is back, the same PIN dialog saves the transfer.
+            connection.Down = false;
+            EnterPin(page, "transferUpdate", Pin);
+            Wait(page, () => Assert.Contains(Store.List<Transfer>(), t => t.OperationID == "f3a1c0de998"));
+        }
+
         /// <summary>
         /// Ticks the list until it shows one transfer and hides another: its own tick may go out
         /// before the filter is known (the task's, or one typed in), and land after ours.

@@ -511,9 +511,16 @@ namespace manager.client.Pages
             transfer.PaySystem = null;
             transfer.Source = null;
             transfer.Dest = null;
-            updateResp = await repository.TransferManualCreateUpdate(transfer, pin);
+            try
+            {
+                updateResp = await repository.TransferManualCreateUpdate(transfer, pin);
+            }
+            catch (Exception err)
+            {
+                updateResp = new Result<Transfer>(err);
+            }
             // The flag is reset before the outcome is checked, so the button becomes available
-            // again after a failed save.
+            // again after a failed or thrown save.
             updating = false;
             if (updateResp.Success)
                 back();
