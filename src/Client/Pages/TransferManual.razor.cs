@@ -220,11 +220,11 @@ namespace manager.client.Pages
                 builder.CloseElement();
                 builder.AddMarkupContent(112, "\n                    ");
 
-                builder.AddMarkupContent(113, "<label class=\"control-label\" for=\"trSumDest\">Комиссия</label>\n                    ");
+                builder.AddMarkupContent(113, "<label class=\"control-label\" for=\"trComission\">Комиссия</label>\n                    ");
                 builder.OpenElement(114, "div");
                 builder.AddAttribute(115, "class", "input-group mb-1");
                 builder.OpenElement(116, "input");
-                builder.AddAttribute(117, "id", "trSumDest");
+                builder.AddAttribute(117, "id", "trComission");
                 builder.AddAttribute(118, "type", "number");
                 builder.AddAttribute(119, "class", "form-control text-right border border-info");
                 builder.AddAttribute(120, "placeholder", "Сумма комиссии");
