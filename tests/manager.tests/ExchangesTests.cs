@@ -131,6 +131,24 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task ExchangeCardSendsThePaymentOfATaskWithNoSourceYet()
+        {
+            Store.Find<TransferTask>(104).SourceID = null;
+            var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));
+            await tick(page);
+            page.WaitForAssertion(() => Assert.Contains("Отправить платеж", page.Markup), wait);
+            await page.InvokeAsync(() => button(page, "Отправить платеж").Click());
+            var dialog = page.FindComponents<DialogPIN>().First(d => d.Instance.ID == "transferSend");
+            dialog.WaitForAssertion(() => Assert.Contains("Для задачи: 104", dialog.Markup), wait);
+            await dialog.InvokeAsync(() => dialog.Find("input[type=password]").Change("1234"));
+            await dialog.InvokeAsync(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+
+            page.WaitForAssertion(() => Assert.EndsWith("/transfercreate", Services.GetRequiredService<NavigationManager>().Uri), wait);
+            Assert.Equal(104, Storage.ManualTransfer.Task.ID);
+            Assert.Null(Storage.ManualTransfer.Task.Source);
+        }
+
+        [Fact]
         public async Task ExchangeCardClearsTheManager()
         {
             var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));

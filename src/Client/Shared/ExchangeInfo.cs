@@ -106,8 +106,8 @@ namespace manager.client.Shared
         void editTransfer(Transfer transfer, TransferTask task)
         {
             transfer.Task = task;
-            transfer.Task.Source.DeserializeExtInfo();
-            transfer.Task.Dest.DeserializeExtInfo();
+            transfer.Task.Source?.DeserializeExtInfo();
+            transfer.Task.Dest?.DeserializeExtInfo();
             storage.ManualTransfer = transfer;
             repository.Go("/transfercreate");
         }
@@ -162,10 +162,10 @@ namespace manager.client.Shared
                     if (callSend.Code == ExchangeCreateCodes.Success)
                     {
                         // The account extras are deserialized before the task is stored for the
-                        // create page, which expects Source and Dest to be expanded. Unlike
-                        // createTransfer, this path does no null checks on Source or Dest.
-                        sendingTask.Source.DeserializeExtInfo();
-                        sendingTask.Dest.DeserializeExtInfo();
+                        // create page, which expects Source and Dest to be expanded. As in
+                        // createTransfer, Source and Dest may be null here, so they are guarded.
+                        sendingTask.Source?.DeserializeExtInfo();
+                        sendingTask.Dest?.DeserializeExtInfo();
                         storage.ManualTransfer = new Transfer() { Task = sendingTask };
                         repository.Go("/transfercreate");
 
