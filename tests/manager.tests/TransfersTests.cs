@@ -90,6 +90,24 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task TransfersPageKeepsTheChosenStateWhenOpenedAgain()
+        {
+            var page = Open<TransfersPage>();
+            await Tick(page.FindComponent<TransferList>(), page);
+            Wait(page, () => Assert.Contains("[C-880101]", page.Markup));
+            Act(() => page.FindComponent<ColumnTransferState>().Find("select").Change(TransferStates.Draft.ToString()));
+            await TickUntil(page, "[C-880200]", "[C-880101]");
+            Assert.DoesNotContain("[C-880101]", page.Markup);
+
+            // Back on the page, the table is still filtered and the drop-down says by what.
+            await DisposeComponentsAsync();
+            page = Open<TransfersPage>();
+            await TickUntil(page, "[C-880200]", "[C-880101]");
+            Assert.DoesNotContain("[C-880101]", page.Markup);
+            Assert.Equal(TransferStates.Draft.ToString(), page.FindComponent<ColumnTransferState>().Find("select").GetAttribute("value"));
+        }
+
+        [Fact]
         public async Task TransferPageShowsTheTransferItsTaskAndRawInfo()
         {
             var page = Open<TransferPage>(p => p.Add(x => x.id, "201"));

@@ -123,6 +123,13 @@ public class ColumnTransferState : ColumnTemplateBase
         base.OnInitialized();
     }
 
+    protected override void filterConfig()
+    {
+        base.filterConfig();
+        // A reused column brings its chosen state back through the saved string.
+        if (!string.IsNullOrWhiteSpace(stringval)) stateval = System.Enum.Parse<TransferStates>(stringval);
+    }
+
     /// <summary>
     /// The backing field is set directly, not through stateValue, so a reset does not recurse into
     /// the setter or trigger a second FilterChanged.
