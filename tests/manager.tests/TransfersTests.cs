@@ -121,6 +121,14 @@ namespace manager.tests
             Assert.Contains("raw-transfer", page.Markup);
         }
 
+        [Fact]
+        public async Task TransferPageShowsWhyTheRawInfoDidNotLoad()
+        {
+            var page = Open<TransferPage>(p => p.Add(x => x.id, "abc"));
+            await Tick(page, page);
+            Wait(page, () => Assert.Contains("Код: -5000", page.FindComponent<TransferRawInfo>().Markup));
+        }
+
         async Task<IRenderedComponent<TransferManualPage>> ManualFor(int taskId)
         {
             Storage.ManualTransfer = new Transfer { Task = (await Repository.GetTask(taskId)).Value };

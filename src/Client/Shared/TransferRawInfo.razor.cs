@@ -15,6 +15,15 @@ namespace manager.client.Shared
         // Разметка: загрузка или содержимое
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
+            // A failed load shows its error instead of the loading indicator.
+            if (error != null)
+            {
+                builder.OpenComponent<ResultView>(2);
+                builder.AddComponentParameter(3, "Result", error);
+                builder.CloseComponent();
+                return;
+            }
+
             // An empty or whitespace content shows the loading indicator, so clearing TransferId
             // brings the spinner back.
             if (string.IsNullOrWhiteSpace(content.Value))
@@ -34,15 +43,23 @@ namespace manager.client.Shared
         /// TRUE - заново, FALSE - из кэша</param>
         public async Task LoadContent(bool update = false)
         {
-            // TransferId must parse as an int, otherwise int.Parse throws inside the background
-            // task.
-            var result = await repository.GetTransferRawHistory(int.Parse(TransferId), update);
+            // A TransferId that does not parse as an int, or a failed request, is kept in error
+            // and shown in place of the content.
+            try
+            {
+                var result = await repository.GetTransferRawHistory(int.Parse(TransferId), update);
 
-            content = new MarkupString(result);
+                content = new MarkupString(result);
+                error = null;
+            }
+            catch (Exception e)
+            {
+                error = new Result(e);
+            }
 
             // Because this runs from a background task started by the setter, the render is
-            // triggered here.
-            StateHasChanged();
+            // triggered here, on the renderer's dispatcher.
+            await InvokeAsync(StateHasChanged);
         }
         [Inject]
         private IManagerRepository repository { get; set; }
@@ -58,7 +75,7 @@ namespace manager.client.Shared
                 transferId = value;
 
                 // A non-empty value starts the load without awaiting it, so the setter returns at
-                // once, and exceptions from the load are not seen by the caller.
+                // once; LoadContent shows its own errors.
                 if (string.IsNullOrWhiteSpace(value))
                     content = new MarkupString("");
                 else
@@ -74,5 +91,9 @@ namespace manager.client.Shared
         /// Контент, который нужно загрузить в диалоге 
         /// </summary>
         protected MarkupString content { get; set; }
+        /// <summary>
+        /// Ошибка последней загрузки
+        /// </summary>
+        protected Result error { get; set; }
     }
 }
