@@ -269,8 +269,7 @@ namespace manager.client.Pages
             builder.AddContent(115, MoneyHtml.Html(new shared.Money(sum, task!.CurrencyID, task.Currency), MoneyFormatVariants.Pay, true));
             builder.CloseElement();
 
-            // Nothing writes this property, because unlinkTransfer assigns a local variable that
-            // shadows it.
+            // unlinkTransfer keeps the last answer here; ClickUnlinkTransfer clears it.
             if (unlinkResponse != null && unlinkResponse.Code != 0)
             {
                 builder.OpenElement(116, "div");
@@ -316,6 +315,7 @@ namespace manager.client.Pages
                     StateHasChanged();
                     // The reserve state is only reloaded after the task itself loaded.
                     onBlockSum(await repository.TaskBlockingSum(taskid));
+                    StateHasChanged();
                 }
                 else Console.WriteLine(ret.Description);
             }
@@ -483,6 +483,7 @@ namespace manager.client.Pages
             if (transfer != null)
             {
                 unlinkingTransfer = transfer;
+                unlinkResponse = null;
                 await dlgUnlinkTransferPin!.Open();
             }
         }
@@ -493,7 +494,7 @@ namespace manager.client.Pages
             if (unlinkingTransfer == null) return new Result(3000, null);
             try
             {
-                var unlinkResponse = await repository!.TaskUnlinkTransfer(unlinkingTransfer.ID, PIN);
+                unlinkResponse = await repository!.TaskUnlinkTransfer(unlinkingTransfer.ID, PIN);
                 if (unlinkResponse.Success)
                 {
                     task = unlinkResponse.Value;
