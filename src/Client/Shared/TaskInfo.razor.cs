@@ -148,8 +148,7 @@ public class TaskInfo : ComponentBase
             builder.AddAttribute(52, "class", "oi oi-pencil text-danger small-btn");
             builder.AddAttribute(53, "aria-hidden", "true");
             builder.AddAttribute(54, "title", "Сменить счет");
-            // changeSource wraps the Func in a void method, so the click handler does not await
-            // the parent's task.
+            // changeSource returns the parent's task, so the click handler awaits it.
             builder.AddAttribute(55, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, changeSource));
             builder.CloseElement();
         }
@@ -481,15 +480,14 @@ public class TaskInfo : ComponentBase
         }
     }
 
-    void changeSource()
+    async Task changeSource()
     {
-        // Fire-and-forget: the returned task is discarded, so exceptions from the parent handler
-        // are not observed here.
-        OnChangeSource?.Invoke();
+        // Awaited, so exceptions from the parent handler reach the renderer.
+        await (OnChangeSource?.Invoke() ?? System.Threading.Tasks.Task.CompletedTask);
     }
 
-    void changeDest()
+    async Task changeDest()
     {
-        OnChangeDest?.Invoke();
+        await (OnChangeDest?.Invoke() ?? System.Threading.Tasks.Task.CompletedTask);
     }
 }
