@@ -112,12 +112,16 @@ public class TaskStateEdit : ComponentBase
         if (Task != null)
         {
             var res = await repository.TaskGetNextStates(Task?.ID);
-            // On a non-zero code the previous nextStates stay in place, and the error is not shown
-            // to the user.
+            // On a non-zero code the buttons are dropped and the error is shown through answer.
             if (res.Code == 0)
             {
                 nextStates = res.Value;
                 StateHasChanged();
+            }
+            else
+            {
+                nextStates = null;
+                answer = res;
             }
         }
     }
