@@ -179,7 +179,7 @@ namespace manager.client.Shared
                 {
                     var accs = await repository.GetSourcesForTask (task.ID);
                     // The load result is copied into res so that a failed load shows in the error
-                    // alert. The list and current account are only replaced when Code is 0.
+                    // alert. On any other Code the list and current account are dropped.
                     res = new Result<object> () { Code = accs.Code, Description = accs.Description };
                     if (accs.Code == 0)
                     {
@@ -191,6 +191,7 @@ namespace manager.client.Shared
                         // more than one loaded account has that ID.
                         current = accs.Value.SingleOrDefault (a => a.ID == task.SourceID);
                     }
+                    else { accounts = null; current = null; }
                     StateHasChanged ();
                 }
                 else
@@ -202,6 +203,7 @@ namespace manager.client.Shared
                         accounts = accs.Value.Where (a => a.ID != task.DestID).ToList ();
                         current = accs.Value.SingleOrDefault (a => a.ID == task.DestID);
                     }
+                    else { accounts = null; current = null; }
                     StateHasChanged ();
                 }
             }
@@ -215,10 +217,10 @@ namespace manager.client.Shared
         /// <summary>отображает диалог выбора счета для смены отправителя или получателя из задачи</summary>
         public async Task Open ()
         {
-            // Opening clears any earlier pick and error, but the loaded accounts and current
-            // account are kept.
+            // Opening clears any earlier pick and submit error, but the loaded accounts and current
+            // account are kept; a failed load (no accounts) keeps its error.
             selected = null;
-            res = null;
+            if (accounts != null) res = null;
             visible = true;
             StateHasChanged ();
         }
