@@ -90,6 +90,24 @@ namespace manager.tests
         }
 
         [Fact]
+        public async Task TransfersPageKeepsTheChosenStateWhenOpenedAgain()
+        {
+            var page = Open<TransfersPage>();
+            await Tick(page.FindComponent<TransferList>(), page);
+            Wait(page, () => Assert.Contains("[C-880101]", page.Markup));
+            Act(() => page.FindComponent<ColumnTransferState>().Find("select").Change(TransferStates.Draft.ToString()));
+            await TickUntil(page, "[C-880200]", "[C-880101]");
+            Assert.DoesNotContain("[C-880101]", page.Markup);
+
+            // Back on the page, the table is still filtered and the drop-down says by what.
+            await DisposeComponentsAsync();
+            page = Open<TransfersPage>();
+            await TickUntil(page, "[C-880200]", "[C-880101]");
+            Assert.DoesNotContain("[C-880101]", page.Markup);
+            Assert.Equal(TransferStates.Draft.ToString(), page.FindComponent<ColumnTransferState>().Find("select").GetAttribute("value"));
+        }
+
+        [Fact]
         public async Task TransferPageShowsTheTransferItsTaskAndRawInfo()
         {
             var page = Open<TransferPage>(p => p.Add(x => x.id, "201"));
@@ -101,6 +119,14 @@ namespace manager.tests
             Assert.NotEmpty(page.FindAll("a[href='/task/201']"));
             Assert.NotEmpty(page.FindAll("a[href='/exchange/101']"));
             Assert.Contains("raw-transfer", page.Markup);
+        }
+
+        [Fact]
+        public async Task TransferPageShowsWhyTheRawInfoDidNotLoad()
+        {
+            var page = Open<TransferPage>(p => p.Add(x => x.id, "abc"));
+            await Tick(page, page);
+            Wait(page, () => Assert.Contains("Код: -5000", page.FindComponent<TransferRawInfo>().Markup));
         }
 
         async Task<IRenderedComponent<TransferManualPage>> ManualFor(int taskId)
@@ -160,6 +186,43 @@ namespace manager.tests
             Assert.Equal(count, Store.List<Transfer>().Count);
         }
 
+        /// <summary>The program's repository, whose manual transfer save fails as a lost connection does while Down.</summary>
+        public class SaveFails : DispatchProxy
+        {
+            public IManagerRepository Inner;
+            public bool Down = true;
+
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                Down && method.Name == nameof(IManagerRepository.TransferManualCreateUpdate)
+                    ? Task.FromException<templates.Result<Transfer>>(new HttpRequestException("Нет связи с сервером"))
+                    : method.Invoke(Inner, args);
+        }
+
+        [Fact]
+        public async Task ManualTransferSaveThatThrowsShowsTheErrorAndCanBeSavedAgain()
+        {
+            SaveFails connection = null;
+            Services.AddScoped<ManagerRepository>();
+            Services.AddScoped<IManagerRepository>(sp =>
+            {
+                var repository = DispatchProxy.Create<IManagerRepository, SaveFails>();
+                connection = (SaveFails)(object)repository;
+                connection.Inner = sp.GetRequiredService<ManagerRepository>();
+                return repository;
+            });
+            var page = await ManualFor(203);
+            Act(() => page.Find("#trOperId").Change("f3a1c0de998"));
+            Act(() => page.Find("input.border-success").Change("0.005"));
+            Act(() => page.Find("button.btn-primary").Click());
+            EnterPin(page, "transferUpdate", Pin);
+            Wait(page, () => Assert.Contains("Нет связи с сервером", page.Find("#transferUpdate").InnerHtml));
+
+            // Once the connection is back, the same PIN dialog saves the transfer.
+            connection.Down = false;
+            EnterPin(page, "transferUpdate", Pin);
+            Wait(page, () => Assert.Contains(Store.List<Transfer>(), t => t.OperationID == "f3a1c0de998"));
+        }
+
         /// <summary>
         /// Ticks the list until it shows one transfer and hides another: its own tick may go out
         /// before the filter is known (the task's, or one typed in), and land after ours.
@@ -210,6 +273,22 @@ namespace manager.tests
             var other = await Repository.LinkTransfer(206, 201, Pin);
             Assert.Equal(-16, other.Code);
             Assert.Null(StoredTransfer(206).TaskID);
+        }
+
+        [Fact]
+        public async Task RefusedChoiceDoesNotLinkTheTransferChosenBefore()
+        {
+            var page = Open<TransferLinkTask>(p => p.Add(x => x.id, "201"));
+            Wait(page, () => Assert.Contains("статус задачи", page.Markup));
+
+            // A free transfer is chosen and its dialog left; then one already bound to task 201.
+            await Choose(page, 202);
+            await Choose(page, 201);
+            Assert.Contains("Эта операция уже привязана к задаче 201", page.Markup);
+
+            EnterPin(page, "LinkTransferPIN", Pin);
+            Wait(page, () => Assert.Contains("Код:", page.Find("#LinkTransferPIN").InnerHtml));
+            Assert.Null(StoredTransfer(202).TaskID);
         }
 
         async Task<IRenderedComponent<TaskPage>> TaskPageFor(int id)

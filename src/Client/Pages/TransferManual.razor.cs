@@ -220,11 +220,11 @@ namespace manager.client.Pages
                 builder.CloseElement();
                 builder.AddMarkupContent(112, "\n                    ");
 
-                builder.AddMarkupContent(113, "<label class=\"control-label\" for=\"trSumDest\">Комиссия</label>\n                    ");
+                builder.AddMarkupContent(113, "<label class=\"control-label\" for=\"trComission\">Комиссия</label>\n                    ");
                 builder.OpenElement(114, "div");
                 builder.AddAttribute(115, "class", "input-group mb-1");
                 builder.OpenElement(116, "input");
-                builder.AddAttribute(117, "id", "trSumDest");
+                builder.AddAttribute(117, "id", "trComission");
                 builder.AddAttribute(118, "type", "number");
                 builder.AddAttribute(119, "class", "form-control text-right border border-info");
                 builder.AddAttribute(120, "placeholder", "Сумма комиссии");
@@ -511,9 +511,16 @@ namespace manager.client.Pages
             transfer.PaySystem = null;
             transfer.Source = null;
             transfer.Dest = null;
-            updateResp = await repository.TransferManualCreateUpdate(transfer, pin);
+            try
+            {
+                updateResp = await repository.TransferManualCreateUpdate(transfer, pin);
+            }
+            catch (Exception err)
+            {
+                updateResp = new Result<Transfer>(err);
+            }
             // The flag is reset before the outcome is checked, so the button becomes available
-            // again after a failed save.
+            // again after a failed or thrown save.
             updating = false;
             if (updateResp.Success)
                 back();
