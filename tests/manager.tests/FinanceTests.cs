@@ -17,12 +17,16 @@ namespace manager.tests
         /// Finds and uses an element in one step on the renderer's dispatcher, so a re-render by a
         /// load in between cannot leave a stale handler.
         /// </summary>
-        static Task click<T>(IRenderedComponent<T> cut, string selector, string text) where T : IComponent =>
-            cut.InvokeAsync(() =>
+        static Task click<T>(IRenderedComponent<T> cut, string selector, string text) where T : IComponent
+        {
+            // A list that a load is still drawing is waited for first.
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll(selector), e => e.TextContent.Contains(text)), wait);
+            return cut.InvokeAsync(() =>
             {
                 var all = cut.FindAll(selector);
                 (all.FirstOrDefault(e => e.TextContent.Trim() == text) ?? all.First(e => e.TextContent.Contains(text))).Click();
             });
+        }
 
         static Task change<T>(IRenderedComponent<T> cut, string selector, string text, string value) where T : IComponent =>
             cut.InvokeAsync(() => cut.FindAll(selector).First(e => text == null || e.TextContent.Contains(text)).Change(value));
@@ -288,7 +292,7 @@ namespace manager.tests
             await Storage.UpdateSettings();
             var cut = Render<DividendSettings>();
             await tick(cut, "refresh");
-            await click(cut, "tr[role=row]", "Зарплата операторов");
+            await open(cut, "Зарплата операторов");
             cut.WaitForAssertion(() => Assert.Contains("Ольга (оператор)", cut.Find(".card-body").TextContent), wait);
 
             await change(cut, "input[placeholder=Наименование]", null, "Зарплата за смену");
@@ -329,6 +333,7 @@ namespace manager.tests
         {
             var selected = typeof(DividendSettings).GetProperty("selected", BindingFlags.Instance | BindingFlags.NonPublic);
             object item = null;
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll("tr[role=row]"), r => r.TextContent.Contains(name)), wait);
             await cut.InvokeAsync(() =>
             {
                 cut.FindAll("tr[role=row]").First(r => r.TextContent.Contains(name)).Click();
