@@ -247,6 +247,8 @@ namespace manager.tests
         {
             var page = Render<AccountPage>(p => p.Add(x => x.id, "410"));
             Wait(page, () => Assert.Contains("Карта USD", page.Markup));
+            // The card system's currency list has come (it adds "Не выбрана").
+            Wait(page, () => Assert.Contains("Не выбрана", page.Markup));
 
             Wait(page, () => page.FindAll("select")[0].Change("12"));     // SEPA
             Wait(page, () => Assert.Contains("SEPA EUR", page.Markup));

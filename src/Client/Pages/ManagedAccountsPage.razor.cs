@@ -55,9 +55,16 @@ namespace manager.client.Pages
                 Task.Run(async () =>
                 {
                     var r = await repository.GetCurrencies(edit.Account.PaySystemID);
-                    // On failure the list is emptied, so no currency of the other system stays
-                    // selectable.
-                    curs = r.Success ? r.Value : null;
+                    if (r.Success)
+                    {
+                        curs = r.Value;
+                    }
+                    else
+                    {
+                        // On failure the list is emptied, so no currency of the other system
+                        // stays selectable.
+                        curs = null;
+                    }
                     await InvokeAsync(StateHasChanged);
                 });
                 // This redraw shows the cleared currency straight away, before the new list
