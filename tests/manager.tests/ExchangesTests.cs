@@ -108,22 +108,33 @@ namespace manager.tests
             page.WaitForAssertion(() => Assert.Equal("Клиент звонил", stored(102).Description), wait);
         }
 
-        [Fact]
-        public async Task ExchangeCardSendsThePaymentToTheManualTransfer()
+        /// <summary>Opens the exchange card's send-payment PIN dialog for task 104.</summary>
+        async Task<IRenderedComponent<DialogPIN>> openSendPayment(IRenderedComponent<ExchangePage> page)
         {
-            var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));
             await tick(page);
             page.WaitForAssertion(() => Assert.Contains("Отправить платеж", page.Markup), wait);
             await page.InvokeAsync(() => button(page, "Отправить платеж").Click());
             var dialog = page.FindComponents<DialogPIN>().First(d => d.Instance.ID == "transferSend");
             dialog.WaitForAssertion(() => Assert.Contains("Для задачи: 104", dialog.Markup), wait);
-            await dialog.InvokeAsync(() => dialog.Find("input[type=password]").Change("0000"));
+            return dialog;
+        }
+
+        static async Task confirm(IRenderedComponent<DialogPIN> dialog, string pin)
+        {
+            await dialog.InvokeAsync(() => dialog.Find("input[type=password]").Change(pin));
             await dialog.InvokeAsync(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+        }
+
+        [Fact]
+        public async Task ExchangeCardSendsThePaymentToTheManualTransfer()
+        {
+            var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));
+            var dialog = await openSendPayment(page);
+            await confirm(dialog, "0000");
             dialog.WaitForAssertion(() => Assert.Contains("Неверный PIN", dialog.Markup), wait);
             Assert.Equal(TransferTaskStates.Created, Store.Find<TransferTask>(104).State);
 
-            await dialog.InvokeAsync(() => dialog.Find("input[type=password]").Change("1234"));
-            await dialog.InvokeAsync(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+            await confirm(dialog, "1234");
             page.WaitForAssertion(() => Assert.EndsWith("/transfercreate", Services.GetRequiredService<NavigationManager>().Uri), wait);
             Assert.Equal(TransferTaskStates.lockedForSender, Store.Find<TransferTask>(104).State);
             Assert.Equal(ExchangeStates.Recheck, stored(102).State);
@@ -135,13 +146,8 @@ namespace manager.tests
         {
             Store.Find<TransferTask>(104).SourceID = null;
             var page = Render<ExchangePage>(p => p.Add(x => x.id, "102"));
-            await tick(page);
-            page.WaitForAssertion(() => Assert.Contains("Отправить платеж", page.Markup), wait);
-            await page.InvokeAsync(() => button(page, "Отправить платеж").Click());
-            var dialog = page.FindComponents<DialogPIN>().First(d => d.Instance.ID == "transferSend");
-            dialog.WaitForAssertion(() => Assert.Contains("Для задачи: 104", dialog.Markup), wait);
-            await dialog.InvokeAsync(() => dialog.Find("input[type=password]").Change("1234"));
-            await dialog.InvokeAsync(() => dialog.FindAll("button").First(b => b.TextContent == "Подтвердить").Click());
+            var dialog = await openSendPayment(page);
+            await confirm(dialog, "1234");
 
             page.WaitForAssertion(() => Assert.EndsWith("/transfercreate", Services.GetRequiredService<NavigationManager>().Uri), wait);
             Assert.Equal(104, Storage.ManualTransfer.Task.ID);

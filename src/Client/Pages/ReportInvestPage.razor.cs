@@ -73,11 +73,6 @@ namespace manager.client.Pages
 
         private Report Report { get; set; }
 
-        /// <summary>
-        /// A check box cell is ticked for "true" (any case) or "1"; "false", "0" and empty are not.
-        /// </summary>
-        static bool isChecked(string text) => text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
-
         private async Task updateReport()
         {
             try
@@ -291,7 +286,7 @@ namespace manager.client.Pages
                             builder.OpenElement(70, "input");
                             builder.AddAttribute(71, "type", "checkbox");
                             // The checkbox is ticked when the cell text reads true or 1.
-                            builder.AddAttribute(72, "checked", isChecked(cell.Text));
+                            builder.AddAttribute(72, "checked", ReportPage.isChecked(cell.Text));
                             builder.AddAttribute(73, "disabled");
                             builder.CloseElement();
                             builder.CloseElement();
@@ -357,7 +352,7 @@ namespace manager.client.Pages
                                 builder.AddAttribute(98, "class", tdClass(s));
                                 builder.OpenElement(99, "input");
                                 builder.AddAttribute(100, "type", "checkbox");
-                                builder.AddAttribute(101, "checked", isChecked(cell.Text));
+                                builder.AddAttribute(101, "checked", ReportPage.isChecked(cell.Text));
                                 builder.AddAttribute(102, "disabled");
                                 builder.CloseElement();
                                 builder.CloseElement();

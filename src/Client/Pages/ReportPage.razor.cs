@@ -393,8 +393,9 @@ namespace manager.client.Pages
         }
         /// <summary>
         /// A check box cell is ticked for "true" (any case) or "1"; "false", "0" and empty are not.
+        /// The invest report ticks its boxes by the same rule.
         /// </summary>
-        static bool isChecked(string text) => text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
+        internal static bool isChecked(string text) => text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
         async Task updateReport()
         {
             try
