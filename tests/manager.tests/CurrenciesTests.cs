@@ -7,8 +7,8 @@ namespace manager.tests
     public class CurrenciesTests : PageTest
     {
         /// <summary>
-        /// The pages refresh from their own timers and re-render from there, off the renderer's
-        /// thread, which bunit refuses; so the test renders the page until the assertion holds.
+        /// The pages refresh from their own timers, whenever these tick; so the test renders the
+        /// page until the assertion holds.
         /// </summary>
         static void Refreshed<T>(IRenderedComponent<T> page, Action assertion) where T : Microsoft.AspNetCore.Components.IComponent
         {

@@ -47,12 +47,13 @@ namespace manager.tests
         static Func<Task> redraw<T>(IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent =>
             () => { page.Render(); return Task.CompletedTask; };
 
-        static void act(Action action)
+        void act(Action action)
         {
             for (var i = 0; ; i++)
                 try
                 {
-                    action();
+                    // Found and sent in one turn of the renderer, so no timer redraw comes between.
+                    Renderer.Dispatcher.InvokeAsync(action).GetAwaiter().GetResult();
                     return;
                 }
                 catch (UnknownEventHandlerIdException) when (i < 5)
@@ -218,7 +219,7 @@ namespace manager.tests
             Assert.True(await until(() => page.Markup.Contains("Добавление в черный список"), () => tick(page)));
             IElement tab(string title) => page.FindAll("a.nav-link").First(a => a.TextContent == title);
             Assert.Contains("active", tab("Импортированные записи").ClassName);
-            // A tick of the page's own timer may have chosen the tab off the renderer; choosing it
+            // A tick of the page's own timer may have chosen the tab before it was drawn; choosing it
             // again, as a user would, loads its notes here.
             act(() => tab("Добавить запись").Click());
             act(() => tab("Импортированные записи").Click());

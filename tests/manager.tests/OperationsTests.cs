@@ -11,7 +11,7 @@ namespace manager.tests
     {
         static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
-        /// <summary>Pages that poll on a timer load off the renderer; this renders them again until the check holds.</summary>
+        /// <summary>Pages that poll on a timer load in the background; this renders them again until the check holds.</summary>
         static void Until<T>(IRenderedComponent<T> page, Action check) where T : Microsoft.AspNetCore.Components.IComponent
         {
             for (var waited = TimeSpan.Zero; ; waited += TimeSpan.FromMilliseconds(200))

@@ -41,6 +41,17 @@ namespace manager.tests
             JSInterop.Mode = JSRuntimeMode.Loose;
         }
 
+        /// <summary>
+        /// In the browser a page's refresh timer runs on the renderer's one thread. The page is
+        /// rendered here from a task on the renderer's dispatcher, so the timers it starts run on
+        /// the dispatcher too and their redraws are drawn, as they are there.
+        /// </summary>
+        public new IRenderedComponent<T> Render<T>(Action<ComponentParameterCollectionBuilder<T>> parameterBuilder = null) where T : Microsoft.AspNetCore.Components.IComponent
+        {
+            var dispatcher = Renderer.Dispatcher.InvokeAsync(TaskScheduler.FromCurrentSynchronizationContext).GetAwaiter().GetResult();
+            return Task.Factory.StartNew(() => base.Render(parameterBuilder), CancellationToken.None, TaskCreationOptions.None, dispatcher).GetAwaiter().GetResult();
+        }
+
         protected IManagerRepository Repository => Services.GetRequiredService<IManagerRepository>();
         protected LocalStorage Storage => Services.GetRequiredService<LocalStorage>();
         /// <summary>What the stand-in holds now, to check that a page's change reached it.</summary>
