@@ -1,7 +1,6 @@
 using System.Reflection;
 using AngleSharp.Dom;
 using Bunit;
-using Bunit.Rendering;
 using manager.client.Pages;
 using manager.client.Shared;
 using Microsoft.AspNetCore.Components;
@@ -40,26 +39,14 @@ namespace manager.tests
             return condition();
         }
 
-        /// <summary>
-        /// The exchange card redraws itself on its timer; an event sent to an element that a redraw
-        /// has just replaced is sent again to the new one.
-        /// </summary>
         static Func<Task> redraw<T>(IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent =>
             () => { page.Render(); return Task.CompletedTask; };
 
-        void act(Action action)
-        {
-            for (var i = 0; ; i++)
-                try
-                {
-                    // Found and sent in one turn of the renderer, so no timer redraw comes between.
-                    Renderer.Dispatcher.InvokeAsync(action).GetAwaiter().GetResult();
-                    return;
-                }
-                catch (UnknownEventHandlerIdException) when (i < 5)
-                {
-                }
-        }
+        /// <summary>
+        /// The exchange card redraws itself on its timer; the element is found and its event sent
+        /// in one turn of the renderer's dispatcher, so no redraw comes between.
+        /// </summary>
+        void act(Action action) => Renderer.Dispatcher.InvokeAsync(action).GetAwaiter().GetResult();
 
         static IElement button<T>(IRenderedComponent<T> page, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
             page.FindAll("button").First(b => b.TextContent.Trim() == text);
