@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using shared;
 using manager.client.Shared;
 using manager.client.Templates;
-using Newtonsoft.Json;
 using templates;
 
 namespace manager.client.Pages;

@@ -8,7 +8,6 @@ using ChartJs.Blazor.ChartJS.Common.Enums;
 using ChartJs.Blazor.ChartJS.Common.Properties;
 using ChartJs.Blazor.ChartJS.Common.Time;
 using ChartJs.Blazor.ChartJS.LineChart;
-using ChartJs.Blazor.Charts;
 using shared;
 using templates;
 

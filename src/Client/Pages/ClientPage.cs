@@ -1,4 +1,3 @@
-using manager.client.Shared;
 using manager.client.Templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,6 +1,5 @@
 using shared;
 using DevExpress.Blazor;
-using manager.client.Shared;
 using manager.client.Templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

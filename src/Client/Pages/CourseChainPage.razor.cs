@@ -1,5 +1,3 @@
-using DevExpress.Blazor;
-using manager.client.Templates;
 using Microsoft.AspNetCore.Components;
 using shared;
 using templates;

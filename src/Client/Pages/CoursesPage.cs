@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using templates;
 using System;
 using System.Threading.Tasks;
-using System.Runtime.CompilerServices;
 using manager.client.Shared;
 using manager.client.Templates;
 
