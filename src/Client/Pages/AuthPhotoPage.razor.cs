@@ -245,7 +245,7 @@ public class AuthPhotoPage : ComponentBase, IDisposable
                 builder.AddMarkupContent(107, "\n                            ");
 
                 builder.OpenComponent<ErrorResultMessage>(108);
-                builder.AddComponentParameter(109, "Response", (Result)answer);
+                builder.AddComponentParameter(109, "Response", answer);
                 builder.AddComponentParameter(110, "Css", "m-3");
                 builder.CloseComponent();
 

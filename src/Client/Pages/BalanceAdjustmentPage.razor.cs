@@ -65,7 +65,7 @@ namespace manager.client.Pages
                     // base currency. With Price 100 and a rate of 2, this shows 50, rounded to the
                     // display currency's decimals.
                     return Math.Round(adj.Price / storage.Settings.DisplayBaseCurrencyPrice.Value,
-                        (int)storage.Settings.DisplayBaseCurrency.PayRoundDecimal);
+                        storage.Settings.DisplayBaseCurrency.PayRoundDecimal);
                 }
                 return adj?.Price ?? 0;
             }
@@ -79,7 +79,7 @@ namespace manager.client.Pages
                         // This is the reverse conversion, stored in base currency. Entering 50 at
                         // a rate of 2 stores 100, rounded to the base currency's decimals.
                         adj.Price = Math.Round(value * storage.Settings.DisplayBaseCurrencyPrice.Value,
-                            (int)storage.Settings.BaseCurrency.PayRoundDecimal);
+                            storage.Settings.BaseCurrency.PayRoundDecimal);
                     }
                     else adj.Price = value;
                 }

@@ -198,7 +198,7 @@ public class ClientPage : ComponentBase, IDisposable {
             builder2.OpenComponent<TabsNode>(113);
             builder2.AddComponentParameter(114, "ID", "clientTabs");
             builder2.AddComponentParameter(115, "Class", "");
-            builder2.AddComponentParameter(116, "AfterSelect", (Func<ITabNode, Task>)(OnTabSelect));
+            builder2.AddComponentParameter(116, "AfterSelect", OnTabSelect);
             builder2.AddAttribute(117, "ChildContent", (RenderFragment)((builder3) => {
                 builder3.OpenComponent<TabNode>(118);
                 builder3.AddComponentParameter(119, "Title", "Обмены");
