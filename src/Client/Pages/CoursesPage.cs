@@ -669,11 +669,10 @@ namespace manager.client.Pages
             // With no leader profit there is nothing to round towards, so the minimum stays as it
             // is.
             if (calc.LiderProfit == 0) return;
-            var dec = (decimal)0.0003;
             // Cuts the leader's profit to four decimals, subtracts 0.0003 and floors to three
             // decimals, so the new minimum sits just below the leader. Example: 0.01237 → 0.0123 →
             // 0.0120 → 0.012.
-            var fVal = Math.Floor((Math.Truncate(calc.LiderProfit * 10000) / 10000 - dec) * 1000) / 1000;
+            var fVal = Math.Floor((Math.Truncate(calc.LiderProfit * 10000) / 10000 - 0.0003m) * 1000) / 1000;
             var direct = Direct == CourseDirects.undefined ? calc.Direct : Direct;
             // The value goes to the same margin the input currently shows: the reverse or matching
             // direction, or the general minimum when neither applies.
