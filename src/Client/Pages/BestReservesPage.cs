@@ -62,9 +62,9 @@ namespace manager.client.Pages
                 __builder2.OpenComponent<global::ChartJs.Blazor.Charts.ChartJsLineChart>(10);
                 // The same config object is reused across refreshes. Refresh swaps its datasets in
                 // place and then calls Update instead of replacing the config.
-                __builder2.AddComponentParameter(11, "Config", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<LineConfig>(config));
-                __builder2.AddComponentParameter(12, "Width", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<int>>(400));
-                __builder2.AddComponentParameter(13, "Height", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<int>>(150));
+                __builder2.AddComponentParameter(11, "Config", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<LineConfig>(config));
+                __builder2.AddComponentParameter(12, "Width", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<int>>(400));
+                __builder2.AddComponentParameter(13, "Height", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Nullable<int>>(150));
                 // The chart reference is only captured once this render runs. Before the first
                 // render, chartJs is null.
                 __builder2.AddComponentReferenceCapture(14, (__value) =>

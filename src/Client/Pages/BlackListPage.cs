@@ -58,33 +58,33 @@ namespace manager.client.Pages
                 // Any change to paging, sorting or filtering triggers a full reload from the
                 // repository with the new settings.
                 __builder2.AddComponentParameter(12, "SettingsChanged", new Func<Task>(refresh));
-                __builder2.AddComponentParameter(13, "Paged", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                __builder2.AddComponentParameter(13, "Paged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                 // Page sizes are passed as one comma-separated string.
                 __builder2.AddComponentParameter(14, "PageSizes", "15,30,100");
-                __builder2.AddComponentParameter(15, "PageFrameSize", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(15));
+                __builder2.AddComponentParameter(15, "PageFrameSize", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(15));
                 __builder2.AddAttribute(16, "SimpleHead", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<ColumnTemplate>(17);
                     __builder3.AddComponentParameter(18, "Name", "ID");
                     __builder3.AddComponentParameter(19, "Header", "ID");
-                    __builder3.AddComponentParameter(20, "Ordering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(20, "Ordering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(21, "\n                ");
                     __builder3.OpenComponent<ColumnTemplate>(22);
                     __builder3.AddComponentParameter(23, "Name", "Stamp");
                     __builder3.AddComponentParameter(24, "Header", "Время");
-                    __builder3.AddComponentParameter(25, "Ordering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(25, "Ordering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                     // Time is the only column given an initial direction: newest entries first.
-                    __builder3.AddComponentParameter(26, "Direction", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<OrderDirection>(OrderDirection.Desc));
+                    __builder3.AddComponentParameter(26, "Direction", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<OrderDirection>(OrderDirection.Desc));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(27, "\n                ");
                     __builder3.OpenComponent<ColumnTemplate>(28);
                     __builder3.AddComponentParameter(29, "Name", "Client");
                     __builder3.AddComponentParameter(30, "Header", "Клиент");
-                    __builder3.AddComponentParameter(31, "Filtering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(31, "Filtering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                     // A select filter takes its options by the linked ID column. Each option shows
                     // the Name field and filters by the ID field.
-                    __builder3.AddComponentParameter(32, "FilterType", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Select));
+                    __builder3.AddComponentParameter(32, "FilterType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Select));
                     __builder3.AddComponentParameter(33, "FilterColumnLink", "ClientID");
                     __builder3.AddComponentParameter(34, "FilterFieldName", "Name");
                     __builder3.AddComponentParameter(35, "FilterFieldValue", "ID");
@@ -98,25 +98,25 @@ namespace manager.client.Pages
                     __builder3.AddComponentParameter(40, "Name", "Account.Record");
                     __builder3.AddComponentParameter(41, "Header", "Счет");
                     __builder3.AddComponentParameter(42, "Class", "no-spin id-col");
-                    __builder3.AddComponentParameter(43, "Ordering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(44, "Filtering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(45, "FilterType", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Text));
+                    __builder3.AddComponentParameter(43, "Ordering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(44, "Filtering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(45, "FilterType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Text));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(46, "\n                ");
                     __builder3.OpenComponent<ColumnTemplate>(47);
                     __builder3.AddComponentParameter(48, "Name", "Contact");
                     __builder3.AddComponentParameter(49, "Header", "Контакт");
                     __builder3.AddComponentParameter(50, "Class", "no-spin id-col");
-                    __builder3.AddComponentParameter(51, "Ordering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(52, "Filtering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(53, "FilterType", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Text));
+                    __builder3.AddComponentParameter(51, "Ordering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(52, "Filtering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(53, "FilterType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Text));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(54, "\n                ");
                     __builder3.OpenComponent<ColumnTemplate>(55);
                     __builder3.AddComponentParameter(56, "Name", "Manager");
                     __builder3.AddComponentParameter(57, "Header", "Оператор");
-                    __builder3.AddComponentParameter(58, "Filtering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(59, "FilterType", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Select));
+                    __builder3.AddComponentParameter(58, "Filtering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(59, "FilterType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<FilterTypes>(FilterTypes.Select));
                     __builder3.AddComponentParameter(60, "FilterColumnLink", "ManagerID");
                     __builder3.AddComponentParameter(61, "FilterFieldName", "Name");
                     __builder3.AddComponentParameter(62, "FilterFieldValue", "ID");
@@ -125,7 +125,7 @@ namespace manager.client.Pages
                     __builder3.OpenComponent<ColumnTemplate>(64);
                     __builder3.AddComponentParameter(65, "Name", "Count");
                     __builder3.AddComponentParameter(66, "Header", "##");
-                    __builder3.AddComponentParameter(67, "Ordering", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(67, "Ordering", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                     __builder3.CloseComponent();
                 }
                 ));
