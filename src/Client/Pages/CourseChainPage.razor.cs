@@ -58,12 +58,12 @@ namespace manager.client.Pages
 				// Cleared first so the result view does not show a stale outcome while the request
 				// runs.
 				result = null;
-				var x = await repository.UpdatePrice(Info.CurPrice.Currency.ID);
-				if (x.Code == 0)
+				var response = await repository.UpdatePrice(Info.CurPrice.Currency.ID);
+				if (response.Code == 0)
 				{
-					Info = x.Value;
+					Info = response.Value;
 				}
-				result = x;
+				result = response;
             }
             catch (Exception e)
             {
@@ -76,10 +76,10 @@ namespace manager.client.Pages
         {
             try
             {
-                var x = await repository.RefreshChains(Selected);
-				if (x.Code == 0)
+                var response = await repository.RefreshChains(Selected);
+				if (response.Code == 0)
 				{
-					Info = x.Value;
+					Info = response.Value;
                     StateHasChanged();
                 }
             }
@@ -92,16 +92,16 @@ namespace manager.client.Pages
         {
 			try
 			{
-                var x = await repository.RefreshCourses(id);
-                if (x.Code == 0)
+                var response = await repository.RefreshCourses(id);
+                if (response.Code == 0)
                 {
 					// Keeps the first course per (ToID, Domain.Type, Domain.Group), so the combo
 					// box offers one entry per target currency and domain kind; empty results
 					// yield no entries.
-					outerCourses = x.Value.GroupBy(l => new { l.ToID, l.Domain.Type, l.Domain.Group })
+					outerCourses = response.Value.GroupBy(l => new { l.ToID, l.Domain.Type, l.Domain.Group })
 						.Select(c => c.FirstOrDefault());
                 }
-				else if (x.Code == -2)
+				else if (response.Code == -2)
 				{
 					outerCourses = new List<OuterCourse>();
 				}
@@ -121,8 +121,8 @@ namespace manager.client.Pages
 		{
 			try
 			{
-                var x = await repository.DeleteChain(chain);
-                if (x.Code == 0)
+                var response = await repository.DeleteChain(chain);
+                if (response.Code == 0)
                 {
 					await refreshChains();
                 }
@@ -173,10 +173,10 @@ namespace manager.client.Pages
 		{
 			try
 			{
-				var x = await repository.CreateChain(newLine);
-				if (x.Code == 0)
+				var response = await repository.CreateChain(newLine);
+				if (response.Code == 0)
 				{
-					Info = x.Value;
+					Info = response.Value;
 					// The editor row stays open on a non-zero code so the input is not lost.
 					creating = false;
 					StateHasChanged();
@@ -194,10 +194,10 @@ namespace manager.client.Pages
 				// The flag is flipped on the shared line object before the request, and flipped
 				// back if the edit fails or throws, so the row keeps the stored value.
 				line.Active = !line.Active;
-				var x = await repository.EditChain(line);
-                if (x.Code == 0)
+				var response = await repository.EditChain(line);
+                if (response.Code == 0)
                 {
-                    Info = x.Value;
+                    Info = response.Value;
                     StateHasChanged();
                 }
                 else
