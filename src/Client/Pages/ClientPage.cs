@@ -277,11 +277,11 @@ public class ClientPage : ComponentBase, IDisposable {
         await Task.Delay(500);
         // The stored title falls back to the exchanges tab when nothing has been saved yet. It
         // must match a TabNode Title exactly, so renaming a tab orphans the saved value.
-        var s = await storage.GetString("ClientPageActiveTab", "Обмены");
+        var activeTab = await storage.GetString("ClientPageActiveTab", "Обмены");
         // If tabs is still null after the wait, or the stored title is blank, the strip keeps its
         // default selection and nothing is thrown.
-        if(tabs != null && !string.IsNullOrWhiteSpace(s)) {
-            await tabs.Select(s);
+        if(tabs != null && !string.IsNullOrWhiteSpace(activeTab)) {
+            await tabs.Select(activeTab);
         }
     }
 
