@@ -206,7 +206,7 @@ namespace manager.client.Pages
                     // Background and border share one colour. The index only advances after the
                     // border reads it, so dataset n uses colors[n] for both; past the end of the
                     // list the colours repeat from the start.
-                    LineDataset<TimeTuple<decimal>> imtLineDataset = new LineDataset<TimeTuple<decimal>>
+                    LineDataset<TimeTuple<decimal>> lineDataset = new LineDataset<TimeTuple<decimal>>
                     {
                         Label = c.Value.Item1.LongName,
                         BackgroundColor = "rgba(" + colors[index % colors.Count] + ", 1)",
@@ -218,12 +218,12 @@ namespace manager.client.Pages
                         SteppedLine = SteppedLine.False,
                         YAxisID = "priceAxes"
                     };
-                    datasets.Add(imtLineDataset);
+                    datasets.Add(lineDataset);
                     foreach(var d in  c.Value.Item2)
                     {
 							// Each point is placed at the end of its time slot and plots the
 							// reserve price change for that slot.
-							imtLineDataset.Add(new TimeTuple<decimal>(new Moment(d.TimeEnd), d.ReservePriceChanges));
+							lineDataset.Add(new TimeTuple<decimal>(new Moment(d.TimeEnd), d.ReservePriceChanges));
                     }
                 }
                 config.Data.Datasets.Clear();
