@@ -200,7 +200,7 @@ namespace manager.client.Pages
             line.AddContent(108, course.Source?.Info.Currency.SmallName);
             line.CloseElement();
             // A missing source counts as a zero reserve, so the cell still renders.
-            var resSend = storage.DisplayAsBase(course.Source?.Info.ReserveReceive ?? 0, course.Source?.Info);
+            var reserveReceive = storage.DisplayAsBase(course.Source?.Info.ReserveReceive ?? 0, course.Source?.Info);
             // The divisor falls back to 1 when the currency has no positive OverBalance, so the
             // figure never divides by zero. Example: reserve 500 over 2000 gives 25; the cast to
             // int drops the fraction.
@@ -211,9 +211,9 @@ namespace manager.client.Pages
             line.AddAttribute(111, "class");
             line.OpenElement(112, "small");
             line.AddAttribute(113, "class", "text-muted");
-            line.AddContent(114, Math.Round(resSend.Sum));
+            line.AddContent(114, Math.Round(reserveReceive.Sum));
             line.AddContent(115, " ");
-            line.AddContent(116, resSend.Currency.SmallName);
+            line.AddContent(116, reserveReceive.Currency.SmallName);
             line.CloseElement();
             line.AddMarkupContent(117, "\n");
             line.OpenElement(118, "div");
@@ -244,7 +244,7 @@ namespace manager.client.Pages
             line.AddContent(136, course.Dest?.Info.Currency.SmallName);
             line.CloseElement();
             line.CloseElement();
-            var resReceive = storage.DisplayAsBase(course.Dest?.Info.ReserveSend ?? 0, course.Dest?.Info);
+            var reserveSend = storage.DisplayAsBase(course.Dest?.Info.ReserveSend ?? 0, course.Dest?.Info);
             // Same percentage as for the receiving side, using the sending reserve; with a missing
             // or non-positive OverBalance the raw reserve times 100 is shown.
             int reservenowSendPercent = (int)(((course.Dest?.Info.ReserveSend ?? 0) * 100) / (course.Dest?.Info.Currency?.OverBalance > 0 ? course.Dest.Info.Currency.OverBalance : 1));
@@ -252,9 +252,9 @@ namespace manager.client.Pages
             line.AddAttribute(138, "class");
             line.OpenElement(139, "small");
             line.AddAttribute(140, "class", "text-muted");
-            line.AddContent(141, Math.Round(resReceive.Sum));
+            line.AddContent(141, Math.Round(reserveSend.Sum));
             line.AddContent(142, " ");
-            line.AddContent(143, resReceive.Currency.SmallName);
+            line.AddContent(143, reserveSend.Currency.SmallName);
             line.CloseElement();
             line.AddMarkupContent(144, "\n");
             line.OpenElement(145, "div");
