@@ -189,7 +189,7 @@ namespace manager.client.Pages
             }
         }
 
-        bool blackListVisible;
+        bool deletePopupVisible;
         private void deleteOpen()
         { 
             // The confirmation popup is not opened until an entry has loaded, because delete reads
@@ -198,7 +198,7 @@ namespace manager.client.Pages
             {
                 return;
             }
-            blackListVisible = true;
+            deletePopupVisible = true;
             StateHasChanged();
         }
 
@@ -213,7 +213,7 @@ namespace manager.client.Pages
                 {
                     // The popup only closes and the page only navigates back to the list on
                     // success. Otherwise the popup stays open and shows the error in its body.
-                    blackListVisible = false;
+                    deletePopupVisible = false;
                     repository.Go("blacklist");
                 }
             }
@@ -238,10 +238,10 @@ namespace manager.client.Pages
             builder.AddComponentParameter(117, "HeaderText", "Удаление записи");
             builder.AddComponentParameter(118, "CssClass", "big-popup h-85");
             builder.AddComponentParameter(119, "ShowFooter", true);
-            builder.AddComponentParameter(120, "Visible", blackListVisible);
-            // This keeps blackListVisible in step when the popup is closed from its own header or
+            builder.AddComponentParameter(120, "Visible", deletePopupVisible);
+            // This keeps deletePopupVisible in step when the popup is closed from its own header or
             // by clicking outside it.
-            builder.AddComponentParameter(121, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => blackListVisible = value));
+            builder.AddComponentParameter(121, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => deletePopupVisible = value));
             // The popup context is ignored. The fragments are built on every render from the
             // component's own state.
             builder.AddAttribute(122, "BodyContentTemplate", (RenderFragment<DevExpress.Blazor.IPopupElementInfo>)(popupContext => BuildDeleteBody));
