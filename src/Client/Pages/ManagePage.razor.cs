@@ -72,7 +72,7 @@ public class ManagePage: ComponentBase, IDisposable
             title.OpenElement(3, "strong");
             // The route id is parsed on every render; a non-numeric id throws here as well as in
             // every repository call.
-            title.AddContent(4, (object)Exchange.BaseToClientID(int.Parse(id)));
+            title.AddContent(4, Exchange.BaseToClientID(int.Parse(id)));
             title.CloseElement();
             title.AddMarkupContent(5, "\n        статус ");
             title.OpenElement(6, "strong");
@@ -192,7 +192,7 @@ public class ManagePage: ComponentBase, IDisposable
             {
                 dialog.OpenElement(66, "p");
                 dialog.AddAttribute(67, "class", "dlg-desc");
-                dialog.AddContent(68, ((ReferenceNamedObject<PaySystemIds>)exchangeManage.Exchange.InPaySystem).Name);
+                dialog.AddContent(68, exchangeManage.Exchange.InPaySystem.Name);
                 dialog.AddContent(69, " ");
                 dialog.OpenElement(70, "span");
                 dialog.AddContent(71, MoneyHtml.Html(exchangeManage.Exchange.InSum, MoneyFormatVariants.Pay, true));
@@ -202,7 +202,7 @@ public class ManagePage: ComponentBase, IDisposable
                 dialog.OpenElement(73, "p");
                 dialog.AddAttribute(74, "class", "dlg-desc");
                 dialog.AddMarkupContent(75, "на ");
-                dialog.AddContent(76, ((ReferenceNamedObject<PaySystemIds>)exchangeManage.Exchange.OutPaySystem).Name);
+                dialog.AddContent(76, exchangeManage.Exchange.OutPaySystem.Name);
                 dialog.AddContent(77, " ");
                 dialog.OpenElement(78, "span");
                 dialog.AddContent(79, MoneyHtml.Html(exchangeManage.Exchange.OutSum, MoneyFormatVariants.Pay, true));
