@@ -10,7 +10,7 @@ namespace manager.client.Pages
         /// <summary>
         /// The requested day, read from the route for the page title.
         /// </summary>
-        DateTime now;
+        DateTime day;
         List<AccrualDividend>? Salary;
 
         [Parameter] public string? date { get; set; }
@@ -22,7 +22,7 @@ namespace manager.client.Pages
         {
             if (!string.IsNullOrWhiteSpace(date))
             {
-                DateTime.TryParse(date, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out now);
+                DateTime.TryParse(date, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out day);
                 try
                 {
                     var res = await repository.DaySalaries(date);
