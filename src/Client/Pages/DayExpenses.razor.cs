@@ -19,7 +19,7 @@ public class DayExpenses : ComponentBase, IDisposable
 	LocalStorage storage { get; set; } = null!;
 	string period = string.Empty;
 
-	List<AccrualDividend>? Salary;
+	List<AccrualDividend>? Expenses;
 
 	protected override void BuildRenderTree(RenderTreeBuilder builder)
 	{
@@ -35,7 +35,7 @@ public class DayExpenses : ComponentBase, IDisposable
 		builder.AddAttribute(4, "class", "table");
 		builder.AddMarkupContent(5, "<tr><th>Время</th><th>Сумма</th><th>Оценка</th><th>Описание</th></tr>");
 		builder.OpenElement(6, "tbody");
-		if (Salary == null)
+		if (Expenses == null)
 		{
 			builder.OpenElement(7, "tr");
 			builder.OpenElement(8, "td");
@@ -47,7 +47,7 @@ public class DayExpenses : ComponentBase, IDisposable
 		}
 		else
 		{
-			foreach (var expense in Salary)
+			foreach (var expense in Expenses)
 			{
 				builder.OpenElement(11, "tr");
 				builder.OpenElement(12, "td");
@@ -76,7 +76,7 @@ public class DayExpenses : ComponentBase, IDisposable
 	protected override async Task OnInitializedAsync()
 	{
 		period = "";
-		// With a blank route value nothing is requested, so Salary stays null and the table shows
+		// With a blank route value nothing is requested, so Expenses stays null and the table shows
 		// loading indefinitely.
 		if (!string.IsNullOrWhiteSpace(dates))
 		{
@@ -85,14 +85,14 @@ public class DayExpenses : ComponentBase, IDisposable
 				var sr = await repository.DayExpenses(dates);
 				if (sr.Code == 0)
 				{
-					Salary = sr.Value;
+					Expenses = sr.Value;
 					period = sr.Description;
 				}
 				else
 				{
 					Console.WriteLine($"Salary load error {sr.Code} {sr.Description}");
 				}
-				// Re-renders on error too, so the title reflects the reset period. On error Salary
+				// Re-renders on error too, so the title reflects the reset period. On error Expenses
 				// stays null and the loading row remains.
 				StateHasChanged();
 			}
