@@ -137,7 +137,7 @@ public partial class CurrenciesPage : ComponentBase, IDisposable
 
                         // Stays 0 unless both prices are positive, and a zero delta renders an
                         // empty cell.
-                        decimal delat = 0;
+                        decimal delta = 0;
                         if ((currency.HistoryPrice ?? 0) > 0 && (currency.Price ?? 0) > 0)
                         {
                             if (!deltaPercept)
@@ -147,7 +147,7 @@ public partial class CurrenciesPage : ComponentBase, IDisposable
                                 // Absolute gain: the price change times the held reserve.
                                 // Example: price 5.2 against history 5.0 with reserve 100
                                 // gives 20.00.
-                                delat = Math.Round((apiece - historyPiece) * currency.ReserveAll, 2);
+                                delta = Math.Round((apiece - historyPiece) * currency.ReserveAll, 2);
                             }
                             else
                             {
@@ -156,7 +156,7 @@ public partial class CurrenciesPage : ComponentBase, IDisposable
                                 // Percent change. Example: 5.5 against a history of 5.0 gives
                                 // 10.00. The outer check already ensures startPrice is
                                 // positive, so the fallback of 1 is never used here.
-                                delat = Math.Round((endPrice / startPrice - 1) * 100, 2);
+                                delta = Math.Round((endPrice / startPrice - 1) * 100, 2);
                             }
                         }
 
@@ -224,19 +224,19 @@ public partial class CurrenciesPage : ComponentBase, IDisposable
                             __builder2.CloseElement();
                             __builder2.CloseElement();
                         }
-                        if (delat != 0)
+                        if (delta != 0)
                         {
                             __builder2.OpenElement(78, "td");
-                            __builder2.AddAttribute(79, "class", delat > 0 ? "text-success" : "text-danger");
+                            __builder2.AddAttribute(79, "class", delta > 0 ? "text-success" : "text-danger");
                             if (deltaPercept)
-                                __builder2.AddContent(80, delat);
+                                __builder2.AddContent(80, delta);
                             else
                             {
                                 // The absolute delta is held in price terms and converted to
                                 // the display base by the same divisor as the cost columns. With
                                 // no positive base price, the cell stays empty.
                                 if (storage.Settings.DisplayBaseCurrencyPrice > 0)
-                                    __builder2.AddContent(81, MoneyHtml.Html(new Money(delat / adj, storage.Settings.DisplayBaseCurrency!), MoneyFormatVariants.Pay));
+                                    __builder2.AddContent(81, MoneyHtml.Html(new Money(delta / adj, storage.Settings.DisplayBaseCurrency!), MoneyFormatVariants.Pay));
                             }
 
                             __builder2.CloseElement();
