@@ -6,7 +6,6 @@ using manager.client.Shared;
 using manager.client.Templates;
 using shared;
 using templates;
-using Microsoft.JSInterop;
 
 namespace manager.client.Pages;
 

@@ -6,13 +6,10 @@ using shared;
 using manager.client.Templates;
 using manager.client.Shared;
 
-using ChartJs.Blazor.Charts;
-using ChartJs.Blazor.ChartJS.LineChart;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace manager.client.Pages;
 

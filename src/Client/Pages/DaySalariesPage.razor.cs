@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using shared;
-using shared.PFST;
 using templates;
 
 namespace manager.client.Pages

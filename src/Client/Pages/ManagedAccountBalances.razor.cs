@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using shared;
-using System.Linq.Expressions;
 using templates;
 
 namespace manager.client.Pages;
