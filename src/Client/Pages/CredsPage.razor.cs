@@ -53,7 +53,7 @@ public class CredsPage : ComponentBase, IDisposable
         builder.AddComponentParameter(10, "PageSize", 20);
         builder.AddComponentParameter(11, "PageSizeSelectorVisible", true);
         builder.AddComponentParameter(12, "CustomizeEditModel", EventCallback.Factory.Create<GridCustomizeEditModelEventArgs>(this, customizeEditModel));
-        builder.AddComponentParameter(13, "PageSizeSelectorItems", (IReadOnlyList<int>)new List<int> { 15, 20, 50, 100, 200 });
+        builder.AddComponentParameter(13, "PageSizeSelectorItems", new List<int> { 15, 20, 50, 100, 200 });
         builder.AddComponentParameter(14, "ShowFilterRow", true);
         builder.AddAttribute(15, "Columns", (RenderFragment)renderColumns);
         // The edit form template takes the row's edit model as a PaySysCreds and builds the layout

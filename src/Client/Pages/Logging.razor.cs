@@ -80,7 +80,7 @@ public class LoggingPage : ComponentBase, IDisposable
 		content.AddComponentParameter(13, "RowClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, showLine));
 		content.AddComponentParameter(14, "PageSize", 20);
 		content.AddComponentParameter(15, "PageSizeSelectorVisible", true);
-		content.AddComponentParameter(16, "PageSizeSelectorItems", (IReadOnlyList<int>)new List<int> { 15, 20, 50, 100, 200 });
+		content.AddComponentParameter(16, "PageSizeSelectorItems", new List<int> { 15, 20, 50, 100, 200 });
 		content.AddComponentParameter(17, "ShowFilterRow", true);
 		content.AddComponentParameter(18, "SelectedDataItem", Opened);
 		content.AddComponentParameter(19, "SelectedDataItemChanged", EventCallback.Factory.Create<object>(this, (object value) => { Opened = value; }));
@@ -124,7 +124,7 @@ public class LoggingPage : ComponentBase, IDisposable
 			{
 				context.FilterRowValue = value is null ? null : (LogLevel?)value.Id;
 			}));
-			cell.AddComponentParameter(42, "Data", (IEnumerable<EnumName<LogLevel>>)LevelNames);
+			cell.AddComponentParameter(42, "Data", LevelNames);
 			cell.AddComponentParameter(43, "TextFieldName", "Name");
 			cell.AddComponentParameter(44, "ClearButtonDisplayMode", DataEditorClearButtonDisplayMode.Auto);
 			cell.CloseComponent();
