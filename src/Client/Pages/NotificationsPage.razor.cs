@@ -73,11 +73,11 @@ public class NotificationsPage: ComponentBase, IDisposable
                     content.CloseElement();
                     content.AddMarkupContent(22, "\n                                    ");
                     content.OpenElement(23, "td");
-                    content.AddContent(24, (object)notification.Level);
+                    content.AddContent(24, notification.Level);
                     content.CloseElement();
                     content.AddMarkupContent(25, "\n                                    ");
                     content.OpenElement(26, "td");
-                    content.AddContent(27, (object)notification.Type);
+                    content.AddContent(27, notification.Type);
                     content.CloseElement();
                     content.AddMarkupContent(28, "\n                                    ");
                     content.OpenElement(29, "td");

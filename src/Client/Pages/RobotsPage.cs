@@ -32,7 +32,7 @@ public class RobotsPage : ComponentBase, IDisposable
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<PageTemplate>(0);
-        __builder.AddComponentParameter(1, "TitleText", (object)"Список процессов");
+        __builder.AddComponentParameter(1, "TitleText", "Список процессов");
         __builder.AddAttribute(2, "Content", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenElement(3, "table");
             __builder2.AddAttribute(4, "id", "RobotsTable");
@@ -143,15 +143,15 @@ public class RobotsPage : ComponentBase, IDisposable
         __builder.OpenComponent<DxPopup>(68);
         // Selected is null until a log has been opened, so the header shows only the prefix before
         // the first click.
-        __builder.AddComponentParameter(69, "HeaderText", (object)("Лог процесса " + Selected?.Name));
-        __builder.AddComponentParameter(70, "CssClass", (object)"big-popup h-85");
-        __builder.AddComponentParameter(71, "Visible", (object)stepsVisible);
+        __builder.AddComponentParameter(69, "HeaderText", "Лог процесса " + Selected?.Name);
+        __builder.AddComponentParameter(70, "CssClass", "big-popup h-85");
+        __builder.AddComponentParameter(71, "Visible", stepsVisible);
         // Keeps stepsVisible in step with the popup so closing it from its own button makes the
         // next open set Visible true again.
-        __builder.AddComponentParameter(72, "VisibleChanged", (object)EventCallback.Factory.Create<bool>(this, __value => stepsVisible = __value));
+        __builder.AddComponentParameter(72, "VisibleChanged", EventCallback.Factory.Create<bool>(this, __value => stepsVisible = __value));
         __builder.AddAttribute(73, "BodyContentTemplate", (Microsoft.AspNetCore.Components.RenderFragment<IPopupElementInfo>)((popupContext) => (__builder2) => {
             __builder2.OpenComponent<RobotDebugView>(74);
-            __builder2.AddComponentParameter(75, "Lines", (object)debugLines);
+            __builder2.AddComponentParameter(75, "Lines", debugLines);
             __builder2.CloseComponent();
         }));
         __builder.CloseComponent();

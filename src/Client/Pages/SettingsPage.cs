@@ -25,10 +25,10 @@ public class SettingsPage : ComponentBase
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<PageTemplate>(0);
-        __builder.AddComponentParameter(1, "TitleText", (object)"Настройки пользователя");
+        __builder.AddComponentParameter(1, "TitleText", "Настройки пользователя");
         __builder.AddAttribute(2, "Tabs", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenComponent<TabNode>(3);
-            __builder2.AddComponentParameter(4, "Title", (object)"Настройки");
+            __builder2.AddComponentParameter(4, "Title", "Настройки");
             __builder2.AddAttribute(5, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
                 __builder3.OpenElement(6, "div");
                 __builder3.AddAttribute(7, "class", "row d-flex flex-fill");
@@ -66,7 +66,7 @@ public class SettingsPage : ComponentBase
                     if (currencies != null)
                     {
                         __builder3.OpenElement(26, "option");
-                        __builder3.AddAttribute(27, "value", (object)default(CurrencyIds));
+                        __builder3.AddAttribute(27, "value", default(CurrencyIds));
                         __builder3.AddMarkupContent(28, "Не выбрана");
                         __builder3.CloseElement();
                         foreach(var cur in currencies)
@@ -92,8 +92,8 @@ public class SettingsPage : ComponentBase
                 __builder3.OpenElement(35, "div");
                 __builder3.AddAttribute(36, "class", "col-sm-6");
                 __builder3.OpenComponent<ErrorResultMessage>(37);
-                __builder3.AddComponentParameter(38, "Response", (object)(Result)answer);
-                __builder3.AddComponentParameter(39, "Css", (object)"mb-3");
+                __builder3.AddComponentParameter(38, "Response", answer);
+                __builder3.AddComponentParameter(39, "Css", "mb-3");
                 __builder3.CloseComponent();
                 __builder3.CloseElement();
                 __builder3.CloseElement();
@@ -101,7 +101,7 @@ public class SettingsPage : ComponentBase
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(40, "\n        ");
             __builder2.OpenComponent<TabNode>(41);
-            __builder2.AddComponentParameter(42, "Title", (object)"Список");
+            __builder2.AddComponentParameter(42, "Title", "Список");
             __builder2.AddAttribute(43, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
                 __builder3.OpenElement(44, "table");
                 __builder3.AddAttribute(45, "id", "tableSettings");

@@ -21,7 +21,7 @@ public class SmsPage : ComponentBase, IDisposable
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<PageTemplate>(0);
-        __builder.AddComponentParameter(1, "TitleText", (object)"Список SMS");
+        __builder.AddComponentParameter(1, "TitleText", "Список SMS");
         __builder.AddAttribute(2, "Content", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenElement(3, "div");
             __builder2.AddAttribute(4, "class", "row");
