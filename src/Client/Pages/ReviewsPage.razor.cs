@@ -467,7 +467,7 @@ namespace manager.client.Pages
             builder.OpenComponent<ErrorResultMessage>( 164 );
             // Shows the outcome of the last save, delete or inline toggle. A null answer means
             // there is no result to show.
-            builder.AddComponentParameter( 165, "Response", (Result)answer );
+            builder.AddComponentParameter( 165, "Response", answer );
             builder.AddComponentParameter( 166, "Css", "mb-3" );
             builder.CloseComponent();
         }

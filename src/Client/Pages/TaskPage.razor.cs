@@ -174,7 +174,7 @@ namespace manager.client.Pages
             builder.AddMarkupContent(45, "\n                ");
 
             builder.OpenComponent<ErrorResultMessage>(46);
-            builder.AddComponentParameter(47, "Response", (Result?)answer);
+            builder.AddComponentParameter(47, "Response", answer);
             builder.AddComponentParameter(48, "Css", "mb-3");
             builder.CloseComponent();
             builder.CloseElement();

@@ -317,7 +317,7 @@ namespace manager.client.Pages
             builder.OpenComponent<ErrorResultMessage>(195);
             // Before the first save this is null. The validation in `update` also reports through
             // this field using code -2000.
-            builder.AddComponentParameter(196, "Response", (Result)updateResp);
+            builder.AddComponentParameter(196, "Response", updateResp);
             builder.AddComponentParameter(197, "Css", "my-3");
             builder.CloseComponent();
             builder.CloseElement();
