@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using manager.client.Shared;
 using shared;
-using templates;
 
 namespace manager.client.Pages;
 

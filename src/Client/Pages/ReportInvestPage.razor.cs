@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using DevExpress.Blazor;
 using manager.client.Shared;
 using manager.client.Templates;
 using Microsoft.AspNetCore.Components;

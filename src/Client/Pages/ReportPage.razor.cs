@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Linq;
-using DevExpress.Blazor;
 using System.Collections.Generic;
 using System;
 using System.Threading.Tasks;

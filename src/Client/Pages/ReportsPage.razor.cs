@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System.Linq.Expressions;
 using shared;
-using System.Net.Http.Json;
-using Microsoft.JSInterop;
 using manager.client.Templates;
 using manager.client.Shared;
 using DevExpress.Blazor;

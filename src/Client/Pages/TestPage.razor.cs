@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using shared;
-using templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
 namespace manager.client.Pages;
 using Shared;
 

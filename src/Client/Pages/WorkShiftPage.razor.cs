@@ -4,9 +4,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using shared;
 using System;
-using System.Text.Json;
-using manager.client.Shared;
-using Microsoft.JSInterop;
 
 namespace manager.client.Pages;
 

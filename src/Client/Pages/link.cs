@@ -2,9 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using shared;
-using shared.PFST;
-using System.Text.Json;
-using static System.Net.WebRequestMethods;
 
 namespace manager.client.Pages
 {
