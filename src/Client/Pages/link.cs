@@ -43,7 +43,7 @@ namespace manager.client.Pages
                 // The element is written by the render below; this call runs before
                 // StateHasChanged, so at that moment the pre may still hold the earlier content.
                 // The boolean result is not used.
-                var res = await jsRuntime.InvokeAsync<bool>("JsFunctions.stringify", info, "#linkInfoJson");
+                await jsRuntime.InvokeAsync<bool>("JsFunctions.stringify", info, "#linkInfoJson");
                 StateHasChanged();
             }
             catch (Exception exc) { Console.WriteLine("Exception " + exc.Message); }
