@@ -64,11 +64,11 @@ public partial class WorkShiftPage : ComponentBase, IDisposable
 
     private async Task createGroup()
     {
-        var wgr = new WorkShiftGroup() { Name = "Новая группа" };
-        var wgrs = await repository.WorkShiftGroupCreate(wgr);
-        if (wgrs.Code == 0)
+        var newGroup = new WorkShiftGroup() { Name = "Новая группа" };
+        var result = await repository.WorkShiftGroupCreate(newGroup);
+        if (result.Code == 0)
         {
-            Group = wgrs.Value;
+            Group = result.Value;
             await refreshGroups();
         }
     }
@@ -109,10 +109,10 @@ public partial class WorkShiftPage : ComponentBase, IDisposable
     {
         try
         {
-            var gr = await repository.WorkShiftGroupEdit(Group);
-            if (gr.Code == 0)
+            var result = await repository.WorkShiftGroupEdit(Group);
+            if (result.Code == 0)
             {
-                Group = gr.Value;
+                Group = result.Value;
                 // The list is reloaded because the saved name may have changed; the schedule is
                 // refreshed since the saved shifts feed it.
                 await refreshGroups();
@@ -146,11 +146,11 @@ public partial class WorkShiftPage : ComponentBase, IDisposable
     {
         try
         {
-            var gr = await repository.WorkShiftGenerateShedules(Group);
+            var result = await repository.WorkShiftGenerateShedules(Group);
 
-            if (gr.Code == 0)
+            if (result.Code == 0)
             {
-                Group = gr.Value;
+                Group = result.Value;
                 await refreshGroupSheds();
             }
         }
@@ -196,8 +196,7 @@ public partial class WorkShiftPage : ComponentBase, IDisposable
     {
         try
         {
-            var shedlist = await repository.GetWorkShiftShedules(null);
-            this.Shedules = shedlist;
+            this.Shedules = await repository.GetWorkShiftShedules(null);
             this.StateHasChanged();
         }
         catch (Exception e)
@@ -210,16 +209,16 @@ public partial class WorkShiftPage : ComponentBase, IDisposable
     {
         try
         {
-            var shedules = await repository.WorkShiftSheduleDelete(shedule);
-            if (shedules.Code == 0)
+            var result = await repository.WorkShiftSheduleDelete(shedule);
+            if (result.Code == 0)
             {
                 // The delete call returns the whole remaining schedule, which replaces the table's
                 // list.
-                this.Shedules = shedules.Value;
+                this.Shedules = result.Value;
             }
             else
             {
-                System.Console.WriteLine($"Shedule delete error {shedules.Code} {shedules.Description}");
+                System.Console.WriteLine($"Shedule delete error {result.Code} {result.Description}");
             }
             this.StateHasChanged();
         }
