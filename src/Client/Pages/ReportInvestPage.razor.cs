@@ -119,9 +119,9 @@ namespace manager.client.Pages
         /// Parameter 4 holds the sort order: 1 descending, 2 ascending, matching the toggle
         /// captions.
         /// </summary>
-        private void selectOrder(int group)
+        private void selectOrder(int order)
         {
-            Report.Parameters[4].IntValue = group;
+            Report.Parameters[4].IntValue = order;
         }
 
         InvestReportDetails details;

@@ -429,13 +429,13 @@ namespace manager.client.Pages
                 Console.WriteLine("refreshReportList error " + ex.Message);
             }
         }
-        void setExpand(bool val)
+        void setExpand(bool expanded)
         {
             foreach (var row in Report.Rows)
             {
                 if (row.IsGroup)
                 {
-                    row.Expanded = val;
+                    row.Expanded = expanded;
                 }
             }
             StateHasChanged();
