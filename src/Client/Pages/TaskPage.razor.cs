@@ -311,7 +311,7 @@ namespace manager.client.Pages
                     // wait for the reserve lookup.
                     StateHasChanged();
                     // The reserve state is only reloaded after the task itself loaded.
-                    onBlockSum(await repository.TaskBlockingSum(taskid));
+                    setBlockedSum(await repository.TaskBlockingSum(taskid));
                     StateHasChanged();
                 }
                 else Console.WriteLine(ret.Description);
@@ -509,7 +509,7 @@ namespace manager.client.Pages
         /// Maps the reserve result onto three states. Code 0 means reserved, -2 means not reserved,
         /// and any other code means unknown (null).
         /// </summary>
-        private void onBlockSum(Result<shared.BlockReserveSum> block)
+        private void setBlockedSum(Result<shared.BlockReserveSum> block)
         {
             if(block.Code == 0)
             {
@@ -532,14 +532,14 @@ namespace manager.client.Pages
         private async Task OnBlockSum()
         {
             int taskid = int.Parse(id!);
-            onBlockSum(await repository!.TaskBlockSum(taskid));
+            setBlockedSum(await repository!.TaskBlockSum(taskid));
             StateHasChanged();
         }
 
         private async Task OnUnblockSum()
         {
             int taskid = int.Parse(id!);
-            onBlockSum(await repository!.TaskUnblockSum(taskid));
+            setBlockedSum(await repository!.TaskUnblockSum(taskid));
             StateHasChanged();
         }
 
