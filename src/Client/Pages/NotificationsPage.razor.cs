@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using manager.client.Shared;
 using shared;
-using templates;
 
 namespace manager.client.Pages;
 
@@ -73,11 +72,11 @@ public class NotificationsPage: ComponentBase, IDisposable
                     content.CloseElement();
                     content.AddMarkupContent(22, "\n                                    ");
                     content.OpenElement(23, "td");
-                    content.AddContent(24, (object)notification.Level);
+                    content.AddContent(24, notification.Level);
                     content.CloseElement();
                     content.AddMarkupContent(25, "\n                                    ");
                     content.OpenElement(26, "td");
-                    content.AddContent(27, (object)notification.Type);
+                    content.AddContent(27, notification.Type);
                     content.CloseElement();
                     content.AddMarkupContent(28, "\n                                    ");
                     content.OpenElement(29, "td");

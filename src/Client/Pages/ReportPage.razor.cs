@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Linq;
-using DevExpress.Blazor;
 using System.Collections.Generic;
 using System;
 using System.Threading.Tasks;
@@ -431,13 +429,13 @@ namespace manager.client.Pages
                 Console.WriteLine("refreshReportList error " + ex.Message);
             }
         }
-        void setExpand(bool val)
+        void setExpand(bool expanded)
         {
             foreach (var row in Report.Rows)
             {
                 if (row.IsGroup)
                 {
-                    row.Expanded = val;
+                    row.Expanded = expanded;
                 }
             }
             StateHasChanged();

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Net.Http.Json;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -174,7 +171,7 @@ namespace manager.client.Pages
             builder.AddMarkupContent(45, "\n                ");
 
             builder.OpenComponent<ErrorResultMessage>(46);
-            builder.AddComponentParameter(47, "Response", (Result?)answer);
+            builder.AddComponentParameter(47, "Response", answer);
             builder.AddComponentParameter(48, "Css", "mb-3");
             builder.CloseComponent();
             builder.CloseElement();
@@ -314,7 +311,7 @@ namespace manager.client.Pages
                     // wait for the reserve lookup.
                     StateHasChanged();
                     // The reserve state is only reloaded after the task itself loaded.
-                    onBlockSum(await repository.TaskBlockingSum(taskid));
+                    setBlockedSum(await repository.TaskBlockingSum(taskid));
                     StateHasChanged();
                 }
                 else Console.WriteLine(ret.Description);
@@ -512,7 +509,7 @@ namespace manager.client.Pages
         /// Maps the reserve result onto three states. Code 0 means reserved, -2 means not reserved,
         /// and any other code means unknown (null).
         /// </summary>
-        private void onBlockSum(Result<shared.BlockReserveSum> block)
+        private void setBlockedSum(Result<shared.BlockReserveSum> block)
         {
             if(block.Code == 0)
             {
@@ -535,14 +532,14 @@ namespace manager.client.Pages
         private async Task OnBlockSum()
         {
             int taskid = int.Parse(id!);
-            onBlockSum(await repository!.TaskBlockSum(taskid));
+            setBlockedSum(await repository!.TaskBlockSum(taskid));
             StateHasChanged();
         }
 
         private async Task OnUnblockSum()
         {
             int taskid = int.Parse(id!);
-            onBlockSum(await repository!.TaskUnblockSum(taskid));
+            setBlockedSum(await repository!.TaskUnblockSum(taskid));
             StateHasChanged();
         }
 
