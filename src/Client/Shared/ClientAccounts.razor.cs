@@ -7,7 +7,6 @@ using shared;
 using templates;
 using shared.PFST;
 using QueryDesignerCore;
-using Microsoft.Extensions.Logging;
 
 namespace manager.client.Shared
 {

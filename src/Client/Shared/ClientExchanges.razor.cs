@@ -5,10 +5,6 @@ using shared;
 using System;
 using System.Threading.Tasks;
 using shared.PFST;
-using Microsoft.AspNetCore.Components.WebAssembly.Http;
-using Microsoft.JSInterop;
-using DevExpress.Blazor.Internal;
-using Microsoft.AspNetCore.Components.Web;
 
 namespace manager.client.Shared
 {

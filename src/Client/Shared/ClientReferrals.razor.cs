@@ -1,6 +1,5 @@
 using manager.client.Templates;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.WebAssembly.Http;
 using QueryDesignerCore;
 using shared;
 using System;
