@@ -6,7 +6,6 @@ using manager.client.Templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Extensions.Logging;
 using shared;
 using shared.PFST;
 using templates;

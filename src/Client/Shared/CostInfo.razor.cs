@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DevExpress.Blazor;
 using manager.client;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;

@@ -1,7 +1,4 @@
-using DevExpress.Blazor;
-
 using Microsoft.AspNetCore.Components;
-using Microsoft.JSInterop;
 
 using shared;
 

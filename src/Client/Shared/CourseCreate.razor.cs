@@ -1,5 +1,3 @@
-using DevExpress.Blazor;
-
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 

@@ -3,7 +3,6 @@
 using templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;

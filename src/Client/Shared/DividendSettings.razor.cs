@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Web;
 using shared;
 using System.Globalization;
 using System.Linq.Expressions;
-using System.Text.Json;
 
 namespace manager.client.Shared
 {
