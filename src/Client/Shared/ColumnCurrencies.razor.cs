@@ -131,13 +131,13 @@ namespace manager.client.Shared
                     builder.OpenElement(16, "option");
                     // default(CurrencyIds) is zero, which the setter treats as clearing the
                     // filter.
-                    builder.AddAttribute(17, "value", (object)default(CurrencyIds));
+                    builder.AddAttribute(17, "value", default(CurrencyIds));
                     builder.AddMarkupContent(18, "Все");
                     builder.CloseElement();
                     foreach (var c in Currencies)
                     {
                         builder.OpenElement(19, "option");
-                        builder.AddAttribute(20, "value", (object)c.ID);
+                        builder.AddAttribute(20, "value", c.ID);
                         builder.AddAttribute(21, "selected", c.ID == paysysValue);
                         builder.AddContent(22, c.AdminName);
                         builder.CloseElement();

@@ -76,13 +76,13 @@ namespace manager.client.Shared
                 builder.SetUpdatesAttributeName("value");
                 builder.OpenElement(10, "option");
                 // The zero value stands for "all" and is routed to resetFilterValue by the setter.
-                builder.AddAttribute(11, "value", (object)default(ExchangeStates));
+                builder.AddAttribute(11, "value", default(ExchangeStates));
                 builder.AddMarkupContent(12, "Все");
                 builder.CloseElement();
                 foreach (var st in states)
                 {
                     builder.OpenElement(13, "option");
-                    builder.AddAttribute(14, "value", (object)st.Item1);
+                    builder.AddAttribute(14, "value", st.Item1);
                     builder.AddAttribute(15, "selected", st.Item1 == stateValue);
                     builder.AddContent(16, st.Item2);
                     builder.CloseElement();

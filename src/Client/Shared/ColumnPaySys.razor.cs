@@ -81,13 +81,13 @@ namespace manager.client.Shared
                 if (PaySystems?.Count > 0)
                 {
                     builder.OpenElement(10, "option");
-                    builder.AddAttribute(11, "value", (object)default(PaySystemIds));
+                    builder.AddAttribute(11, "value", default(PaySystemIds));
                     builder.AddMarkupContent(12, "Все");
                     builder.CloseElement();
                     foreach (var ps in PaySystems)
                     {
                         builder.OpenElement(13, "option");
-                        builder.AddAttribute(14, "value", (object)ps.ID);
+                        builder.AddAttribute(14, "value", ps.ID);
                         builder.AddAttribute(15, "selected", ps.ID == paysysValue);
                         builder.AddContent(16, ps.AdminName);
                         builder.CloseElement();

@@ -53,8 +53,8 @@ public class CourseHistoryChart : ComponentBase
     {
         builder.OpenComponent<ChartJsLineChart>(0);
         builder.AddComponentParameter(1, "Config", config);
-        builder.AddComponentParameter(2, "Width", (int?)400);
-        builder.AddComponentParameter(3, "Height", (int?)200);
+        builder.AddComponentParameter(2, "Width", 400);
+        builder.AddComponentParameter(3, "Height", 200);
         builder.AddComponentReferenceCapture(4, value => chartJs = (ChartJsLineChart)value);
         builder.CloseComponent();
         builder.OpenElement(5, "div");

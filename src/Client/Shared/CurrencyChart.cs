@@ -60,8 +60,8 @@ namespace manager.client.Shared
         {
             builder.OpenComponent<ChartJsLineChart>(0);
             builder.AddAttribute(1, "Config", config);
-            builder.AddAttribute(2, "Width", (int?)400);
-            builder.AddAttribute(3, "Height", (int?)200);
+            builder.AddAttribute(2, "Width", 400);
+            builder.AddAttribute(3, "Height", 200);
             builder.AddComponentReferenceCapture(4, value => chartJs = (ChartJsLineChart)value);
             builder.CloseComponent();
             builder.AddMarkupContent(5, "\n");
@@ -140,7 +140,7 @@ namespace manager.client.Shared
                         return;
                     // A non-zero code means the load failed. The error is logged and the previous
                     // data stays on screen.
-                    if ((int)res.Code != 0)
+                    if (res.Code != 0)
                     {
                         Console.WriteLine($"Currency refresh error {res.Description}");
                         return;
