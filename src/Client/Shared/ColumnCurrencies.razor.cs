@@ -21,18 +21,18 @@ namespace manager.client.Shared
         public bool Toggler { get; set; }
         [Parameter]
         public ColumnCurrencies ToggleColumn { get; set; }
-        private CurrencyIds psval;
+        private CurrencyIds currencyval;
         /// <summary>
         /// Every write updates Filter.Selected and notifies the table, so assigning this property,
         /// including from a swap, always triggers a refilter. Zero means no filter and clears the
         /// stored value instead.
         /// </summary>
-        protected CurrencyIds paysysValue
+        protected CurrencyIds currencyValue
         {
-            get { return psval; }
+            get { return currencyval; }
             set
             {
-                psval = value;
+                currencyval = value;
                 // The filter slot at index 0 must exist before it is written, so an empty or null
                 // list gets a single null placeholder first.
                 if (data.Filter.Selected == null) data.Filter.Selected = new List<object>();
@@ -44,7 +44,7 @@ namespace manager.client.Shared
                 else
                 {
                     data.Filter.Selected[0] = value;
-                    // stringval keeps the enum name so that filterConfig can restore psval from it
+                    // stringval keeps the enum name so that filterConfig can restore currencyval from it
                     // later.
                     stringval = value.ToString();
                 }
@@ -57,7 +57,7 @@ namespace manager.client.Shared
         /// </summary>
         protected override void resetFilterValue()
         {
-            psval = 0;
+            currencyval = 0;
             base.resetFilterValue();
         }
         /// <summary>
@@ -67,7 +67,7 @@ namespace manager.client.Shared
         /// </summary>
         public void toggleCurrs()
         {
-            if (ToggleColumn != null) paysysValue = ToggleColumn.ToggleCurrs(paysysValue);
+            if (ToggleColumn != null) currencyValue = ToggleColumn.ToggleCurrs(currencyValue);
         }
         /// <summary>
         /// Sets the new value through the property, so this column refilters, and returns the
@@ -75,8 +75,8 @@ namespace manager.client.Shared
         /// </summary>
         public CurrencyIds ToggleCurrs(CurrencyIds curid)
         {
-            var old = paysysValue;
-            paysysValue = curid;
+            var old = currencyValue;
+            currencyValue = curid;
             return old;
         }
         protected override void OnInitialized()
@@ -92,7 +92,7 @@ namespace manager.client.Shared
             base.filterConfig();
             // Rebuilds the typed selection from the saved string. Enum.Parse throws if the string
             // is not a name or number of CurrencyIds.
-            if (!string.IsNullOrWhiteSpace(stringval)) psval = (CurrencyIds)Enum.Parse(typeof(CurrencyIds), stringval);
+            if (!string.IsNullOrWhiteSpace(stringval)) currencyval = (CurrencyIds)Enum.Parse(typeof(CurrencyIds), stringval);
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -121,8 +121,8 @@ namespace manager.client.Shared
                 builder.AddAttribute(11, "class", "input-group mb-2");
                 builder.OpenElement(12, "select");
                 builder.AddAttribute(13, "class", "form-control");
-                builder.AddAttribute(14, "value", BindConverter.FormatValue(paysysValue));
-                builder.AddAttribute(15, "onchange", EventCallback.Factory.CreateBinder<CurrencyIds>(this, selected => paysysValue = selected, paysysValue));
+                builder.AddAttribute(14, "value", BindConverter.FormatValue(currencyValue));
+                builder.AddAttribute(15, "onchange", EventCallback.Factory.CreateBinder<CurrencyIds>(this, selected => currencyValue = selected, currencyValue));
                 builder.SetUpdatesAttributeName("value");
                 // With no currencies the select is still drawn, but it has no options at all, not
                 // even the "all" entry.
@@ -138,7 +138,7 @@ namespace manager.client.Shared
                     {
                         builder.OpenElement(19, "option");
                         builder.AddAttribute(20, "value", c.ID);
-                        builder.AddAttribute(21, "selected", c.ID == paysysValue);
+                        builder.AddAttribute(21, "selected", c.ID == currencyValue);
                         builder.AddContent(22, c.AdminName);
                         builder.CloseElement();
                     }
