@@ -320,43 +320,43 @@ namespace manager.client.Shared
 
                 // The second argument tells the repository whether this is a refresh (a list
                 // already exists) or the first load.
-                Result<List<ViewActualOuterCourses>> resultct = await repository.GetCourseConcurrents(this.Course.ID, this.Concurrents != null, DateTime.MinValue, 5, 10);
+                Result<List<ViewActualOuterCourses>> result = await repository.GetCourseConcurrents(this.Course.ID, this.Concurrents != null, DateTime.MinValue, 5, 10);
 
                 // On failure or an empty result, the previous list stays on screen.
-                if (resultct.Fail || resultct.Value?.Count == 0)
+                if (result.Fail || result.Value?.Count == 0)
                 {
                     return;
                 }
 
-                List<ViewActualOuterCourses> slDdata = resultct.Value;
+                List<ViewActualOuterCourses> rows = result.Value;
 
                 ViewActualOuterCourses ownCourse = null;
                 // SingleOrDefault throws if the own domain appears twice. The catch block then
                 // logs it and keeps the old list.
-                ViewActualOuterCourses last = slDdata.SingleOrDefault(c => c.DomainID == storage.Settings.OwnDomain);
+                ViewActualOuterCourses ownRow = rows.SingleOrDefault(c => c.DomainID == storage.Settings.OwnDomain);
 
-                if (last != null)
+                if (ownRow != null)
                 {
-                    last.Name = "own";
+                    ownRow.Name = "own";
 
                     // The own domain's published row stands in for the current course only when
                     // its amounts match the course's actual amounts exactly. Otherwise a synthetic
                     // "actual" row is added.
-                    if (Course?.Actual?.SumFrom == last.SumFrom && Course?.Actual?.SumTo == last.SumTo)
+                    if (Course?.Actual?.SumFrom == ownRow.SumFrom && Course?.Actual?.SumTo == ownRow.SumTo)
                     {
-                        ownCourse = last;
+                        ownCourse = ownRow;
                     }
                 }
 
                 if (Course?.Actual != null && ownCourse == null)
                 {
-                    ViewActualOuterCourses last1 = new ViewActualOuterCourses { DomainID = -1, Name = "actual", Domain = new OuterCourseDomain { Name = "Текущий курс" } };
-                    last1.AverageReserve = 0;
-                    last1.Factor = Course.Actual.Factor;
-                    last1.Stamp = Course.Actual.Stamp;
-                    last1.Reserve = (float)(ToCur?.Reserve ?? 0);
-                    ownCourse = last1;
-                    slDdata.Add(ownCourse);
+                    ViewActualOuterCourses actual = new ViewActualOuterCourses { DomainID = -1, Name = "actual", Domain = new OuterCourseDomain { Name = "Текущий курс" } };
+                    actual.AverageReserve = 0;
+                    actual.Factor = Course.Actual.Factor;
+                    actual.Stamp = Course.Actual.Stamp;
+                    actual.Reserve = (float)(ToCur?.Reserve ?? 0);
+                    ownCourse = actual;
+                    rows.Add(ownCourse);
 
                     if (Advance?.Actual != null)
                     {
@@ -373,7 +373,7 @@ namespace manager.client.Shared
 
                             ownCourse.Name = "last";
                             ownCourse.Domain.Name = "Действующий курс";
-                            slDdata.Add(advance);
+                            rows.Add(advance);
                         }
                     }
                 }
@@ -384,7 +384,7 @@ namespace manager.client.Shared
                     // read it. It is cleared whenever it cannot be computed.
                     page.ZeroCourse = new ViewActualOuterCourses { DomainID = -3, Name = "zero-course", Domain = new OuterCourseDomain { Name = "Нулевой курс" }, AverageReserve = 0, Stamp = Time.Now, Reserve = 0 };
                     ZeroCourse.Factor = Course.FactorByProfit(FromCur, ToCur, 0, ToCur.Price.GetValueOrDefault());
-                    slDdata.Add(ZeroCourse);
+                    rows.Add(ZeroCourse);
                 }
                 else
                 {
@@ -393,7 +393,7 @@ namespace manager.client.Shared
 
                 // Ordered by Factor, highest first, so the synthetic rows take their place among
                 // the competitors.
-                Concurrents = slDdata.OrderByDescending(c => c.Factor).ToList();
+                Concurrents = rows.OrderByDescending(c => c.Factor).ToList();
             }
             catch (Exception err)
             {
