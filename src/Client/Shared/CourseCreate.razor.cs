@@ -45,16 +45,16 @@ namespace manager.client.Shared
                 // request is actually sent.
                 result = null;
 
-                var o = await repository.CourseCreate(from, to);
-                if (o.Success)
+                var answer = await repository.CourseCreate(from, to);
+                if (answer.Success)
                 {
                     // On success the popup is not hidden; it only navigates, and only when a rate
                     // came back.
-                    if (o.Value != null)
-                        repository.Go($"course/{o.Value?.ID}");
+                    if (answer.Value != null)
+                        repository.Go($"course/{answer.Value?.ID}");
                 }
                 else
-                    result = new Result(o, $"Course {from} > {to}");
+                    result = new Result(answer, $"Course {from} > {to}");
 
             }
             catch (Exception ex)

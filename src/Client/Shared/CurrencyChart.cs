@@ -146,11 +146,11 @@ namespace manager.client.Shared
                         return;
                     }
 
-                    var cnt = history?.Count ?? 0; var cnt2 = res.Value.Count;
+                    var existsPointCount = history?.Count ?? 0; var newPointCount = res.Value.Count;
                     // Reload only when the fetched series differs from the one shown: a different
                     // point count, or a different first or last TimeEnd. An empty result never
                     // replaces the current history, so the chart keeps the last non-empty data.
-                    if (cnt2 != 0 && (cnt != cnt2 || (history[0].TimeEnd != res.Value[0].TimeEnd || history[cnt - 1].TimeEnd != res.Value[cnt2 - 1].TimeEnd)))
+                    if (newPointCount != 0 && (existsPointCount != newPointCount || (history[0].TimeEnd != res.Value[0].TimeEnd || history[existsPointCount - 1].TimeEnd != res.Value[newPointCount - 1].TimeEnd)))
                     {
                         history = res.Value;
                         var prices = new List<TimeTuple<decimal>>();
@@ -161,7 +161,7 @@ namespace manager.client.Shared
                         // With a first price of 0.5 the whole axis is reversed even if later
                         // points rise above 0.7.
                         inverted = history[0].Price < 0.7m;
-                        for (int i = 0; i < cnt2; i++)
+                        for (int i = 0; i < newPointCount; i++)
                         {
                             var dt = new Moment(history[i].TimeEnd);
                             var price = history[i].Price;

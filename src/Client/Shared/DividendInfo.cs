@@ -160,25 +160,25 @@ namespace manager.client.Shared
                 // The counter starts at 1, so the first row gets "odd" and then rows alternate.
                 // For example, rows 1, 2, 3 get odd, even, odd.
                 int n = 1;
-                foreach (var it in dividend.Lines)
+                foreach (var line in dividend.Lines)
                 {
                     __builder.OpenElement(68, "tr");
                     __builder.AddAttribute(69, "role", "row");
                     __builder.AddAttribute(70, "class", n % 2 == 0 ? "even" : "odd");
                     __builder.OpenElement(71, "td");
-                    __builder.AddContent(72, it.ID);
+                    __builder.AddContent(72, line.ID);
                     __builder.CloseElement();
                     __builder.AddMarkupContent(73, "\n                            ");
                     __builder.OpenElement(74, "td");
-                    __builder.AddContent(75, it.ReceiverID);
+                    __builder.AddContent(75, line.ReceiverID);
                     __builder.AddContent(76, " ");
                     // The receiver id is always shown. The name is added only when Receiver is
                     // present.
-                    __builder.AddContent(77, it.Receiver?.Name);
+                    __builder.AddContent(77, line.Receiver?.Name);
                     __builder.CloseElement();
                     __builder.AddMarkupContent(78, "\n                            ");
                     __builder.OpenElement(79, "td");
-                    __builder.AddContent(80, MoneyHtml.Html(new Money(it.Sum, it.Currency), MoneyFormatVariants.Pay, true));
+                    __builder.AddContent(80, MoneyHtml.Html(new Money(line.Sum, line.Currency), MoneyFormatVariants.Pay, true));
                     __builder.CloseElement();
                     __builder.CloseElement();
                     n++;
