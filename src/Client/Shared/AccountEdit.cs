@@ -91,9 +91,8 @@ namespace manager.client.Shared
 
                     if (res.Code == 0)
                     {
-                        var curs = res.Value;
                         // Adds an entry with ID 0 so the user can clear the currency.
-                        curs.Add(new Currency() { ID = 0, AdminName = "Не выбрана" });
+                        res.Value.Add(new Currency() { ID = 0, AdminName = "Не выбрана" });
                         currencies = res.Value;
                         StateHasChanged();
                     }
@@ -115,12 +114,11 @@ namespace manager.client.Shared
         //Функция отработки нажатия кнопки "Сохранить"
         async Task save()
         {
-            var acc = account;
             // Set before the callback so the next parameter pass reloads the account that comes
             // back after saving.
             NeedRefresh = true;
             if (OnChange != null)
-                await OnChange(acc);
+                await OnChange(account);
         }
 
         //REST интерфейс для доступа к таблицам БД
