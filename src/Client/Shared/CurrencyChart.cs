@@ -60,8 +60,8 @@ namespace manager.client.Shared
         {
             builder.OpenComponent<ChartJsLineChart>(0);
             builder.AddAttribute(1, "Config", config);
-            builder.AddAttribute(2, "Width", (int?)400);
-            builder.AddAttribute(3, "Height", (int?)200);
+            builder.AddAttribute(2, "Width", 400);
+            builder.AddAttribute(3, "Height", 200);
             builder.AddComponentReferenceCapture(4, value => chartJs = (ChartJsLineChart)value);
             builder.CloseComponent();
             builder.AddMarkupContent(5, "\n");
@@ -140,17 +140,17 @@ namespace manager.client.Shared
                         return;
                     // A non-zero code means the load failed. The error is logged and the previous
                     // data stays on screen.
-                    if ((int)res.Code != 0)
+                    if (res.Code != 0)
                     {
                         Console.WriteLine($"Currency refresh error {res.Description}");
                         return;
                     }
 
-                    var cnt = history?.Count ?? 0; var cnt2 = res.Value.Count;
+                    var existsPointCount = history?.Count ?? 0; var newPointCount = res.Value.Count;
                     // Reload only when the fetched series differs from the one shown: a different
                     // point count, or a different first or last TimeEnd. An empty result never
                     // replaces the current history, so the chart keeps the last non-empty data.
-                    if (cnt2 != 0 && (cnt != cnt2 || (history[0].TimeEnd != res.Value[0].TimeEnd || history[cnt - 1].TimeEnd != res.Value[cnt2 - 1].TimeEnd)))
+                    if (newPointCount != 0 && (existsPointCount != newPointCount || (history[0].TimeEnd != res.Value[0].TimeEnd || history[existsPointCount - 1].TimeEnd != res.Value[newPointCount - 1].TimeEnd)))
                     {
                         history = res.Value;
                         var prices = new List<TimeTuple<decimal>>();
@@ -161,7 +161,7 @@ namespace manager.client.Shared
                         // With a first price of 0.5 the whole axis is reversed even if later
                         // points rise above 0.7.
                         inverted = history[0].Price < 0.7m;
-                        for (int i = 0; i < cnt2; i++)
+                        for (int i = 0; i < newPointCount; i++)
                         {
                             var dt = new Moment(history[i].TimeEnd);
                             var price = history[i].Price;
