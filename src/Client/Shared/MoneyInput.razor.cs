@@ -28,14 +28,14 @@ public class MoneyInput:ComponentBase
             if (Currency is null)
                 return Sum;
             
-            return Math.Round(Sum, (int)Currency.PayRoundDecimal);
+            return Math.Round(Sum, Currency.PayRoundDecimal);
         }
         set
         {
             if (Currency is null)
                 Sum = value;
             else
-                Sum = Math.Round(value, (int)Currency.PayRoundDecimal);
+                Sum = Math.Round(value, Currency.PayRoundDecimal);
         }
     }
     
