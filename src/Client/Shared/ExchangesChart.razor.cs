@@ -66,17 +66,17 @@ public partial class ExchangesChart : ComponentBase
                 // Cost scale is one fifth of maxCost rounded up to a multiple of 50, so five steps
                 // cover the peak; maxCost 1234 gives 1234/5 = 246.8, ceiling of 4.936 is 5, so
                 // cmax = 250 and the axis runs -250..1250; a zero maxCost still gets one step of 50.
-                var cmax = Math.Max(50, (int)(Math.Ceiling(Stats.maxCost / ((decimal)5) / ((decimal)50)) * 50));
+                var cmax = Math.Max(50, (int)(Math.Ceiling(Stats.maxCost / 5 / 50) * 50));
                 // Max of five steps above zero plus one step below mirrors the counts axis, which
                 // is reversed and extends five steps the other way, so the two series sit in
                 // separate bands.
-                costsAxes.Ticks.Max = ((int)cmax) * 5;
-                costsAxes.Ticks.Min = -((int)cmax);
-                costsAxes.Ticks.StepSize = ((int)cmax);
+                costsAxes.Ticks.Max = cmax * 5;
+                costsAxes.Ticks.Min = -cmax;
+                costsAxes.Ticks.StepSize = cmax;
 
                 // Rounds maxCount up to a multiple of 10; 37 gives 40, and 0 gives 10, so min never
                 // equals max.
-                int maxCount = Math.Max(10, (int)Math.Ceiling(Stats.maxCount / 10.0M) * 10); ;
+                int maxCount = Math.Max(10, (int)Math.Ceiling(Stats.maxCount / 10.0M) * 10);
 
                 countsAxes.Ticks.Max = maxCount;
                 // Counts axis is reversed, so the -5 steps are drawn upward beneath the cost band
