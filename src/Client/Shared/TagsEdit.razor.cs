@@ -8,7 +8,6 @@ using Microsoft.JSInterop;
 using shared;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -236,8 +235,8 @@ namespace manager.client.Shared
             __builder.AddComponentParameter(2, "CssClass", "big-popup");
             __builder.AddComponentParameter(3, "Visible", visible);
             // Lets the popup's own close button write back to visible.
-            __builder.AddComponentParameter(4, "VisibleChanged", EventCallback.Factory.Create<bool>((object) this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback((object) this, (Action<bool>) (__value => this.visible = __value), this.visible)));
-            __builder.AddAttribute(5, "BodyContentTemplate", (RenderFragment<IPopupElementInfo>) (popupContext => (RenderFragment) (__builder2 =>
+            __builder.AddComponentParameter(4, "VisibleChanged", EventCallback.Factory.Create<bool>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => this.visible = __value, this.visible)));
+            __builder.AddAttribute(5, "BodyContentTemplate", (RenderFragment<IPopupElementInfo>) (popupContext => __builder2 =>
             {
                 __builder2.OpenElement(6, "div");
                 __builder2.AddAttribute(7, "class", "d-flex align-items-stretch");
@@ -257,7 +256,7 @@ namespace manager.client.Shared
                         __builder2.AddAttribute(14, "class", "list-group-item d-flex lh-condensed tag-edit-line " + (((tag.Tag?.ID == selected?.Tag?.ID) ? "selected" : "")));
                         // Clicking the checkbox also bubbles to this handler, so ticking a tag
                         // also selects it.
-                        __builder2.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Action)(() => select(tag))));
+                        __builder2.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => select(tag)));
                         __builder2.OpenElement(16, "div");
                         __builder2.AddAttribute(17, "class", "mr-3");
                         __builder2.OpenElement(18, "input");
@@ -265,7 +264,7 @@ namespace manager.client.Shared
                         __builder2.AddAttribute(20, "checked", tag.Checked);
                         // onclick instead of onchange, so the handler decides the state; the
                         // rendered checked value is reset from Checked on the next render.
-                        __builder2.AddAttribute(21, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => await onChangeLink(tag))));
+                        __builder2.AddAttribute(21, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await onChangeLink(tag)));
                         __builder2.CloseElement();
                         __builder2.CloseElement();
                         __builder2.AddMarkupContent(22, "\n                                ");
@@ -299,7 +298,7 @@ namespace manager.client.Shared
                     // ShortContent and Content edits change the Tag object directly but reach the
                     // server only through Save.
                     __builder2.AddAttribute(37, "value", BindConverter.FormatValue(selected.Tag.ShortContent));
-                    __builder2.AddAttribute(38, "onchange", EventCallback.Factory.CreateBinder<string>((object) this, (Action<string>) (__value => selected.Tag.ShortContent = __value), selected.Tag.ShortContent, (CultureInfo) null));
+                    __builder2.AddAttribute(38, "onchange", EventCallback.Factory.CreateBinder<string>(this, __value => selected.Tag.ShortContent = __value, selected.Tag.ShortContent, null));
                     __builder2.SetUpdatesAttributeName("value");
                     __builder2.CloseElement();
                     __builder2.CloseElement();
@@ -312,7 +311,7 @@ namespace manager.client.Shared
                     __builder2.AddAttribute(45, "placeholder", "Полная надпись");
                     __builder2.AddAttribute(46, "aria-label", "");
                     __builder2.AddAttribute(47, "value", BindConverter.FormatValue(selected.Tag.Content));
-                    __builder2.AddAttribute(48, "onchange", EventCallback.Factory.CreateBinder<string>((object) this, (Action<string>) (__value => selected.Tag.Content = __value), selected.Tag.Content, (CultureInfo) null));
+                    __builder2.AddAttribute(48, "onchange", EventCallback.Factory.CreateBinder<string>(this, __value => selected.Tag.Content = __value, selected.Tag.Content, null));
                     __builder2.SetUpdatesAttributeName("value");
                     __builder2.CloseElement();
                     __builder2.CloseElement();
@@ -324,7 +323,7 @@ namespace manager.client.Shared
                 __builder2.OpenElement(51, "button");
                 __builder2.AddAttribute(52, "type", "button");
                 __builder2.AddAttribute(53, "class", "btn btn-success mr-2");
-                __builder2.AddAttribute(54, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => await createTag())));
+                __builder2.AddAttribute(54, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await createTag()));
                 __builder2.AddMarkupContent(55, "Создать");
                 __builder2.CloseElement();
                 __builder2.AddMarkupContent(56, "\n                    ");
@@ -332,7 +331,7 @@ namespace manager.client.Shared
                 __builder2.AddAttribute(58, "type", "button");
                 __builder2.AddAttribute(59, "class", "btn btn-danger mr-2");
                 __builder2.AddAttribute(60, "disabled", selected == null);
-                __builder2.AddAttribute(61, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => await deleteTag())));
+                __builder2.AddAttribute(61, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await deleteTag()));
                 __builder2.AddMarkupContent(62, "Удалить");
                 __builder2.CloseElement();
                 __builder2.AddMarkupContent(63, "\n                    ");
@@ -340,7 +339,7 @@ namespace manager.client.Shared
                 __builder2.AddAttribute(65, "type", "button");
                 __builder2.AddAttribute(66, "class", "btn btn-primary");
                 __builder2.AddAttribute(67, "disabled", selected == null);
-                __builder2.AddAttribute(68, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, (Func<Task>)(async () => await saveTag())));
+                __builder2.AddAttribute(68, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await saveTag()));
                 __builder2.AddMarkupContent(69, "Сохранить");
                 __builder2.CloseElement();
                 __builder2.CloseElement();
@@ -358,7 +357,7 @@ namespace manager.client.Shared
                     __builder2.AddAttribute(78, "placeholder", "Описание");
                     __builder2.AddAttribute(79, "aria-label", "");
                     __builder2.AddAttribute(80, "value", BindConverter.FormatValue(desc));
-                    __builder2.AddAttribute(81, "onchange", EventCallback.Factory.CreateBinder<string>((object) this, (Action<string>) (__value => desc = __value), desc, (CultureInfo) null));
+                    __builder2.AddAttribute(81, "onchange", EventCallback.Factory.CreateBinder<string>(this, __value => desc = __value, desc, null));
                     __builder2.SetUpdatesAttributeName("value");
                     __builder2.CloseElement();
                     __builder2.CloseElement();
@@ -367,7 +366,7 @@ namespace manager.client.Shared
 
                 __builder2.CloseElement(); // card
                 __builder2.CloseElement(); // row
-            })));
+            }));
             __builder.CloseComponent();
         }
 
