@@ -311,7 +311,7 @@ namespace manager.client.Shared
             {
                 body.AddMarkupContent(0, "<p>Удалить текущую привязку этого обмена к менеджеру?</p>");
                 body.OpenComponent<ErrorResultMessage>(1);
-                body.AddComponentParameter(2, "Response", (templates.Result)clearManagerAnswer);
+                body.AddComponentParameter(2, "Response", clearManagerAnswer);
                 body.AddComponentParameter(3, "Css", "mb-3");
                 body.CloseComponent();
             }));
@@ -460,7 +460,7 @@ namespace manager.client.Shared
             builder.AddAttribute(1, "class", "text-muted ml-2");
             builder.AddMarkupContent(2, "<small>Комиссия: </small>");
             builder.OpenComponent<FeeView>(3);
-            builder.AddComponentParameter(4, "Amount", (decimal?)commission);
+            builder.AddComponentParameter(4, "Amount", commission);
             builder.AddComponentParameter(5, "Currency", currency);
             builder.CloseComponent();
             builder.CloseElement();

@@ -395,9 +395,8 @@ namespace manager.client.Shared
             builder.CloseElement();
 
             builder.OpenComponent<ErrorResultMessage>(205);
-            // Passed as the base Result type. The value is null until the first save, and again
-            // for the moment a new save begins.
-            builder.AddComponentParameter(206, "Response", (Result)answer);
+            // The value is null until the first save, and again for the moment a new save begins.
+            builder.AddComponentParameter(206, "Response", answer);
             builder.AddComponentParameter(207, "Css", "mb-3");
             builder.CloseComponent();
         }

@@ -239,7 +239,7 @@ namespace manager.client.Shared
             builder.CloseElement();
 
             builder.OpenComponent<ErrorResultMessage>(60);
-            builder.AddComponentParameter(61, "Response", (Result?)answer);
+            builder.AddComponentParameter(61, "Response", answer);
             builder.AddComponentParameter(62, "Css", "mt-2");
             builder.CloseComponent();
         }

@@ -58,7 +58,7 @@ public class TaskStateEdit : ComponentBase
         builder.OpenComponent<ErrorResultMessage>(8);
         // answer is null until the first submit, and that null is what ErrorResultMessage receives
         // before any attempt.
-        builder.AddComponentParameter(9, "Response", (Result)answer);
+        builder.AddComponentParameter(9, "Response", answer);
         builder.AddComponentParameter(10, "Css", "my-3");
         builder.CloseComponent();
         builder.AddMarkupContent(11, "\n\n");

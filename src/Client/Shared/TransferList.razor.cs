@@ -59,7 +59,7 @@ namespace manager.client.Shared
             builder.AddComponentParameter(4, "TreeFilter", TreeFilter);
             builder.AddComponentParameter(5, "SelectedLine", new Func<Transfer, Task>(select));
             // Rows can be selected only when a parent supplies a SelectedLine handler.
-            builder.AddComponentParameter(6, "Selectable", (bool?)(SelectedLine != null));
+            builder.AddComponentParameter(6, "Selectable", SelectedLine != null);
             // Changing filters, sorting or the page triggers an immediate refresh instead of
             // waiting for the next timer tick.
             builder.AddComponentParameter(7, "SettingsChanged", new Func<Task>(refresh));
