@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using shared;
-using System.Net.Http.Json;
 
 namespace manager.client.Shared;
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using shared;
 using System.Collections.Generic;
-using System.Net.Http.Json;
 
 
 namespace manager.client.Shared

@@ -4,14 +4,11 @@ using Microsoft.AspNetCore.Components.Web;
 
 
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 using System.Linq;
 using System.Linq.Expressions;
-using System.Net.Http;
 using System.Threading.Tasks;
-using System.Text.Json;
 
 using shared;
 using templates;
