@@ -13,9 +13,6 @@ public partial class ExchangeStateHistory : ComponentBase
         // null.
         if (Exchange?.StateLines != null)
         {
-            // i is counted per line but never read in the output.
-            int i = 1;
-
             __builder.OpenElement(0, "ul");
             __builder.AddAttribute(1, "class", "list-group small pr-0");
             foreach (var l in Exchange.StateLines)
@@ -39,7 +36,6 @@ public partial class ExchangeStateHistory : ComponentBase
                 __builder.AddContent(14, l.StateDescription);
                 __builder.CloseElement();
                 __builder.CloseElement();
-                i++;
             }
             __builder.CloseElement();
         }
