@@ -148,9 +148,9 @@ namespace manager.client.Shared
             try
             {
                 // Remember the login state before the read, to rerender only when it changes.
-                bool? lgd = storage?.User?.Logged ?? null;
+                bool? wasLogged = storage?.User?.Logged ?? null;
                 await storage.ReadUser(false);
-                if (lgd != storage?.User?.Logged)
+                if (wasLogged != storage?.User?.Logged)
                     await InvokeAsync(StateHasChanged);
             }
             catch (Exception ex)
