@@ -116,11 +116,11 @@ namespace manager.client.Shared
             }
         }
         Result<AccountLimit>? answer;
-        async Task selectType(ChangeEventArgs sett, AccountLimit limit)
+        async Task selectType(ChangeEventArgs args, AccountLimit limit)
         {
             // The option values are setting IDs rendered as text, so the chosen value parses back
             // to an int.
-            var settid = int.Parse(sett.Value.ToString());
+            var settid = int.Parse(args.Value.ToString());
             limit.SettingID = settid;
             // Changing the type resets the remainder to the new type's Amount. Single requires
             // exactly one setting with that ID.
@@ -169,7 +169,7 @@ namespace manager.client.Shared
                     builder.OpenElement(23, "select");
                     builder.AddAttribute(24, "class", "form-control");
                     builder.AddAttribute(25, "id", "accountLimitTimePeriod");
-                    builder.AddAttribute(26, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs sett) => selectType(sett, limit)));
+                    builder.AddAttribute(26, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs args) => selectType(args, limit)));
                     foreach (var setting in settings)
                     {
                         builder.OpenElement(27, "option");
