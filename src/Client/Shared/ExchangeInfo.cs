@@ -77,9 +77,9 @@ namespace manager.client.Shared
             {
                 if (Exchange == null) return;
 
-                var callcResult = await repository.GetExchangeProfit(Exchange.ID);
-                if (callcResult.Success)
-                    profitCalc = callcResult.Value;
+                var profitResult = await repository.GetExchangeProfit(Exchange.ID);
+                if (profitResult.Success)
+                    profitCalc = profitResult.Value;
 
                 var curDir = await repository.GetDirection(Exchange.InCurrencyID, Exchange.OutCurrencyID);
                 if (curDir.Success)
