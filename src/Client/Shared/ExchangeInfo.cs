@@ -49,7 +49,7 @@ namespace manager.client.Shared
         ExchangeProfit profitCalc;
         CourseCalc Course { get; set; }
 
-        TransferDialog transferInfo;
+        TransferDialog transferDialog;
 
         /// <summary>
         /// Runs on every parameter change, so switching the bound Exchange reloads profit and
@@ -95,7 +95,7 @@ namespace manager.client.Shared
 
         async Task openTransfer(Transfer transfer)
         {
-            await transferInfo.Open(transfer);
+            await transferDialog.Open(transfer);
         }
 
         /// <summary>
@@ -280,7 +280,7 @@ namespace manager.client.Shared
             // The dialogs sit outside the Exchange null check, so their references are captured
             // even while loading. sendTransfer and openTransfer rely on those captured references.
             builder.OpenComponent<TransferDialog>(11);
-            builder.AddComponentReferenceCapture(12, value => transferInfo = (TransferDialog)value);
+            builder.AddComponentReferenceCapture(12, value => transferDialog = (TransferDialog)value);
             builder.CloseComponent();
 
             builder.OpenComponent<DialogPIN>(13);
