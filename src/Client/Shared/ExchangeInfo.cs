@@ -49,7 +49,7 @@ namespace manager.client.Shared
         ExchangeProfit profitCalc;
         CourseCalc Course { get; set; }
 
-        TransferDialog transferInfo;
+        TransferDialog transferDialog;
 
         /// <summary>
         /// Runs on every parameter change, so switching the bound Exchange reloads profit and
@@ -77,9 +77,9 @@ namespace manager.client.Shared
             {
                 if (Exchange == null) return;
 
-                var callcResult = await repository.GetExchangeProfit(Exchange.ID);
-                if (callcResult.Success)
-                    profitCalc = callcResult.Value;
+                var profitResult = await repository.GetExchangeProfit(Exchange.ID);
+                if (profitResult.Success)
+                    profitCalc = profitResult.Value;
 
                 var curDir = await repository.GetDirection(Exchange.InCurrencyID, Exchange.OutCurrencyID);
                 if (curDir.Success)
@@ -95,7 +95,7 @@ namespace manager.client.Shared
 
         async Task openTransfer(Transfer transfer)
         {
-            await transferInfo.Open(transfer);
+            await transferDialog.Open(transfer);
         }
 
         /// <summary>
@@ -280,7 +280,7 @@ namespace manager.client.Shared
             // The dialogs sit outside the Exchange null check, so their references are captured
             // even while loading. sendTransfer and openTransfer rely on those captured references.
             builder.OpenComponent<TransferDialog>(11);
-            builder.AddComponentReferenceCapture(12, value => transferInfo = (TransferDialog)value);
+            builder.AddComponentReferenceCapture(12, value => transferDialog = (TransferDialog)value);
             builder.CloseComponent();
 
             builder.OpenComponent<DialogPIN>(13);
@@ -311,7 +311,7 @@ namespace manager.client.Shared
             {
                 body.AddMarkupContent(0, "<p>Удалить текущую привязку этого обмена к менеджеру?</p>");
                 body.OpenComponent<ErrorResultMessage>(1);
-                body.AddComponentParameter(2, "Response", (templates.Result)clearManagerAnswer);
+                body.AddComponentParameter(2, "Response", clearManagerAnswer);
                 body.AddComponentParameter(3, "Css", "mb-3");
                 body.CloseComponent();
             }));
@@ -460,7 +460,7 @@ namespace manager.client.Shared
             builder.AddAttribute(1, "class", "text-muted ml-2");
             builder.AddMarkupContent(2, "<small>Комиссия: </small>");
             builder.OpenComponent<FeeView>(3);
-            builder.AddComponentParameter(4, "Amount", (decimal?)commission);
+            builder.AddComponentParameter(4, "Amount", commission);
             builder.AddComponentParameter(5, "Currency", currency);
             builder.CloseComponent();
             builder.CloseElement();
