@@ -1,14 +1,7 @@
 using shared;
 using shared.PFST;
 using System.Text.Json;
-using System.Net.Http.Json;
 using templates;
-using Microsoft.AspNetCore.Components;
-using System.Net.Http;
-using Microsoft.Extensions.Logging;
-using Microsoft.JSInterop;
-using manager.client.Shared;
-using manager.client.Templates;
 
 namespace manager;
 
