@@ -1,4 +1,3 @@
-using manager;
 namespace manager
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using shared;
 using System;
 using System.Linq;
 using System.Net.Http;
