@@ -1,5 +1,4 @@
 using manager.client.Templates;
-using shared;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 

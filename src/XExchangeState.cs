@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using shared;
-using static shared.TransferStates;
 
 namespace manager
 {

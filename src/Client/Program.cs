@@ -1,5 +1,3 @@
-using manager.client;
-using manager.client.Shared;
 using DevExpress.Blazor.Configuration;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using Microsoft.AspNetCore.Components.WebAssembly.Http;

@@ -2,7 +2,6 @@ namespace manager.client.Templates;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
-using manager.client.Shared;
 
 public partial class PageTemplate : ComponentBase, ITabsNode, IDisposable
 {
