@@ -639,9 +639,7 @@ public class ManagerRepository: IManagerRepository
 
                 }
                 // If no segment contained '=', the dictionary is empty and First throws
-                // InvalidOperationException. Both First calls read the same first-inserted entry,
-                // so key and value stay paired.
-                var key = sesid.Keys.First();
+                // InvalidOperationException.
                 var value = sesid.Values.First();
                 // DefaultRequestHeaders.Add appends rather than replaces. A second successful
                 // login in the same instance therefore adds another value under the same header
@@ -848,7 +846,7 @@ public class ManagerRepository: IManagerRepository
             var result = await http.PostAsyncApi<CardCheckInfo>("api/support/updatecard", card);
             if (result.Code != 0)
             {
-                return new CardCheckInfo() { Code = (int)result.Code, Description = result.Description };
+                return new CardCheckInfo() { Code = result.Code, Description = result.Description };
             }
 
             // Reached only when Code is 0. Value is returned as the server sent it.
