@@ -876,18 +876,18 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<List<CurBalanceFlows>>> CurrencyHistory(CurrencyIds id, DateTime start, DateTime end, int ticks = 50)
         {
-            var astr = "";
+            var args = "";
             if (start > DateTime.MinValue)
             {
                 // The "o" format keeps the Kind and the fraction of a second, e.g.
                 // "2020-01-02T03:04:05.0000000Z" for a UTC value.
-                astr += "&start=" + Uri.EscapeDataString(start.ToString("o"));
+                args += "&start=" + Uri.EscapeDataString(start.ToString("o"));
             }
             if (end > DateTime.MinValue)
             {
-                astr += "&end=" + Uri.EscapeDataString(end.ToString("o"));
+                args += "&end=" + Uri.EscapeDataString(end.ToString("o"));
             }
-            return await http.GetAsyncApi<List<CurBalanceFlows>>($"api/currency/history/{id}?ticks={ticks}"+astr);
+            return await http.GetAsyncApi<List<CurBalanceFlows>>($"api/currency/history/{id}?ticks={ticks}"+args);
         }
 
         /// <summary>
@@ -896,12 +896,12 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<CurrencyPriceHistory>> CurrencyPriceHistory(CurrencyIds id, DateTime end)
         {
-            var astr = "";
+            var args = "";
             if (end > DateTime.MinValue)
             {
-                astr += "?end=" + Uri.EscapeDataString(end.ToString("o"));
+                args += "?end=" + Uri.EscapeDataString(end.ToString("o"));
             }
-            return await http.GetAsyncApi<CurrencyPriceHistory>($"api/currency/pricehistory/{id}"+astr);
+            return await http.GetAsyncApi<CurrencyPriceHistory>($"api/currency/pricehistory/{id}"+args);
         }
 
         /// <summary>
@@ -909,13 +909,13 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<List<Tag>>> TagList(ObjectLinkTypes? type)
         {
-            var astr = "";
+            var args = "";
             if (type.HasValue)
             {
-                astr += $"?type={type}";
+                args += $"?type={type}";
             }
 
-            return await http.GetAsyncApi<List<Tag>>("api/tags" + astr);
+            return await http.GetAsyncApi<List<Tag>>("api/tags" + args);
         }
 
         public async Task<Result<Tag>> TagSave(Tag tag)
@@ -960,17 +960,17 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>> BestReserveHistory(DateTime start, DateTime end, int ticks = 50)
         {
-            var astr = "";
+            var args = "";
             if (start > DateTime.MinValue)
             {
-                astr += "&start=" + Uri.EscapeDataString(start.ToString("o"));
+                args += "&start=" + Uri.EscapeDataString(start.ToString("o"));
             }
             if (end > DateTime.MinValue)
             {
-                astr += "&end=" + Uri.EscapeDataString(end.ToString("o"));
+                args += "&end=" + Uri.EscapeDataString(end.ToString("o"));
             }
             // The pairs are value tuples (fields Item1, Item2), which the JSON reader skips unless told to read fields.
-            return await http.GetAsyncApi<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>($"api/courses/bestreservehistory/?ticks={ticks}" + astr, new JsonSerializerOptions(http.Options) { IncludeFields = true });
+            return await http.GetAsyncApi<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>($"api/courses/bestreservehistory/?ticks={ticks}" + args, new JsonSerializerOptions(http.Options) { IncludeFields = true });
         }
 
         /// <summary>
