@@ -64,8 +64,7 @@ namespace manager
         {
             if (!Granted.HasValue)
             {
-                var result = await jsRuntime.InvokeAsync<bool>("JsFunctions.requestPermission");
-                Granted = result;
+                Granted = await jsRuntime.InvokeAsync<bool>("JsFunctions.requestPermission");
             }
             return Granted.Value;
         }
