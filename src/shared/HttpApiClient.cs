@@ -120,7 +120,7 @@ namespace shared
             {
                 return new Result<T>
                 {
-                    Code = -5000,
+                    Code = ErrorCodes.Application,
                     Description = ex.Message
                 };
             }
@@ -242,7 +242,7 @@ namespace shared
             {
                 return new Result<string>()
                 {
-                    Code = -5000,
+                    Code = ErrorCodes.Application,
                     Description = ex.Message
                 };
             }
