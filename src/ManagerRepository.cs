@@ -639,9 +639,7 @@ public class ManagerRepository: IManagerRepository
 
                 }
                 // If no segment contained '=', the dictionary is empty and First throws
-                // InvalidOperationException. Both First calls read the same first-inserted entry,
-                // so key and value stay paired.
-                var key = sesid.Keys.First();
+                // InvalidOperationException.
                 var value = sesid.Values.First();
                 // DefaultRequestHeaders.Add appends rather than replaces. A second successful
                 // login in the same instance therefore adds another value under the same header
@@ -848,7 +846,7 @@ public class ManagerRepository: IManagerRepository
             var result = await http.PostAsyncApi<CardCheckInfo>("api/support/updatecard", card);
             if (result.Code != 0)
             {
-                return new CardCheckInfo() { Code = (int)result.Code, Description = result.Description };
+                return new CardCheckInfo() { Code = result.Code, Description = result.Description };
             }
 
             // Reached only when Code is 0. Value is returned as the server sent it.
@@ -878,18 +876,18 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<List<CurBalanceFlows>>> CurrencyHistory(CurrencyIds id, DateTime start, DateTime end, int ticks = 50)
         {
-            var astr = "";
+            var args = "";
             if (start > DateTime.MinValue)
             {
                 // The "o" format keeps the Kind and the fraction of a second, e.g.
                 // "2020-01-02T03:04:05.0000000Z" for a UTC value.
-                astr += "&start=" + Uri.EscapeDataString(start.ToString("o"));
+                args += "&start=" + Uri.EscapeDataString(start.ToString("o"));
             }
             if (end > DateTime.MinValue)
             {
-                astr += "&end=" + Uri.EscapeDataString(end.ToString("o"));
+                args += "&end=" + Uri.EscapeDataString(end.ToString("o"));
             }
-            return await http.GetAsyncApi<List<CurBalanceFlows>>($"api/currency/history/{id}?ticks={ticks}"+astr);
+            return await http.GetAsyncApi<List<CurBalanceFlows>>($"api/currency/history/{id}?ticks={ticks}"+args);
         }
 
         /// <summary>
@@ -898,12 +896,12 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<CurrencyPriceHistory>> CurrencyPriceHistory(CurrencyIds id, DateTime end)
         {
-            var astr = "";
+            var args = "";
             if (end > DateTime.MinValue)
             {
-                astr += "?end=" + Uri.EscapeDataString(end.ToString("o"));
+                args += "?end=" + Uri.EscapeDataString(end.ToString("o"));
             }
-            return await http.GetAsyncApi<CurrencyPriceHistory>($"api/currency/pricehistory/{id}"+astr);
+            return await http.GetAsyncApi<CurrencyPriceHistory>($"api/currency/pricehistory/{id}"+args);
         }
 
         /// <summary>
@@ -911,13 +909,13 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<List<Tag>>> TagList(ObjectLinkTypes? type)
         {
-            var astr = "";
+            var args = "";
             if (type.HasValue)
             {
-                astr += $"?type={type}";
+                args += $"?type={type}";
             }
 
-            return await http.GetAsyncApi<List<Tag>>("api/tags" + astr);
+            return await http.GetAsyncApi<List<Tag>>("api/tags" + args);
         }
 
         public async Task<Result<Tag>> TagSave(Tag tag)
@@ -962,17 +960,17 @@ public class ManagerRepository: IManagerRepository
         /// </summary>
         public async Task<Result<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>> BestReserveHistory(DateTime start, DateTime end, int ticks = 50)
         {
-            var astr = "";
+            var args = "";
             if (start > DateTime.MinValue)
             {
-                astr += "&start=" + Uri.EscapeDataString(start.ToString("o"));
+                args += "&start=" + Uri.EscapeDataString(start.ToString("o"));
             }
             if (end > DateTime.MinValue)
             {
-                astr += "&end=" + Uri.EscapeDataString(end.ToString("o"));
+                args += "&end=" + Uri.EscapeDataString(end.ToString("o"));
             }
             // The pairs are value tuples (fields Item1, Item2), which the JSON reader skips unless told to read fields.
-            return await http.GetAsyncApi<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>($"api/courses/bestreservehistory/?ticks={ticks}" + astr, new JsonSerializerOptions(http.Options) { IncludeFields = true });
+            return await http.GetAsyncApi<Dictionary<CurrencyIds, (Currency , List<BestReserveHistoryLine> )>>($"api/courses/bestreservehistory/?ticks={ticks}" + args, new JsonSerializerOptions(http.Options) { IncludeFields = true });
         }
 
         /// <summary>

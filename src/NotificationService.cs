@@ -1,5 +1,4 @@
 using manager.client.Templates;
-using shared;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 
@@ -65,8 +64,7 @@ namespace manager
         {
             if (!Granted.HasValue)
             {
-                var result = await jsRuntime.InvokeAsync<bool>("JsFunctions.requestPermission");
-                Granted = result;
+                Granted = await jsRuntime.InvokeAsync<bool>("JsFunctions.requestPermission");
             }
             return Granted.Value;
         }

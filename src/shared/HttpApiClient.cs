@@ -1,4 +1,3 @@
-using shared;
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -121,7 +120,7 @@ namespace shared
             {
                 return new Result<T>
                 {
-                    Code = -5000,
+                    Code = ErrorCodes.Application,
                     Description = ex.Message
                 };
             }
@@ -243,7 +242,7 @@ namespace shared
             {
                 return new Result<string>()
                 {
-                    Code = -5000,
+                    Code = ErrorCodes.Application,
                     Description = ex.Message
                 };
             }
